@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable()]
+public class MouseActionListener {
+    public MouseActionType eventType;
+    public MessageSender[] customMessages;
+}

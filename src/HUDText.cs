@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class HUDText : HUDElement {
+  public string text;
+  
+  // Update is called once per frame
+  void Update () {
+    TextMesh txtMesh = GetComponentInChildren<TextMesh>();
+    txtMesh.text = text;
+  }
+}

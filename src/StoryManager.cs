@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class StoryManager : MonoBehaviour
+{
+    public PlayerScenario currentObjectives;
+}
