@@ -10,7 +10,7 @@ public class DialogDictionary : MonoBehaviour {
 		string[] rawData = bindata.text.Split("\n"[0]);
 		questions = new string[rawData.Length,8];
         for(int i=1;i<rawData.Length;i++){
-        	string[] row = rawData[i].Split(";"[0],8);
+        	string[] row = rawData[i].Split(new char[] { ";"[0] }, 8);
         	if(row.Length != 8) continue;
         	for(int j=0;j<8;j++){
         		questions[i,j] = row[j].Replace('"','\0').Replace('\r','\0');
