@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using static UnityEngine.Object;
 
 
 public class StreetPart: RouteElement {

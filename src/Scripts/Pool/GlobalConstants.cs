@@ -1,16 +1,21 @@
 using UnityEngine;
 
 public enum VehicleType {
-	Pedestrians, Car, LargeVehicle, Bicycle, Tram, Special
+	Pedestrians, Car, LargeVehicle, Bicycle, Tram, Special,
+	Pedestrian = Pedestrians
 }
 
 public enum Lanes { 
-	Sidewalk, Street, BikeLane 
+	Sidewalk, Street, BikeLane,
+	Cars = Street
 }
 
 public enum DirectionLabel
 {
-	Forward, Right, Left
+	Forward, Right, Left,
+	Straight = Forward,
+	Empty = Forward,
+	none = Left + 1
 }
 
 public enum Direction

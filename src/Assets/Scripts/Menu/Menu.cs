@@ -1,0 +1,4 @@
+// The player menu's namespace (NicknameUpdater uses it).
+namespace Assets.Scripts.Menu
+{
+}
