@@ -1,29 +1,24 @@
-using System;
-using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
-using UnityEngine.StandIn;
 
 namespace Host
 {
-    /// <summary>One builder a level: it makes the objects that the level's scene held.</summary>
+    /// <summary>
+    /// One builder a level (a static method BuildLevel&lt;n&gt;): it makes the objects that the level's
+    /// scene held, in the scene's order.
+    /// </summary>
     public static partial class Levels
     {
         public const int Boot = 0;
         public static bool PlayerMode;
-        static readonly Dictionary<int, Action> builders = new Dictionary<int, Action>();
-
-        static Levels()
-        {
-            builders[Boot] = BuildBoot;
-        }
 
         public static void Build(int level)
         {
-            Action build;
-            if (builders.TryGetValue(level, out build)) build();
+            MethodInfo build = typeof(Levels).GetMethod("BuildLevel" + level, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            if (build != null) build.Invoke(null, null);
         }
 
-        static void BuildBoot()
+        static void BuildLevel0()
         {
             EditorLoader loader = new GameObject("EditorLoader").AddComponent<EditorLoader>();
             loader.levelIndexToLoad = 1;

@@ -164,8 +164,14 @@ namespace Host
             b.Append("level ").Append(Application.loadedLevel).Append('\n');
             foreach (GuiItem i in Gui.Drawn) b.Append("gui ").Append(i).Append('\n');
             foreach (TextMesh t in UnityEngine.Object.FindObjectsOfType<TextMesh>())
-                if (!string.IsNullOrEmpty(t.text)) b.Append("text ").Append(Path(t.transform)).Append(": ").Append(t.text.Replace("\n", "\\n")).Append('\n');
+                if (!string.IsNullOrEmpty(t.text) && Visible(t.gameObject)) b.Append("text ").Append(Path(t.transform)).Append(": ").Append(t.text.Replace("\n", "\\n")).Append('\n');
             return b.ToString();
+        }
+
+        static bool Visible(GameObject go)
+        {
+            Renderer r = go.GetComponent<Renderer>();
+            return r == null || r.enabled;
         }
 
         static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
@@ -191,6 +197,7 @@ namespace Host
         {
             b.Append(' ', depth * 2).Append(t.name).Append(' ').Append(t.position.ToString("F2"));
             if (!t.gameObject.activeInHierarchy) b.Append(" inactive");
+            else if (!Visible(t.gameObject)) b.Append(" hidden");
             string[] parts = t.gameObject.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name).ToArray();
             if (parts.Length > 0) b.Append(" [").Append(string.Join(", ", parts)).Append(']');
             b.Append('\n');

@@ -94,6 +94,8 @@ namespace UnityEngine.StandIn
         /// <summary>A prefab: an asset, never found, updated or destroyed by a level load.</summary>
         public static GameObject Prefab(string name) { return new GameObject(name, true); }
 
+        public static bool IsAsset(GameObject go) { return go.isAsset; }
+
         internal static void MarkAsset(GameObject go)
         {
             foreach (Transform t in go.transform.SelfAndDescendants()) t.gameObject.isAsset = true;

@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Levels
+    {
+        /// <summary>Level 1, draw streets: the street palette, the file dialogs and the editor main menu.</summary>
+        static void BuildLevel1()
+        {
+            EditorParts e = EditorScene();
+            Transform hud = e.HudCamera.transform;
+
+            GameObject palette = HudBar("Palette", hud, HUDAnchor.left);
+            for (int i = 0; i < DrawableStreets.Length; i++)
+            {
+                GameObject tile = Make.Button((string)StreetTypes[DrawableStreets[i]][0], palette.transform, 0.5f, 3f - 0.5f * i, null,
+                    Make.Msg(null, "ChangeCurrentStreet"));
+                tile.AddComponent<DrawStreetTileChanger>();
+                TextureSwitcher highlight = tile.AddComponent<TextureSwitcher>();
+                highlight.switchOnWhen = MouseActionType.MouseClicked;
+                highlight.switchOffWhen = MouseActionType.None;
+                highlight.cycleStateWhen = MouseActionType.None;
+                highlight.switchGroup = "StreetPalette";
+                highlight.switchedOnMaterial = Make.Material("PaletteSelected", Color.white);
+                highlight.switchedOffMaterial = tile.GetComponent<Renderer>().sharedMaterial;
+            }
+            Make.Button("DeleteMode", palette.transform, 0.5f, 3f - 0.5f * DrawableStreets.Length, "Delete", Make.Msg(e.Cursor, "SetDeleteMode"));
+
+            MainMenu(hud);
+        }
+
+        static void BuildLevel2() { EditorScene(); }
+        static void BuildLevel3() { EditorScene(); }
+        static void BuildLevel4() { EditorScene(); }
+        static void BuildLevel5() { EditorScene(false); }
+        static void BuildLevel6() { EditorScene(); }
+        static void BuildLevel7() { EditorScene(); }
+        static void BuildLevel9() { EditorScene(false); }
+
+        /// <summary>
+        /// The editor main menu: its panels (main menu, help, help 2, tutorials, load dialog) slide in with the
+        /// "Menu" button and out with their "Close" buttons; the main menu's list sends the manager's methods.
+        /// </summary>
+        static void MainMenu(Transform hud)
+        {
+            GameObject root = Make.Obj("MainMenuRoot", hud, 0, 20, 3);
+            root.layer = Make.HudLayer;
+            PositionSwitcher slide = root.AddComponent<PositionSwitcher>();
+            slide.switchOnTranslationDelta = new Vector2(0, -20);
+            slide.listenToMouseEvents = false;
+            slide.isOn = PlayerPrefs.GetInt("ShowSummary", 0) != 0;
+            root.AddComponent<RemotePositionSwitcherControl>();
+
+            GameObject managerObject = Make.Obj("MainMenuManager", root.transform);
+            MainMenuManager manager = managerObject.AddComponent<MainMenuManager>();
+            manager.mainMenu = Panel("MainMenu", root);
+            manager.helpScreen = Panel("HelpScreen", root);
+            manager.helpScreen2 = Panel("HelpScreen2", root);
+            manager.tutorialList = Panel("TutorialList", root);
+            manager.loadDialog = Panel("LoadDialog", root);
+
+            ScrollPane list = List("MainMenuList", manager.mainMenu.transform,
+                new List<string> { "Help", "Tutorials", "Load a map", "Test a map", "Exit" },
+                new List<string> { "ShowHelp", "ShowTutorials", "ShowLoadDialog", "ShowLoadDialogTest", "ExitGame" });
+            list.selectionChangeMessages = new[] { Make.Msg(null, "SendSelectedMessage") };
+            list.visibleElements = 3;
+            list.gameObject.AddComponent<MainMenuCommands>().manager = manager;
+
+            Make.Text("Text", manager.helpScreen.transform, "Draw streets on the grid, then switch modes with the buttons above.");
+            Make.Button("HelpNext", manager.helpScreen.transform, 2, -3, "Next", Make.Msg(managerObject, "ShowHelp2"));
+            Make.Button("HelpBack", manager.helpScreen.transform, -2, -3, "Back", Make.Msg(managerObject, "ShowMainMenu"));
+            Make.Text("Text", manager.helpScreen2.transform, "Undo and redo take back changes; save your map to the server.");
+            Make.Button("Help2Back", manager.helpScreen2.transform, -2, -3, "Back", Make.Msg(managerObject, "ShowHelp"));
+
+            foreach (GameObject panel in new[] { manager.mainMenu, manager.helpScreen, manager.helpScreen2, manager.tutorialList, manager.loadDialog })
+            {
+                Make.Button(panel.name + "Close", panel.transform, 3, 3, "X", Make.Msg(root, "SwitchPositionOff"));
+                panel.SetActive(false);
+            }
+            GameObject menuBar = HudBar("MenuBar", hud, HUDAnchor.downLeft);
+            Make.Button("Menu", menuBar.transform, 0.5f, 0.3f, "Menu",
+                Make.Msg(managerObject, "ShowMainMenu"), Make.Msg(root, "SwitchPositionOn"));
+        }
+
+        static GameObject Panel(string name, GameObject root)
+        {
+            GameObject panel = Make.Box(name, root.transform, 0, 0, 0, 8, 7, Color.white);
+            panel.layer = Make.HudLayer;
+            return panel;
+        }
+
+        /// <summary>A scroll list: its elements are TextLabels that report their selection upwards.</summary>
+        static ScrollPane List(string name, Transform parent, List<string> data, List<string> values)
+        {
+            GameObject go = Make.Obj(name, parent, 0, 0, -0.2f);
+            go.layer = Make.HudLayer;
+            Make.Obj("data", go.transform);
+            ScrollPane pane = go.AddComponent<ScrollPane>();
+            pane.upButton = Make.Button(name + "Up", go.transform, 2, 1, "Up", Make.Msg(go, "ScrollUp")).transform;
+            pane.downButton = Make.Button(name + "Down", go.transform, 2, -1, "Down", Make.Msg(go, "ScrollDown")).transform;
+            pane.elementPrefab = ListElement();
+            pane.data = data;
+            pane.values = values;
+            return pane;
+        }
+
+        static GameObject ListElement()
+        {
+            GameObject element = Make.Prefab("ListElement");
+            element.layer = Make.HudLayer;
+            element.transform.localScale = new Vector3(3, 0.3f, 1);
+            element.AddComponent<MeshFilter>();
+            element.AddComponent<MeshRenderer>().sharedMaterial = Make.Material("ListElement", Color.white);
+            element.AddComponent<BoxCollider>();
+            Make.Text("Text", element.transform, "");
+            GameObject tip = Make.Obj("ToolTip", element.transform, 0, 0, -0.5f);
+            tip.AddComponent<MeshRenderer>();
+            Make.Text("Text", tip.transform, "");
+            tip.AddComponent<ToolTipBox>();
+            element.AddComponent<TextLabel>();
+            Make.On(element, MouseActionType.MouseClicked, Make.Msg(null, "Select"));
+            return element;
+        }
+    }
+}
