@@ -30,14 +30,6 @@ namespace Host
             MainMenu(hud);
         }
 
-        static void BuildLevel2() { EditorScene(); }
-        static void BuildLevel3() { EditorScene(); }
-        static void BuildLevel4() { EditorScene(); }
-        static void BuildLevel5() { EditorScene(false); }
-        static void BuildLevel6() { EditorScene(); }
-        static void BuildLevel7() { EditorScene(); }
-        static void BuildLevel9() { EditorScene(false); }
-
         /// <summary>
         /// The editor main menu: its panels (main menu, help, help 2, tutorials, load dialog) slide in with the
         /// "Menu" button and out with their "Close" buttons; the main menu's list sends the manager's methods.
