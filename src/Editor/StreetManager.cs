@@ -151,7 +151,7 @@ public class StreetManager : MonoBehaviour {
 		List<RouteElement> toBeDeleted = new List<RouteElement> ();
 
 		// mount new crossing element
-		Crossing crossing =  new Crossing(bounds, grid.width, grid.height);
+		Crossing crossing =  new Crossing(bounds, grid.height, grid.width);
 		// destroy intersecting elements and add them and inserted parts afterwards
 		foreach (RouteElement element in routeElements) {
 			// check for intersections
