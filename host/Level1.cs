@@ -27,6 +27,20 @@ namespace Host
             }
             Make.Button("DeleteMode", palette.transform, 0.5f, 3f - 0.5f * DrawableStreets.Length, "Delete", Make.Msg(e.Cursor, "SetDeleteMode"));
 
+            GameObject blocker = Make.Box("DialogBlocker", hud, 0, 0, 60, 14, 10, Color.gray);
+            blocker.layer = Make.HudLayer;
+            blocker.SetActive(false);
+            GameObject files = Make.Obj("Files");
+            Save save = files.AddComponent<Save>();
+            save.blocker = blocker;
+            save.errorMessage = Make.ToolTip("SaveError", hud, "The map could not be saved");
+            files.AddComponent<Load>().blocker = blocker;
+            Make.Button("SaveFile", e.EditBar.transform, -4.1f, -0.3f, "Save", Make.Msg(files, "PerformSave"));
+            Make.Button("LoadFile", e.EditBar.transform, -5.0f, -0.3f, "Load", Make.Msg(files, "PerformLoad"));
+
+            GameObject compass = Make.Box("Compass", null, -50, 30, -2, 3, 3, Color.white);
+            compass.AddComponent<DragnDropGameobject>();
+
             MainMenu(hud);
         }
 

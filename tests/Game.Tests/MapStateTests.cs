@@ -43,8 +43,9 @@ namespace Game.Tests
             Engine.Frame();
             repository.init(SampleMap());
 
-            repository.save(Path.Combine(Path.GetTempPath(), "town.xml"));
-            string xml = PlayerPrefs.GetString("TmpMap");
+            string file = Path.Combine(Application.dataPath, "town.xml");
+            repository.save(file);
+            string xml = File.ReadAllText(file);
             LoadScene loadScene = new GameObject("Load").AddComponent<LoadScene>();
             GridState loaded = (GridState)typeof(LoadScene).GetMethod("LoadMap", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(loadScene, new object[] { xml });
 

@@ -204,6 +204,10 @@ public class GridStateRepository : MonoBehaviour
             //update new Route elements
             foreach (RouteElement element in oldGridRouteElements)
                 element.update();
+            // the fillers, drawn with them, stay the map's fillers and not route elements
+            StreetManager streetManager = GameObject.Find("Grid").GetComponent<StreetManager>();
+            toLoad.CrossingFillers = oldGridRouteElements.OfType<StreetPart>().Where(p => p.StreetID == streetManager.fillerStreetID || p.StreetID == streetManager.cornerStreetID || p.StreetID == streetManager.externalCornerStreetID).ToList();
+            oldGridRouteElements.RemoveAll(e => toLoad.CrossingFillers.Contains(e as StreetPart));
         }
      }
 
@@ -241,7 +245,7 @@ public class GridStateRepository : MonoBehaviour
         serializer.Serialize(writer, getCurrentGridState());
         writer.Flush();
         writer.Close();
-        PlayerPrefs.SetString("TmpMap", sb.ToString());
+        if (MapKey(path) != null) PlayerPrefs.SetString(MapKey(path), sb.ToString()); else File.WriteAllText(path, sb.ToString());
         DecreaseSemaphore();
     }
 
@@ -259,7 +263,7 @@ public class GridStateRepository : MonoBehaviour
                 UnityEngine.Object.Destroy(grids.GetChild(g).gameObject);
         }
 
-        string test = PlayerPrefs.GetString("TmpMap", String.Empty);
+        string test = MapKey(path) != null ? PlayerPrefs.GetString(MapKey(path), String.Empty) : File.ReadAllText(path);
         var reader = new StringReader(test);
         GridState gridState = serializer.Deserialize(reader) as GridState;
         this.index--;
@@ -278,6 +282,13 @@ public class GridStateRepository : MonoBehaviour
 
         }
         DecreaseSemaphore();
+    }
+
+    // the temporary maps (mode switches, undo levels) are kept in prefs, one for each name; others are files
+    private static string MapKey(string path)
+    {
+        string file = Path.GetFileName(path);
+        return file.Length == 0 || file.StartsWith(EditorModeManager.TEMP_FILE_NAME) ? "TmpMap" + file.Replace(EditorModeManager.TEMP_FILE_NAME, "") : null;
     }
 
     public void load(String path, int editorMode)

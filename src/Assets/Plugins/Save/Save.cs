@@ -102,7 +102,7 @@ public class Save : MonoBehaviour
         #endregion
 
         #region Get Directory
-        if ((fileSelection.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
+        if (Directory.Exists(fileSelection.FullName))
         {
             directoryInfo = new DirectoryInfo(Application.dataPath + location);
         }

@@ -1,0 +1,89 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class StreetTests
+    {
+        static GridState State() { return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
+
+        [Fact]
+        public void TwoStreetsDrawnAcrossMakeACrossingWithItsFillersInTheMapState()
+        {
+            Game.StartEditor();
+            Game.Run("click CountryRoad", Game.HorizontalStreet, Game.VerticalStreet, "frames 3");
+
+            Crossing crossing = State().RouteElements.OfType<Crossing>().Single();
+            Assert.Equal(new[] { 58, 38, 4, 4 }, crossing.Bounds);
+            Assert.Equal(new[] { "CR58.38.4.4" }, Game.GridChildren("CR"));
+            Assert.Equal(4, State().CrossingFillers.Count);
+            Assert.All(State().CrossingFillers, f => Assert.Equal(9, f.StreetID));
+            // each street is split at the crossing into two parts that end at it
+            StreetPart[] parts = State().RouteElements.OfType<StreetPart>().ToArray();
+            Assert.Equal(4, parts.Length);
+            Assert.All(parts, p => Assert.True(p.Upper == crossing || p.Lower == crossing));
+            Assert.Contains(parts, p => p.Bounds[0] + p.Bounds[2] == 58);
+            Assert.Contains(parts, p => p.Bounds[0] == 62);
+            Assert.All(parts, p => Assert.NotEmpty(Game.GridChildren(p.UniqueName + "_")));
+        }
+
+        [Fact]
+        public void StreetIsNotDrawnWhereItWouldOverlapAnother()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, "mouse 432 394", "hold Mouse0");
+            Cursor cursor = Object.FindObjectOfType<Cursor>();
+            Game.Run("mouse 500 394", "mouse 660 394");
+            Assert.Equal(Color.red, cursor.color);
+            Game.Run("release Mouse0", "frames 2");
+            Assert.Single(State().RouteElements);
+        }
+
+        [Fact]
+        public void DeleteModeRemovesWhatLiesInsideTheDrag()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, "drag 300 450 300 550", "frames 2");
+            Game.Run("click DeleteMode", "drag 280 430 320 560", "frames 2");
+            StreetPart left = State().RouteElements.OfType<StreetPart>().Single();
+            Assert.Equal(new[] { 37, 37, 46, 6 }, left.Bounds);
+            Assert.Empty(Game.GridChildren("SP18"));
+        }
+
+        [Fact]
+        public void UndoBringsBackTheMapBeforeTheLastChangeAndRedoTheChange()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 2");
+            string[] cross = Game.GridChildren("");
+
+            Game.Run("click Undo", "frames 2");
+            Assert.Single(State().RouteElements);
+            Assert.Empty(Game.GridChildren("CR"));
+
+            Game.Run("click Redo", "frames 2");
+            Assert.Equal(5, State().RouteElements.Count);
+            Assert.Equal(cross, Game.GridChildren(""));
+        }
+
+        [Fact]
+        public void MapSavedToAFileLoadsBackWithItsStreetsAndCrossing()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 2");
+            string[] cross = Game.GridChildren("");
+            Game.Run("click SaveFile", "frames 2", "type /town", "button Select", "frames 2");
+            Assert.True(File.Exists(Path.Combine(Application.dataPath, "town.xml")));
+
+            Game.Run("click NewFile", "frames 5", "click LoadFile", "frames 2", "button X", "frames 2");
+            Assert.Empty(State().RouteElements);
+
+            Game.Run("click LoadFile", "frames 2", "button " + Path.Combine(Application.dataPath, "town.xml"), "button Select", "frames 2");
+            Assert.Equal(5, State().RouteElements.Count);
+            Assert.Equal(cross, Game.GridChildren(""));
+        }
+    }
+}
