@@ -135,6 +135,7 @@ public class DataAccess : MonoBehaviour {
 
 			StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream());
 			string rawResponse = reader.ReadToEnd();
+			reader.Close();
 
 			int parsedId = -1;
 			if (Int32.TryParse(rawResponse, out parsedId)) {
@@ -148,7 +149,7 @@ public class DataAccess : MonoBehaviour {
 			__error = 1;
 			return -1;
 		} finally {
-			CloseRequestStream();
+			request = null;
 		}
 	}
 
