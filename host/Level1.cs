@@ -42,6 +42,59 @@ namespace Host
             compass.AddComponent<DragnDropGameobject>();
 
             MainMenu(hud);
+            ServerSaveDialog(hud, e.EditBar.transform);
+            MapKey(hud);
+        }
+
+        /// <summary>A dialog that slides in when its HUD button is clicked and out with its X.</summary>
+        static GameObject Dialog(string name, Transform hud, string opener, Transform bar, float x)
+        {
+            GameObject dialog = Make.Box(name, hud, 0, 20, 4, 8, 7, Color.white);
+            dialog.layer = Make.HudLayer;
+            PositionSwitcher slide = dialog.AddComponent<PositionSwitcher>();
+            slide.switchOnTranslationDelta = new Vector2(0, -20);
+            slide.listenToMouseEvents = false;
+            dialog.AddComponent<RemotePositionSwitcherControl>();
+            Make.Button(name + "Close", dialog.transform, 0.45f, 0.45f, "X", Make.Msg(dialog, "SwitchPositionOff"));
+            Make.Button(opener, bar, x, -0.3f, opener, Make.Msg(dialog, "SwitchPositionOn"));
+            return dialog;
+        }
+
+        /// <summary>A text box: a click activates it for typed keys; it sends its text to its receivers.</summary>
+        static TextBox TextField(string name, Transform parent, float x, float y, params MessageSender[] textChanged)
+        {
+            GameObject go = Make.Box(name, parent, x, y, -0.2f, 0.5f, 0.06f, Color.white);
+            Make.Text("Text", go.transform, "");
+            TextBox box = go.AddComponent<TextBox>();
+            box.activeColor = Color.yellow;
+            box.inactiveColor = Color.white;
+            box.textChangedMessages = textChanged;
+            Make.On(go, MouseActionType.MouseClicked, Make.Msg(null, "Activate"));
+            return box;
+        }
+
+        /// <summary>Saving the map on the server: the user's maps, the name box and Save (SaveScene).</summary>
+        static void ServerSaveDialog(Transform hud, Transform bar)
+        {
+            GameObject dialog = Dialog("ServerSaveDialog", hud, "SaveToServer", bar, -6.2f);
+            SaveScene save = dialog.AddComponent<SaveScene>();
+            save.successMessage = Make.ToolTip("SaveSuccess", hud, "The map was saved");
+            save.errorMessage = Make.ToolTip("SaveServerError", hud, "The map could not be saved on the server");
+            TextBox name = TextField("MapNameBox", dialog.transform, 0, -0.3f, Make.Msg(dialog, "SetSceneName"));
+            ScrollPane maps = List("ServerMapList", dialog.transform, null, null);
+            maps.selectionChangeMessages = new[] { Make.Msg(name.gameObject, "SetText") };
+            Make.Button("SaveMap", dialog.transform, 0.3f, -0.4f, "Save", Make.Msg(dialog, "PerformSave"));
+        }
+
+        /// <summary>The map's id and key on the server (SceneKey), in two read-only boxes.</summary>
+        static void MapKey(Transform hud)
+        {
+            GameObject bar = HudBar("MapKeyBar", hud, HUDAnchor.downCenter);
+            SceneKey key = Make.Obj("SceneKey", bar.transform).AddComponent<SceneKey>();
+            key.sceneIDDisplay = TextField("MapIdDisplay", key.transform, -1, 0.3f);
+            key.sceneKeyDisplay = TextField("MapKeyDisplay", key.transform, 1, 0.3f);
+            key.sceneIDDisplay.readOnly = key.sceneKeyDisplay.readOnly = true;
+            key.errorMessage = Make.ToolTip("MapKeyError", hud, "The map is not on the server");
         }
 
         /// <summary>
@@ -77,6 +130,18 @@ namespace Host
             Make.Button("HelpNext", manager.helpScreen.transform, 2, -3, "Next", Make.Msg(managerObject, "ShowHelp2"));
             Make.Button("HelpBack", manager.helpScreen.transform, -2, -3, "Back", Make.Msg(managerObject, "ShowMainMenu"));
             Make.Text("Text", manager.helpScreen2.transform, "Undo and redo take back changes; save your map to the server.");
+
+            GetTutorials tutorials = List("TutorialMapList", manager.tutorialList.transform, null, null).gameObject.AddComponent<GetTutorials>();
+            LoadScene tutorialLoad = tutorials.gameObject.AddComponent<LoadScene>();
+            tutorialLoad.playerMode = true;
+            tutorialLoad.errorMessage = Make.ToolTip("TutorialLoadError", hud, "The tutorial could not be loaded");
+            Make.Button("PlayTutorial", manager.tutorialList.transform, 0, -3, "Play", Make.Msg(tutorials.gameObject, "LoadSelectedTutorial"));
+
+            LoadScene load = manager.loadDialog.AddComponent<LoadScene>();
+            load.successMessage = Make.ToolTip("LoadSuccess", hud, "The map was loaded");
+            load.errorMessage = Make.ToolTip("LoadServerError", hud, "The map could not be loaded from the server");
+            List("ServerLoadList", manager.loadDialog.transform, null, null).selectionChangeMessages = new[] { Make.Msg(manager.loadDialog, "SetSceneName") };
+            Make.Button("LoadMap", manager.loadDialog.transform, 0, -3, "Load", Make.Msg(manager.loadDialog, "PerformLoad"));
             Make.Button("Help2Back", manager.helpScreen2.transform, -2, -3, "Back", Make.Msg(managerObject, "ShowHelp"));
 
             foreach (GameObject panel in new[] { manager.mainMenu, manager.helpScreen, manager.helpScreen2, manager.tutorialList, manager.loadDialog })

@@ -97,7 +97,7 @@ namespace Host
 
         void Click(string name)
         {
-            GameObject go = FindAny(name);
+            GameObject go = FindAny(name) ?? FindByText(name);
             if (go == null) { Output.WriteLine("no object " + name); return; }
             Engine.Click(go);
             Engine.Frame();
@@ -153,6 +153,21 @@ namespace Host
                 if (g.name != parts[0]) continue;
                 Transform t = parts.Length == 1 ? g.transform : g.transform.Find(string.Join("/", parts.Skip(1)));
                 if (t != null) return t.gameObject;
+            }
+            return null;
+        }
+
+        /// <summary>A clickable object that shows this text (a list entry that a script made), under "parent/" if given.</summary>
+        public static GameObject FindByText(string text)
+        {
+            int slash = text.IndexOf('/');
+            GameObject parent = slash > 0 ? FindAny(text.Substring(0, slash)) : null;
+            if (slash > 0 && parent == null) return null;
+            foreach (TextMesh t in UnityEngine.Object.FindObjectsOfType<TextMesh>())
+            {
+                if (t.text.Trim() != text.Substring(slash + 1) || (parent != null && !t.transform.IsChildOf(parent.transform))) continue;
+                for (Transform p = t.transform; p != null; p = p.parent)
+                    if (p.GetComponent<Collider>() != null) return p.gameObject;
             }
             return null;
         }

@@ -1,6 +1,10 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Host;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -15,18 +19,55 @@ namespace Game.Tests
     {
         static Session session;
 
+        static Dictionary<FieldInfo, object> initialStatics;
+        static Admintools.Server server;
+
         public static Session Start(bool playerMode = false)
         {
             string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            ResetStatics();
+            if (server != null) server.Stop();
+            server = null;
             session = Session.Start(playerMode, data);
             session.Output = new StringWriter();
             return session;
         }
 
+        /// <summary>A new run of a program starts with the scripts' static fields as they were first.</summary>
+        static void ResetStatics()
+        {
+            if (initialStatics == null)
+            {
+                initialStatics = new Dictionary<FieldInfo, object>();
+                foreach (Type t in typeof(GridState).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
+                {
+                    RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsLiteral && !f.IsInitOnly) initialStatics[f] = f.GetValue(null);
+                }
+            }
+            foreach (KeyValuePair<FieldInfo, object> kv in initialStatics)
+            {
+                object v = kv.Value;
+                if (v is IList && !(v is Array)) v = Activator.CreateInstance(v.GetType());
+                kv.Key.SetValue(null, v);
+            }
+        }
+
+        /// <summary>Starts the back-end stand-in in-process and points this run's proxy.txt at it.</summary>
+        public static Admintools.Server StartServer()
+        {
+            server = new Admintools.Server();
+            server.Start(0);
+            File.WriteAllText(Path.Combine(Application.dataPath, "proxy.txt"), "ip=127.0.0.1\nport=" + server.Port + "\n");
+            return server;
+        }
+
         /// <summary>Boots the editor and runs frames until level 1 is loaded.</summary>
-        public static void StartEditor()
+        public static void StartEditor(bool withServer = false)
         {
             Start();
+            if (withServer) StartServer();
             RunUntilLevel(1);
             Engine.Frames(10);
         }

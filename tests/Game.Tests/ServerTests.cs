@@ -1,0 +1,56 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ServerTests
+    {
+        static GridState State() { return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
+
+        static bool Shown(string toolTip)
+        {
+            return Game.Find(toolTip).GetComponentsInChildren<Renderer>().All(r => r.enabled);
+        }
+
+        [Fact]
+        public void MapSavedOnTheServerIsListedKeyedAndLoadsBack()
+        {
+            Game.StartEditor(withServer: true);
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "click SaveToServer", "frames 10",
+                "click MapNameBox", "type town");
+            Assert.Equal("town", Game.Find<TextBox>("MapNameBox").GetText());
+            Game.Run("click SaveMap", "frames 2");
+            Assert.True(Shown("SaveSuccess"));
+            Assert.Equal(new[] { "town" }, DataLogic.GetMapsForCurrentUser(false));
+
+            Game.Run("click EditPaths", "frames 5", "click DrawStreets", "frames 5");
+            SceneKey key = Object.FindObjectOfType<SceneKey>();
+            Assert.Equal(DataLogic.SceneID.ToString(), key.sceneIDDisplay.GetText());
+            Assert.Matches("^[0-9]{5}$", key.sceneKeyDisplay.GetText());
+            Assert.Equal(DataLogic.GetMapKey(DataLogic.SceneID), key.sceneKey);
+
+            Game.Run("click Street", "drag 300 450 300 550", "click SaveToServer", "frames 10", "click ServerMapList/town", "click SaveMap", "frames 2");
+            Assert.Equal(new[] { "town" }, DataLogic.GetMapsForCurrentUser(false));
+            int saved = State().RouteElements.Count;
+            Assert.Equal(6, saved);
+
+            Game.Run("click NewFile", "frames 10", "click Menu", "frames 10", "click Load a map", "frames 2", "click ServerLoadList/town", "click LoadMap", "frames 2");
+            Assert.True(Shown("LoadSuccess"));
+            Assert.Equal(saved, State().RouteElements.Count);
+            Assert.Single(Game.GridChildren("CR"));
+        }
+
+        [Fact]
+        public void WithoutAServerSavingAndLoadingShowTheirErrors()
+        {
+            Game.StartEditor();
+            Assert.Null(Game.Find("ServerSaveDialog"));
+            Assert.True(Shown("SaveServerError"));
+
+            Game.Run("click Menu", "frames 10", "click Load a map", "frames 2");
+            Assert.True(Shown("LoadServerError"));
+            Assert.Null(Game.Find("LoadDialog"));
+        }
+    }
+}
