@@ -97,18 +97,7 @@ namespace Host
             Make.Button("Exit", e.EditBar.transform, -0.5f, -0.3f, "Exit", Make.Msg(e.Manager, "ExitApplication"));
 
             EditorModeManager manager = e.Manager.AddComponent<EditorModeManager>();
-            manager.drawStreetsMapIndex = 1;
-            manager.addTrafficSignsMapIndex = 2;
-            manager.editPathsMapIndex = 3;
-            manager.editCrossingsMapIndex = 4;
-            manager.playMapIndex = 5;
-            manager.editTrafficLightsIndex = 6;
-            manager.environmentAndObjectivesIndex = 7;
-            manager.gameIndex = 8;
-            manager.viewEventsIndex = 9;
-            manager.playerMainIndex = 10;
-            manager.playerGameIndex = 11;
-            manager.playerMode = PlayerMode;
+            SetLevelIndices(manager);
             manager.undoButton = undo;
             manager.redoButton = redo;
             manager.undoToolTip = HoverToolTip(undo, "Undo the last change");
@@ -121,6 +110,23 @@ namespace Host
             help.AddComponent<MeshRenderer>().sharedMaterial = Make.Material("HelpScreen", Color.white);
             help.AddComponent<F1HelpShower>();
             return e;
+        }
+
+        /// <summary>The level indices and mode of the EditorModeManager, as every scene set them.</summary>
+        static void SetLevelIndices(EditorModeManager manager)
+        {
+            manager.drawStreetsMapIndex = 1;
+            manager.addTrafficSignsMapIndex = 2;
+            manager.editPathsMapIndex = 3;
+            manager.editCrossingsMapIndex = 4;
+            manager.playMapIndex = 5;
+            manager.editTrafficLightsIndex = 6;
+            manager.environmentAndObjectivesIndex = 7;
+            manager.gameIndex = 8;
+            manager.viewEventsIndex = 9;
+            manager.playerMainIndex = 10;
+            manager.playerGameIndex = 11;
+            manager.playerMode = PlayerMode;
         }
 
         /// <summary>A group of HUD elements kept at a corner of the HUD camera.</summary>
