@@ -28,6 +28,9 @@ namespace UnityEngine.StandIn
         /// <summary>Forgets every object and all state; the data folder holds PlayerPrefs.</summary>
         public static void Reset(string dataPath)
         {
+            // what the last run made is gone: references kept in static fields compare == null
+            foreach (GameObject g in objects) g.destroyed = true;
+            foreach (Component c in components) c.destroyed = true;
             objects.Clear();
             components.Clear();
             deferred.Clear();
