@@ -6,6 +6,7 @@ namespace Host
         static void BuildLevel3()
         {
             EditorScene();
+            SignIcons();
         }
     }
 }

@@ -6,6 +6,7 @@ namespace Host
         static void BuildLevel5()
         {
             EditorScene(false);
+            SignIcons();
         }
     }
 }
