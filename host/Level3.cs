@@ -2,10 +2,11 @@ namespace Host
 {
     public static partial class Levels
     {
-        /// <summary>Level 3, edit paths.</summary>
+        /// <summary>Level 3, edit paths: the lane edges of the map and the path editor's HUD.</summary>
         static void BuildLevel3()
         {
-            EditorScene();
+            EditorParts e = EditorScene();
+            PathEditor(e);
         }
     }
 }

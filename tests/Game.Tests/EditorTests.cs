@@ -19,7 +19,7 @@ namespace Game.Tests
             Game.Run("click EditPaths", "frames 5");
 
             Assert.Equal(3, Application.loadedLevel);
-            Assert.Equal(streets, Game.GridChildren("SP"));
+            Assert.Equal(streets, Game.GridChildren("SP").Where(n => !n.Contains("-E")));  // level 3 adds the lane edges "SP...-E<n>"
             Assert.Single(Game.GridChildren("CR"));
             Assert.Equal(camera.x, Camera.main.transform.position.x, 3);
             Assert.Equal(camera.y, Camera.main.transform.position.y, 3);

@@ -1,0 +1,83 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Lane paths on level 3 (J7) and crossing connections on level 4 (J8).</summary>
+    public class PathsTests
+    {
+        static void Open(string modeButton, int level)
+        {
+            Game.Run("click " + modeButton);
+            Game.RunUntilLevel(level);
+            Game.Run("frames 5");
+        }
+
+        static GridState State() { return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
+
+        static EditorEdge[] Edges(string part) { return Object.FindObjectsOfType<EditorEdge>().Where(e => e.name.StartsWith(part + "-E")).ToArray(); }
+
+        static CrossingEdge[] Enabled() { return Object.FindObjectsOfType<CrossingEdge>().Where(e => e.IsEdgeEnabled()).ToArray(); }
+
+        [Fact]
+        public void EachLaneOfADrawnStreetGetsAnEdgeAndAnEditReachesTheState()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Open("EditPaths", 3);
+
+            // the left half of the horizontal street (cells 37..57, x -23..-3): two car lanes, two sidewalks
+            EditorEdge[] lanes = Edges("SP37.37.20.6");
+            Assert.Equal(new[] { 80f, 80f, 3f, 3f }, lanes.Select(e => e.properties.maxSpeed).OrderByDescending(v => v));
+            Assert.All(lanes, e => Assert.Equal(new[] { -23f, -3f }, new[] { e.properties.start.x, e.properties.goal.x }.OrderBy(x => x)));
+
+            Game.Run("click SP37.37.20.6-E0", "click SpeedUp");
+            Assert.Equal("85", Game.Find<TextMesh>("MaxSpeed").text);
+            EdgeProperties saved = Assert.Single(State().Edges);
+            Assert.True(saved.IsSameOf(lanes.First(e => e.properties.cars).properties));
+            Assert.Equal(85f, saved.maxSpeed);
+        }
+
+        [Fact]
+        public void SwitchingDirectionSwapsTheEndsAndShowsTheLineBetweenOpposedLanes()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, "frames 30");
+            Open("EditPaths", 3);
+            EditorEdge lane = Object.FindObjectsOfType<EditorEdge>().First(e => e.properties.cars);
+            Vector3 start = lane.properties.start, goal = lane.properties.goal;
+            Renderer line = Game.Find<Renderer>("Grid/" + lane.properties.streetPartID + "_1/ContLine0_1");
+            Assert.False(line.enabled);
+
+            Game.Run("click " + lane.name, "click SwitchDirection");
+            Assert.Equal(new[] { goal, start }, new[] { lane.properties.start, lane.properties.goal });
+            Assert.True(lane.properties.reverseDirection);
+            Assert.True(Assert.Single(State().Edges).reverseDirection);
+            Assert.True(line.enabled);
+        }
+
+        [Fact]
+        public void AFourWayCrossingOfTwoWayStreetsGetsItsTurnsAndAPriorityReachesTheState()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Open("EditPaths", 3);
+            Game.Run("click SP37.37.20.6-E1", "hold left ctrl", "click SP63.37.20.6-E1", "click SP57.13.6.24-E1",
+                "click SP57.43.6.25-E1", "release left ctrl", "click SwitchDirection");
+            Open("EditCrossings", 4);
+
+            CrossingEdge[] connections = Object.FindObjectsOfType<CrossingEdge>();
+            Assert.Equal(12, Enabled().Length);
+            Assert.Equal(4, connections.Select(c => c.properties.startNode).Distinct().Count());
+            Assert.All(connections.GroupBy(c => c.properties.startNode), entrance => Assert.Equal(
+                new[] { DirectionLabel.Forward, DirectionLabel.Right, DirectionLabel.Left }, entrance.Select(c => c.properties.signalingDirection).OrderBy(d => d).ToArray()));
+
+            CrossingEdge sign = connections[0];
+            Vector3 screen = Camera.main.WorldToScreenPoint(sign.transform.position);
+            Game.Run("mouse " + screen.x + " " + screen.y, "hold Mouse0", "release Mouse0");
+            Assert.Equal(2, sign.properties.priority);
+            Assert.Equal(2, State().CrossingEdges.Single(p => p.IsSameOf(sign.properties)).priority);
+        }
+    }
+}
