@@ -557,7 +557,7 @@ public class CrossingBuilder : MonoBehaviour
         {
             if (conn.edge.properties.isUTurn && leftStorage.Count > 0)
             {
-                return;
+                continue;
             }
             if (conn.edge.properties.signalingDirection == DirectionLabel.Forward && IsUniqueConnection(conn, forwardStorage))
             {
