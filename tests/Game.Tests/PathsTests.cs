@@ -79,5 +79,24 @@ namespace Game.Tests
             Assert.Equal(2, sign.properties.priority);
             Assert.Equal(2, State().CrossingEdges.Single(p => p.IsSameOf(sign.properties)).priority);
         }
+
+        [Fact]
+        public void OfTheConnectionsBetweenTwoDividedRoadsOnlyTheNonCrossingOnesStay()
+        {
+            Game.StartEditor();
+            Game.Run("click CountryRoad", "drag 402 384 622 384", "drag 402 406 622 406", "click Street", Game.VerticalStreet, "frames 30");
+            Open("EditPaths", 3);
+            // the lower carriageways drive the other way: each side has an entrance and an exit
+            Game.Run("click SP38.38.19.4-E0", "hold left ctrl", "click SP38.38.19.4-E1", "click SP63.38.19.4-E0",
+                "click SP63.38.19.4-E1", "release left ctrl", "click SwitchDirection");
+            Open("EditCrossings", 4);
+
+            CrossingEdge[] kept = Enabled();
+            Assert.Equal(6, kept.Select(c => c.properties.startNode).Distinct().Count());
+            Assert.All(kept.GroupBy(c => c.properties.startNode), entrance => Assert.Single(entrance, c => c.properties.signalingDirection == DirectionLabel.Forward));
+            Assert.All(kept.GroupBy(c => new { c.properties.startNode, c.properties.signalingDirection, c.properties.isUTurn }), g => Assert.Single(g));
+            Assert.All(kept.GroupBy(c => new { c.properties.goalNode, c.properties.signalingDirection, c.properties.isUTurn }), g => Assert.Single(g));
+            Assert.Contains(kept, c => c.properties.isUTurn);
+        }
     }
 }

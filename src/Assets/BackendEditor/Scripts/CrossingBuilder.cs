@@ -675,7 +675,7 @@ public class CrossingBuilder : MonoBehaviour
         List<CrossingConnection> res = new List<CrossingConnection>();
         foreach (CrossingConnection conn in source)
         {
-            if (conn.incoming == incoming || conn.outgoing == outgoing)
+            if (conn.incoming == incoming && conn.outgoing == outgoing)
             {
                 res.Add(conn);
             }
