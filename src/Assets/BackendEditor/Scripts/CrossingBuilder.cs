@@ -17,7 +17,7 @@ public class CrossingBuilder : MonoBehaviour
 
     public void ClearScene()
     {
-        foreach (CrossingEdge edge in GetComponentsInChildren<CrossingEdge>())
+        foreach (CrossingEdge edge in GetComponentsInChildren<CrossingEdge>(true))
         {
             Destroy(edge.gameObject);
         }
