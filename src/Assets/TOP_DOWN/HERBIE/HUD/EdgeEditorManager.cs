@@ -607,7 +607,7 @@ public class EdgeEditorManager : MonoBehaviour {
 
     private EditorEdge[] GetAllEdges()
     {
-        if (all == null)
+        if (all == null || (all.Length > 0 && all[0] == null))
         {
             all = FindObjectsOfType<EditorEdge>();
         }
