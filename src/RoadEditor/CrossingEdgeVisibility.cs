@@ -121,7 +121,7 @@ using UnityEngine;
 
         private CrossingEdge[] GetAllEdges()
         {
-            if (allEdges == null)
+            if (allEdges == null || (allEdges.Length > 0 && allEdges[0] == null))
             {
                 allEdges = FindObjectsOfType<CrossingEdge>();
             }
