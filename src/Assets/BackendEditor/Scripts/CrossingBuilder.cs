@@ -17,7 +17,7 @@ public class CrossingBuilder : MonoBehaviour
 
     public void ClearScene()
     {
-        foreach (CrossingEdge edge in GetComponentsInChildren<CrossingEdge>())
+        foreach (CrossingEdge edge in GetComponentsInChildren<CrossingEdge>(true))
         {
             Destroy(edge.gameObject);
         }
@@ -557,7 +557,7 @@ public class CrossingBuilder : MonoBehaviour
         {
             if (conn.edge.properties.isUTurn && leftStorage.Count > 0)
             {
-                return;
+                continue;
             }
             if (conn.edge.properties.signalingDirection == DirectionLabel.Forward && IsUniqueConnection(conn, forwardStorage))
             {
@@ -675,7 +675,7 @@ public class CrossingBuilder : MonoBehaviour
         List<CrossingConnection> res = new List<CrossingConnection>();
         foreach (CrossingConnection conn in source)
         {
-            if (conn.incoming == incoming || conn.outgoing == outgoing)
+            if (conn.incoming == incoming && conn.outgoing == outgoing)
             {
                 res.Add(conn);
             }
