@@ -131,7 +131,7 @@ public class Building : MonoBehaviour {
 		
 		transform.DetachChildren();
 		foreach (Transform child in children) {
-			if (name.StartsWith(child.name) || name.Equals("___COLLIDER")) {
+			if (name.StartsWith(child.name) || child.name.Equals("___COLLIDER")) {
 				child.parent = transform;
 			}
 		}
