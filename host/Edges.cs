@@ -102,14 +102,20 @@ namespace Host
 
         /// <summary>
         /// Level 4's crossing editor: the static lane edges (InitialGraphBuilder), then the CrossingBuilder that joins
-        /// them at each crossing, and the CrossingEdgeVisibility with its filter buttons.
+        /// them at each crossing, and the CrossingEdgeVisibility with its filter buttons. With isStatic (level 6) the
+        /// connections are only shown: the builder's static mode, and no filters.
         /// </summary>
-        static void CrossingEditor(EditorParts e)
+        static void CrossingEditor(EditorParts e, bool isStatic = false)
         {
             e.Grid.AddComponent<InitialGraphBuilder>().edgeEditorPrefab = EdgePrefab(true);
             CrossingBuilder builder = e.Grid.AddComponent<CrossingBuilder>();
             builder.crossingEdgePrefab = CrossingEdgePrefab();
             builder.dragMarker = DragMarkerPrefab();
+            builder.staticMode = isStatic;
+            if (isStatic)
+            {
+                return;
+            }
 
             e.Grid.AddComponent<CrossingEdgeVisibility>();
             GameObject bar = HudBar("FilterBar", e.HudCamera.transform, HUDAnchor.left);

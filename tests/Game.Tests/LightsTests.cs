@@ -1,0 +1,71 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Traffic-light programs on level 6 (J9), buildings and objectives on level 7 (J10).</summary>
+    public class LightsTests
+    {
+        static void Open(string modeButton, int level)
+        {
+            Game.Run("click " + modeButton);
+            Game.RunUntilLevel(level);
+            Game.Run("frames 5");
+        }
+
+        static GridState State() { return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
+
+        // a click of the mouse on the grid at this world point
+        static void ClickAt(Vector3 world)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(world);
+            Game.Run("drag " + screen.x + " " + screen.y + " " + screen.x + " " + screen.y);
+        }
+
+        [Fact]
+        public void ALightTurnedOnAndItsProgramEditedReachTheState()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Open("TrafficLights", 6);
+            Assert.Equal(4, Object.FindObjectsOfType<TrafficLightButton>().Length);
+
+            Game.Run("click Grid/TrafficLight(Clone)", "click Grid/TrafficLight(Clone)/Config", "click EditorA/More",
+                "click EditorA/Program/Marker(Clone)", "click EditorA/Program/Marker(Clone)", "frames 2");
+            TrafficLightButton light = Game.Find<TrafficLightButton>("Grid/A");
+            Assert.All(light.attachedEdges, c => Assert.Equal(Color.red, c.GetComponent<Renderer>().material.color));
+            Assert.Equal("48s", Game.Find<TextMesh>("EditorA/Time").text);
+            TrafficLightProperties saved = Assert.Single(State().TrafficLights);
+            Assert.Equal("G" + new string('R', 15), saved.stateString);
+            Assert.Equal(light.transform.position.x, saved.position.x);
+
+            Open("Environment", 7);
+            Open("TrafficLights", 6);
+            Assert.Single(Object.FindObjectsOfType<TrafficLightButton>(), b => b.IsTrafficLightActive() && b.properties.stateString == saved.stateString);
+        }
+
+        [Fact]
+        public void APlacedAndTurnedBuildingAndObjectivesInOrderReachTheState()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Open("Environment", 7);
+
+            Game.Run("click ShopButton");
+            ClickAt(new Vector3(10, 10, 0));
+            Game.Run("frames 2", "click Grid/Shop/Rotate");
+            BuildingProperties shop = Assert.Single(State().Buildings);
+            Assert.Equal(new[] { 10f, 10f, 1, 1 }, new[] { shop.position.x, shop.position.y, shop.prefabIndex, shop.rotationCount });
+            Assert.Equal(Game.Find("Grid/Shop").transform.rotation, Game.Find("Grid/Shop/___COLLIDER").transform.rotation);
+
+            // back to marking objectives: the first marked is the start (1), the next one the goal (2)
+            Game.Run("click Objectives");
+            Vector3[] marked = { new Vector3(23, 0.8f, 1), new Vector3(-23, 0.8f, 2) };
+            foreach (Vector3 objective in marked) ClickAt(objective);
+            Assert.Equal(marked, State().PlayerObjectives);
+            Vector3[] nodes = Object.FindObjectsOfType<EditorEdge>().SelectMany(e => new[] { e.properties.start, e.properties.goal }).ToArray();
+            Assert.All(marked, o => Assert.Contains(nodes, n => n.x == o.x && n.y == o.y));
+        }
+    }
+}
