@@ -55,7 +55,7 @@ namespace Host
         /// <summary>
         /// A blank street tile, length along its x and width across its y, tagged "Street" with a collider, and
         /// its lane paths as named children: lane k of a type has the nodes "&lt;type&gt;&lt;k&gt;_0" at +x and
-        /// "&lt;type&gt;&lt;k&gt;_1" at -x; neighbouring car lanes have the line "ContLine&lt;k&gt;_&lt;k+1&gt;" between them.
+        /// "&lt;type&gt;&lt;k&gt;_1" at -x; car lanes k and k+1 have the line "ContLine&lt;k&gt;_&lt;k+1&gt;" between them.
         /// </summary>
         static GameObject StreetTile(string name, int width, int length, string paths)
         {
@@ -66,6 +66,7 @@ namespace Host
             tile.AddComponent<BoxCollider>().size = new Vector3(length, width, 0.1f);
             Dictionary<char, int> count = new Dictionary<char, int>();
             float band = width / (float)paths.Length;
+            float lastCarLane = 0;
             for (int i = 0; i < paths.Length; i++)
             {
                 char type = paths[i];
@@ -75,11 +76,12 @@ namespace Host
                 float y = -width / 2f + band * (i + 0.5f);
                 Make.Obj(type.ToString() + k + "_0", tile.transform, length / 2f, y, 0);
                 Make.Obj(type.ToString() + k + "_1", tile.transform, -length / 2f, y, 0);
-                if (type == Car && i > 0 && paths[i - 1] == Car)
+                if (type == Car && k > 0)
                 {
-                    GameObject line = Make.Obj("ContLine" + (k - 1) + "_" + k, tile.transform, 0, y - band / 2f, -0.1f);
+                    GameObject line = Make.Obj("ContLine" + (k - 1) + "_" + k, tile.transform, 0, (lastCarLane + y) / 2f, -0.1f);
                     line.AddComponent<MeshRenderer>().enabled = false;
                 }
+                if (type == Car) lastCarLane = y;
             }
             return tile;
         }
