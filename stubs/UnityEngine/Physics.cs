@@ -213,21 +213,22 @@ namespace UnityEngine
 
         static void Contacts()
         {
-            List<Collider> all = Active().ToList();
-            Dictionary<Collider, Bounds> boxes = all.ToDictionary(c => c, c => c.bounds);
-            Dictionary<Collider, Rigidbody> bodies = all.ToDictionary(c => c, c => c.attachedRigidbody);
+            // boxes and bodies by index, the box test before the pair lookups: a busy scene has hundreds of colliders
+            Collider[] all = Active().ToArray();
+            Bounds[] boxes = all.Select(c => c.bounds).ToArray();
+            Rigidbody[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
             Dictionary<KeyValuePair<Collider, Collider>, bool> now = new Dictionary<KeyValuePair<Collider, Collider>, bool>();
-            for (int i = 0; i < all.Count; i++)
+            for (int i = 0; i < all.Length; i++)
             {
                 Collider a = all[i];
-                Rigidbody ra = bodies[a];
-                if (ra == null) continue;
-                for (int j = 0; j < all.Count; j++)
+                Rigidbody ra = bodies[i];
+                if (ReferenceEquals(ra, null)) continue;
+                for (int j = 0; j < all.Length; j++)
                 {
                     Collider b = all[j];
-                    Rigidbody rb = bodies[b];
-                    if (j == i || (rb != null && j < i) || ra == rb) continue;
-                    if (ignored.Contains(Pair(a, b)) || !boxes[a].Intersects(boxes[b])) continue;
+                    Rigidbody rb = bodies[j];
+                    if (j == i || (!ReferenceEquals(rb, null) && j < i) || ReferenceEquals(ra, rb)) continue;
+                    if (!boxes[i].Intersects(boxes[j]) || ignored.Contains(Pair(a, b))) continue;
                     now[Pair(a, b)] = a.isTrigger || b.isTrigger;
                 }
             }
