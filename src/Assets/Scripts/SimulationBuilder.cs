@@ -627,10 +627,6 @@ public class SimulationBuilder : MonoBehaviour {
 				p.InBetweenPositions [i] = new Vector3 (p.InBetweenPositions [i].x, 0, p.InBetweenPositions [i].z);
 			}
 		}
-
-		foreach (TrafficLightProperties p in current.TrafficLights) {
-			p.position = Convert (p.position);
-		}
 	}
 
 	//Método que monta os nós da simulação
@@ -734,7 +730,7 @@ public class SimulationBuilder : MonoBehaviour {
 		int abc = 0;
 		foreach (TrafficLightProperties p in current.TrafficLights) {
 			string nodeGroup = "TLG" + abc;
-			Vector3 pos = p.position;
+			Vector3 pos = Convert (p.position);
 			int node = FindNodeAtPosition (pos);
 			if (node == -1 || graph.GetOutgoingEdges (node).Count == 0) { continue; }
 			int edge = graph.GetOutgoingEdges (node) [0];
@@ -766,7 +762,7 @@ public class SimulationBuilder : MonoBehaviour {
 
 
 			GameObject newTL = (GameObject)Instantiate (prefab);
-			Vector3 posInstantiate = p.position;
+			Vector3 posInstantiate = pos;
 			posInstantiate.y = 0;
 			newTL.transform.position = posInstantiate;
 			newTL.transform.Translate (newPos);
