@@ -74,6 +74,7 @@ public class LoadScene : MonoBehaviour {
 			}
 			else
 			{
+				gridStateRepository.save(string.Empty);
 				FindObjectOfType<EditorModeManager>().SetPlayerGame();	
 			}
 
