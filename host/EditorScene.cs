@@ -27,9 +27,10 @@ namespace Host
 
         /// <summary>
         /// Every editor level: the map's repository and street types, "Grid", the cameras, "Cursor", the
-        /// EditorModeManager and the HUD with the mode buttons, undo, redo, new file and exit.
+        /// EditorModeManager and the HUD with the mode buttons, undo, redo, new file and exit. On the play level the
+        /// main camera looks down on the 3D scene and flies (CameraFly) instead of the 2D editor camera.
         /// </summary>
-        static EditorParts EditorScene(bool withCursor = true)
+        static EditorParts EditorScene(bool withCursor = true, bool flyCamera = false)
         {
             EditorParts e = new EditorParts();
             e.Repository = new GameObject(GridStateRepository.GRID_STATE_REPOSITORY_NAME);
@@ -56,7 +57,15 @@ namespace Host
             main.orthographicSize = 70;
             main.nearClipPlane = -1000;
             main.farClipPlane = 1000;
-            e.MainCamera.AddComponent<Fixed2DCamera>();
+            if (flyCamera)
+            {
+                e.MainCamera.transform.rotation = Quaternion.Euler(90, 0, 0);
+                e.MainCamera.AddComponent<CameraFly>();
+            }
+            else
+            {
+                e.MainCamera.AddComponent<Fixed2DCamera>();
+            }
 
             e.HudCamera = new GameObject("HUDCamera");
             e.HudCamera.tag = HUDCamera.TAG;
@@ -70,7 +79,7 @@ namespace Host
             hud.farClipPlane = 100;
             hud.cullingMask = 1 << Make.HudLayer;
             e.HudCamera.AddComponent<HUDCamera>();
-            e.MainCamera.AddComponent<NoMouseOnGrid>().cam = hud;
+            if (!flyCamera) e.MainCamera.AddComponent<NoMouseOnGrid>().cam = hud;
 
             CrossingFiller filler = e.Grid.AddComponent<CrossingFiller>();
             filler.guiBlocker = Make.Box("GuiBlocker", e.HudCamera.transform, 0, 0, 50, 14, 10, Color.gray);

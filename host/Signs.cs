@@ -15,9 +15,10 @@ namespace Host
 
         /// <summary>
         /// One model a sign under the parent, named after the sign: its materials are the pole, the sign (1), the
-        /// sign's back and, on a sign with an extra plate, the plate (3). The models are not drawn, they lend their art.
+        /// sign's back and, on a sign with an extra plate, the plate (3). The models are not drawn, they lend their art;
+        /// the play levels' sign library is drawn (its copies stand in the scene).
         /// </summary>
-        static void SignModels(Transform parent)
+        static void SignModels(Transform parent, bool drawn = false)
         {
             for (int i = 0; i < SignNames.Length; i++)
             {
@@ -27,7 +28,7 @@ namespace Host
                 List<Material> materials = new List<Material> { Make.Material("Pole", Color.gray), Make.Material(name, Color.white), Make.Material("SignBack", Color.gray) };
                 if (i >= SignNames.Length - SignsWithPlate) materials.Add(Make.Material(name + "Plate", Color.white));
                 renderer.sharedMaterials = materials.ToArray();
-                renderer.enabled = false;
+                renderer.enabled = drawn;
                 model.AddComponent<MeshFilter>();
             }
         }

@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The traffic simulation (J11): Play on level 5, the same traffic on level 11.</summary>
+    public class TrafficTests
+    {
+        /// <summary>A cross of two streets, with a light at the entrance of the lower eastbound lane (its state string), opened in Play.</summary>
+        static CompiledGraph PlayCrossWithLight(string states)
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
+            // where TrafficLightsBuilder puts a light: the start node of the crossing connections of that lane
+            Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().TrafficLights.Add(
+                new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = states });
+            Game.Run("click Play");
+            Game.RunUntilLevel(5);
+            Game.Run("frames 2");
+            return Object.FindObjectOfType<CompiledGraph>();
+        }
+
+        static IEnumerable<TrafficVehicle> Vehicles() { return Object.FindObjectsOfType<TrafficVehicle>().Where(v => v.name != "TrafficGenerator"); }
+
+        static void FramesUntil(System.Func<bool> done, int max)
+        {
+            for (int i = 0; i < max && !done(); i++) Engine.Frame();
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void TheMapBecomesTheGraphAndVehiclesDriveWaitingAtRedUntilGreen()
+        {
+            CompiledGraph graph = PlayCrossWithLight("RRRRRGGGGGY");
+
+            // the lane edges of four half streets (two car lanes and two sidewalks each), the twelve crossing paths
+            Assert.Equal(40, graph.GetNodeCount());
+            Assert.Equal(16, Enumerable.Range(0, 28).Count(e => string.IsNullOrEmpty(graph.GetIntersectionGroup(e))));
+            Assert.Equal(12, Enumerable.Range(0, 28).Count(e => graph.GetIntersectionGroup(e) == "CR57.37.6.6"));
+            Assert.Equal(28, graph.GetEdgeCount());
+            int light = Assert.Single(graph.GetGroupNodes("TLG0"));
+            Assert.Equal(new Vector3(-3, 0, -1.8f), graph.GetNodePosition(light));
+            Assert.NotNull(GameObject.Find("TL-3_-1").GetComponent<TrafficLightSystem>());
+
+            Game.Run("frames 20");
+            Dictionary<TrafficVehicle, Vector3> seen = Vehicles().ToDictionary(v => v, v => v.transform.position);
+            Assert.NotEmpty(seen);
+            Game.Run("frames 10");
+            Assert.Contains(seen.Keys, v => Vector3.Distance(v.transform.position, seen[v]) > 0.5f);
+
+            int lane = graph.GetIncomingEdges(light)[0];
+            TrafficVehicle waiting = null;
+            FramesUntil(() => (waiting = Vehicles().FirstOrDefault(v => v.currentEdge == lane && v.currentSpeed == 0 && v.GetDistanceToGoal() < 5)) != null, 250);
+            Assert.False(graph.IsNodeOpen(light));
+            Vector3 stop = waiting.transform.position;
+            Game.Run("frames 50");
+            Assert.Equal(stop, waiting.transform.position);
+
+            FramesUntil(() => graph.IsNodeOpen(light), 300);
+            FramesUntil(() => waiting.currentEdge != lane, 150);
+            Assert.Equal("CR57.37.6.6", graph.GetIntersectionGroup(waiting.currentEdge));
+
+            // the map keeps its light for the next Play
+            Game.Run("click DrawStreets", "frames 5", "click Play", "frames 5");
+            Assert.Single(Object.FindObjectOfType<CompiledGraph>().GetGroupNodes("TLG0"));
+        }
+
+        [Fact]
+        public void ALightRunsItsStateStringTickByTickAndOpensItsNodesOnGreen()
+        {
+            CompiledGraph graph = PlayCrossWithLight("RGGY");
+            TrafficLightSystem system = GameObject.Find("TL-3_-1").GetComponent<TrafficLightSystem>();
+            int node = Assert.Single(graph.GetGroupNodes("TLG0"));
+            // the lamp shown and whether the node is open, frame by frame for two rounds of four ticks of a second
+            string shown = "", open = "";
+            for (int i = 0; i < 400; i++)
+            {
+                Engine.Frame();
+                shown += system.red.gameObject.activeSelf ? 'R' : system.green.gameObject.activeSelf ? 'G' : system.yellow.gameObject.activeSelf ? 'Y' : '-';
+                open += graph.IsNodeOpen(node) ? 'o' : 'c';
+            }
+            string ticks = "", middle = "";
+            for (int start = 0, end; start < shown.Length; start = end)
+            {
+                for (end = start; end < shown.Length && shown[end] == shown[start]; end++) { }
+                ticks += shown[start] + Mathf.RoundToInt((end - start) / 50f).ToString();
+                middle += open[(start + end) / 2];
+            }
+            Assert.Equal("R1G2Y1R1G2Y1", ticks);
+            // red closes the node, green opens it, yellow after green keeps it open for its second
+            Assert.Equal("cooco", middle.Substring(0, 5));
+        }
+
+        [Fact]
+        public void TheDensityButtonsSetTheLimitsThatGenerationKeeps()
+        {
+            PlayCrossWithLight("G");
+            GlobalCarList cars = Object.FindObjectOfType<GlobalCarList>();
+            List<TrafficVehicle> first = Vehicles().Where(v => v.typeOfVehicle != VehicleType.Pedestrians).ToList();
+            for (int i = 0; i < 4; i++) Game.Run("click VehiclesDown");
+            Assert.Equal("0", Game.Find<TextMesh>("VehiclesDensity").text);
+            Assert.Equal(0, Object.FindObjectOfType<TrafficGenerator>().maxNonPedestrians);
+            // the vehicles on the map leave it and go back to the pool; no new ones come
+            FramesUntil(() => cars.GetNonPedestrianCount() == 0, 600);
+            Assert.All(first, v => Assert.False(v.gameObject.activeSelf));
+
+            Game.Run("click VehiclesUp");
+            Assert.Equal("5", Game.Find<TextMesh>("VehiclesDensity").text);
+            int most = 0;
+            for (int i = 0; i < 300; i++)
+            {
+                Engine.Frame();
+                most = Mathf.Max(most, cars.GetNonPedestrianCount());
+            }
+            Assert.Equal(5, most);
+            Assert.Equal("(5)", Game.Find<TextMesh>("VehiclesCount").text);
+            Assert.Contains(first, v => v.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void OutgoingEdgesOfAVehicleTypeAreTheOpenOnesThatAllowIt()
+        {
+            Game.Start();
+            CompiledGraph graph = new GameObject("Graph").AddComponent<CompiledGraph>();
+            for (int i = 0; i < 5; i++) graph.AddNewNode();
+            int road = graph.ConnectNodes(0, 1), sidewalk = graph.ConnectNodes(0, 2), bikePath = graph.ConnectNodes(0, 3), blocked = graph.ConnectNodes(0, 4);
+            graph.SetAllowsVehicleType(road, VehicleType.Car, true);
+            graph.SetAllowsVehicleType(sidewalk, VehicleType.Pedestrians, true);
+            graph.SetAllowsVehicleType(bikePath, VehicleType.Bicycle, true);
+            graph.SetAllowsVehicleType(blocked, VehicleType.Car, true);
+            graph.SetEdgeBlocked(blocked, true);
+
+            Assert.Equal(new[] { road }, graph.GetOutgoingOfType(VehicleType.Car, 0));
+            Assert.Equal(new[] { sidewalk }, graph.GetOutgoingOfType(VehicleType.Pedestrians, 0));
+            // a bicycle may also take the sidewalk
+            Assert.Equal(new[] { sidewalk, bikePath }, graph.GetOutgoingOfType(VehicleType.Bicycle, 0));
+            Assert.Empty(graph.GetOutgoingOfType(VehicleType.Tram, 0));
+        }
+
+        [Fact]
+        public void WithoutAServerLevel11WarnsAndGoesBackToThePlayerMenu()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "click Play");
+            Game.RunUntilLevel(5);
+            Game.Run("frames 5");
+            Object.FindObjectOfType<EditorModeManager>().SetPlayerGame();
+            Game.RunUntilLevel(11);
+            Game.Run("frames 5");
+            Assert.Equal(40, Object.FindObjectOfType<CompiledGraph>().GetNodeCount());
+            ConnectionState state = Object.FindObjectOfType<ConnectionState>();
+            Assert.All(state.renderers, r => Assert.True(r.enabled));
+
+            Game.Run("frames 250");
+            Assert.Equal("WIRD BEENDET", state.message.text);
+            Game.RunUntilLevel(10, 200);
+        }
+
+        [Fact]
+        public void ATutorialSavedOnTheServerIsPlayedOnLevel11WithItsMap()
+        {
+            Game.StartEditor(withServer: true);
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "click SaveToServer", "frames 10",
+                "click MapNameBox", "type tutorial1", "click SaveMap", "frames 2", "click NewFile", "frames 10",
+                "click Menu", "frames 10", "click Tutorials", "frames 2", "click TutorialMapList/tutorial1", "click PlayTutorial");
+            Game.RunUntilLevel(11);
+            Game.Run("frames 5");
+            Assert.Equal(5, Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().RouteElements.Count);
+            Assert.Equal(28, Object.FindObjectOfType<CompiledGraph>().GetEdgeCount());
+            Assert.All(Object.FindObjectOfType<ConnectionState>().renderers, r => Assert.False(r.enabled));
+        }
+    }
+}
