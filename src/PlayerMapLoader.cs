@@ -31,6 +31,7 @@ public class PlayerMapLoader : MonoBehaviour {
 			GridState load = LoadMap(map);
 			repo.addGridState(load);
 			repo.load(load);
+			repo.save(string.Empty);
 
 
 			PlayerPrefs.SetString("LastMapID", mapID.GetText());
