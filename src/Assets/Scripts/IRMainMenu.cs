@@ -215,8 +215,12 @@ public class IRMainMenu : MonoBehaviour
             this.DoRect (1);
             this.DoLabel (DialogDictionary.GetLoading (language));
             PlayerPrefs.SetInt ("AutoLoadNextMap", 0);
-            GameObject.FindObjectOfType<PlayerMapLoader> ().LoadIRT ();
-            showMenu = false;
+            try {
+                GameObject.FindObjectOfType<PlayerMapLoader> ().LoadIRT ();
+                showMenu = false;
+            } catch {
+                errorMessageTime = 3.0f;
+            }
             return;
         } else if (!buttonClicked && showMenu) {
             this.DoRect (6);
