@@ -14,6 +14,9 @@ namespace Host
     {
         public TextWriter Output = Console.Out;
 
+        // the last object clicked was a 3D text box: typing goes to it, not to the immediate GUI's field
+        bool boxClicked;
+
         public static Session Start(bool playerMode, string dataPath)
         {
             Directory.CreateDirectory(dataPath);
@@ -99,6 +102,7 @@ namespace Host
         {
             GameObject go = FindAny(name) ?? FindByText(name);
             if (go == null) { Output.WriteLine("no object " + name); return; }
+            boxClicked = go.GetComponent<TextBox>() != null;
             Engine.Click(go);
             Engine.Frame();
         }
@@ -106,14 +110,15 @@ namespace Host
         void Button(string text)
         {
             if (!Gui.Drawn.Any(i => i.Kind == "Button" && i.Text == text)) Output.WriteLine("no button " + text);
+            boxClicked = false;
             Gui.Click(text);
             Engine.Frame();
         }
 
-        // into the immediate GUI's text field, or else key by key (the 3D text boxes read keys)
-        static void Type(string text)
+        // into the immediate GUI's text field, or else (or when a text box was clicked last) key by key (the 3D text boxes read keys)
+        void Type(string text)
         {
-            if (Gui.Drawn.Any(i => i.Kind == "TextField" || i.Kind == "TextArea"))
+            if (!boxClicked && Gui.Drawn.Any(i => i.Kind == "TextField" || i.Kind == "TextArea"))
             {
                 Gui.Type(text);
                 Engine.Frame();
