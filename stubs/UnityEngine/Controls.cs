@@ -83,7 +83,10 @@ namespace UnityEngine.StandIn
             {
                 if (!cam.pixelRect.Contains(m)) continue;
                 RaycastHit hit;
-                if (Physics.Raycast(cam.ScreenPointToRay(m), out hit, cam.farClipPlane, cam.cullingMask & ~(1 << 2)))
+                // as Unity's SendMouseEvents: the depth between the clip planes, along the ray (unbounded across z)
+                Ray ray = cam.ScreenPointToRay(m);
+                float distance = Mathf.Approximately(0f, ray.direction.z) ? Mathf.Infinity : Mathf.Abs((cam.farClipPlane - cam.nearClipPlane) / ray.direction.z);
+                if (Physics.Raycast(ray, out hit, distance, cam.cullingMask & ~(1 << 2)))
                     return hit.collider.gameObject;
             }
             return null;
