@@ -356,7 +356,7 @@ public class EventsCache : MonoBehaviour
                 } 
                 if (!state) {
                         if (actor.transform.position.y >= 0.0f) {
-                                actor.transform.Translate (0.0f, 25.0f, 0.0f, Space.World);
+                                actor.transform.Translate (0.0f, -25.0f, 0.0f, Space.World);
                         }
                 }
 
