@@ -13,9 +13,11 @@ namespace Host
         /// on "Grid", the object tagged "TrafficManager" with the CompiledGraph and the GlobalCarList, the StoryManager and
         /// the GlobalSceneManager that find them, the "PlaySpace" ground, and the SimulationBuilder on "Grid" that turns the
         /// map into the graph with its traffic lights (their prefabs), signs (the sign library under trafficSignsParent)
-        /// and the start and goal markers. The TrafficGenerator comes after it, on the vehicle that carries it.
+        /// and the start and goal markers. The TrafficGenerator comes after it, on the vehicle that carries it. In events
+        /// mode (the replay, level 9) the map only stands: no graph, lights or traffic, and no GlobalSceneManager (it
+        /// looks for a player vehicle every frame).
         /// </summary>
-        static SimulationBuilder Traffic(EditorParts e, bool gameMode)
+        static SimulationBuilder Traffic(EditorParts e, bool gameMode, bool eventsMode = false)
         {
             e.Grid.AddComponent<InitialGraphBuilder>().edgeEditorPrefab = EdgePrefab(true);
             CrossingBuilder crossings = e.Grid.AddComponent<CrossingBuilder>();
@@ -29,7 +31,7 @@ namespace Host
             GameObject story = new GameObject("StoryManager");
             story.tag = GlobalSceneManager.STORY_MANAGER_TAG;
             story.AddComponent<StoryManager>();
-            new GameObject("GlobalSceneManager").AddComponent<GlobalSceneManager>();
+            if (!eventsMode) new GameObject("GlobalSceneManager").AddComponent<GlobalSceneManager>();
 
             GameObject ground = Make.Obj("PlaySpace", null, 0, -2, 0);
             ground.tag = GlobalSceneManager.GROUND_TAG;
@@ -37,6 +39,7 @@ namespace Host
 
             SimulationBuilder simulation = e.Grid.AddComponent<SimulationBuilder>();
             simulation.gameMode = gameMode;
+            simulation.eventsMode = eventsMode;
             simulation.trafficLightPrefab = TrafficLightPrefab("TrafficLight");
             simulation.zebraTrafficLightPrefab = TrafficLightPrefab("ZebraTrafficLight");
             simulation.bikeTrafficLightPrefab = TrafficLightPrefab("BikeTrafficLight");
