@@ -14,6 +14,8 @@ namespace UnityEngine.StandIn
         static readonly List<MonoBehaviour> deferred = new List<MonoBehaviour>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
         internal static GameObject constructingFor;
+        // the components being added with the ones they require, so that two that require each other are added once
+        static readonly List<KeyValuePair<GameObject, Type>> requiring = new List<KeyValuePair<GameObject, Type>>();
         static int loadingDepth;
         static int pendingLevel = -1;
 
@@ -168,12 +170,14 @@ namespace UnityEngine.StandIn
         internal static Component AddComponent(GameObject go, Type type)
         {
             if (type == typeof(Transform)) return go.transform;
+            requiring.Add(new KeyValuePair<GameObject, Type>(go, type));
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                if (go.GetComponent(rc.m_Type0) != null) continue;
+                if (go.GetComponent(rc.m_Type0) != null || requiring.Contains(new KeyValuePair<GameObject, Type>(go, rc.m_Type0))) continue;
                 Type add = rc.m_Type0 == typeof(Collider) ? typeof(BoxCollider) : rc.m_Type0 == typeof(Renderer) ? typeof(MeshRenderer) : rc.m_Type0;
                 AddComponent(go, add);
             }
+            requiring.Remove(new KeyValuePair<GameObject, Type>(go, type));
             Component c = CreateComponent(go, type);
             Serialization.FillDefaults(c, 0);
             MonoBehaviour mb = c as MonoBehaviour;
