@@ -23,6 +23,7 @@ namespace Host
             new[] { "TrafficLights", "Lights", "SetEditTrafficLights" },
             new[] { "Environment", "Environment", "SetEnvironmentAndObjectives" },
             new[] { "ViewEvents", "Events", "ViewEvents" },
+            new[] { "Game", "Game", "PlayGame" },
         };
 
         /// <summary>

@@ -5,14 +5,16 @@ namespace Host
     public static partial class Levels
     {
         /// <summary>
-        /// Level 11, the player's game: the map's traffic (game mode) around the player's bike, and the connection
+        /// Level 11, the player's game: the ride on the player's bike through the map's traffic (game mode), and the connection
         /// warning that sends the player back to the menu when the server cannot be reached.
         /// </summary>
         static void BuildLevel11()
         {
             EditorParts e = GameScene();
+            GameObject bike = PlayerBike();
+            Ride(e, bike);
             Traffic(e, true);
-            Generator(PlayerBike(), true);
+            Generator(bike, true);
             ConnectionWarning(e);
         }
 

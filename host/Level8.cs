@@ -1,13 +1,17 @@
+using UnityEngine;
+
 namespace Host
 {
     public static partial class Levels
     {
-        /// <summary>Level 8, the editor's game: the map's traffic (game mode) around the player's bike.</summary>
+        /// <summary>Level 8, the editor's game: the ride on the player's bike through the map's traffic (game mode).</summary>
         static void BuildLevel8()
         {
             EditorParts e = GameScene();
+            GameObject bike = PlayerBike();
+            Ride(e, bike);
             Traffic(e, true);
-            Generator(PlayerBike(), true);
+            Generator(bike, true);
         }
     }
 }

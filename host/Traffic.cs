@@ -81,19 +81,40 @@ namespace Host
         }
 
         /// <summary>
-        /// The player's bike on levels 8 and 11, tagged "Player", with its TrafficVehicle and its camera; it carries the
-        /// TrafficGenerator. (#11, the ride, gives it its controller, monitor and hand signals.)
+        /// The player's bike on levels 8 and 11, tagged "Player": its TrafficVehicle (the player's), the
+        /// Rigidbody that BikingController moves, its body collider (what the objective markers and the traffic's
+        /// detectors meet), the bike's sound, BikingController and PlayerMonitor, and the first-person camera with
+        /// MouseLook, BicycleCamera and the rider's arms (the Animator that shows steering, braking and hand signals).
+        /// It carries the TrafficGenerator.
         /// </summary>
         static GameObject PlayerBike()
         {
             GameObject bike = new GameObject("Player");
             bike.tag = GlobalSceneManager.PLAYER_TAG;
+            // of the default type (Car): the player rides on the car lanes, and picks the next of their edges
             TrafficVehicle vehicle = bike.AddComponent<TrafficVehicle>();
-            vehicle.typeOfVehicle = VehicleType.Bicycle;
             vehicle.isPlayer = true;
-            GameObject camera = Make.Obj("BikeCamera", bike.transform, 0, 1.6f, -2.5f);
+            vehicle.maxSpeed = 20;
+            Rigidbody body = bike.AddComponent<Rigidbody>();
+            body.useGravity = false;
+            body.freezeRotation = true;
+            BoxCollider box = bike.AddComponent<BoxCollider>();
+            box.center = new Vector3(0, 0.9f, 0);
+            box.size = new Vector3(0.6f, 1.6f, 1.8f);
+            BikingController controller = bike.AddComponent<BikingController>();
+            controller.bikeSound = bike.AddComponent<AudioSource>();
+            controller.bikeSound.clip = new AudioClip { name = "BikeSound" };
+            bike.AddComponent<PlayerMonitor>();
+
+            GameObject camera = Make.Obj("BikeCamera", bike.transform, 0, 1.5f, 0.2f);
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>().farClipPlane = 500;
+            MouseLook look = camera.AddComponent<MouseLook>();
+            look.axes = MouseLook.RotationAxes.MouseX;
+            look.minimumX = -90;
+            look.maximumX = 90;
+            camera.AddComponent<BicycleCamera>();
+            Make.Obj("Arms", camera.transform, 0, -0.6f, 0.4f).AddComponent<Animator>();
             return bike;
         }
 
