@@ -98,7 +98,10 @@ namespace Game.Tests
             Assert.Equal(new[] { "SMM", "PU", "PO", "PO", "SLC" }, Events().Where(e => e != "PC").ToArray());
             Assert.Equal(1, PlayerPrefs.GetInt("AutoLoadNextMap"));
             Assert.Equal(1, PlayerPrefs.GetInt("LastCompletedMapIndex"));
+            // the summary: the player menu shows the map just played
             Game.RunUntilLevel(10, 200);
+            Game.Run("frames 2");
+            Assert.Equal(DataLogic.SceneID.ToString(), Object.FindObjectOfType<PlayerMapLoader>().mapID.GetText());
         }
     }
 }

@@ -276,7 +276,7 @@ public class PlayerMonitor : MonoBehaviour
     private void GoToSummary()
     {
         PlayerPrefs.SetInt("ShowSummary", 1);
-        PlayerPrefs.SetInt("LastMapID", DataLogic.SceneID);
+        PlayerPrefs.SetString("LastMapID", DataLogic.SceneID.ToString());
 
         GameObject.FindObjectOfType<EditorModeManager>().SetPlayerMain();
     }
