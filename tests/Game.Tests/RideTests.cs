@@ -13,7 +13,7 @@ namespace Game.Tests
         /// lane's end), switched to Game: the bike stands halfway up to the start. With a server, the map is saved there
         /// first, so that the ride has a session and its events are kept.
         /// </summary>
-        static TrafficVehicle Ride(bool server = false)
+        static TrafficVehicle Ride(bool server = false, System.Action beforeGame = null)
         {
             Game.StartEditor(server);
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30", "click Environment", "frames 20",
@@ -22,6 +22,7 @@ namespace Game.Tests
             {
                 Game.Run("click DrawStreets", "frames 20", "click SaveToServer", "frames 10", "click MapNameBox", "type ride", "click SaveMap", "frames 2");
             }
+            if (beforeGame != null) beforeGame();
             Game.Run("click Game");
             Game.RunUntilLevel(8);
             Game.Run("frames 20");
@@ -102,6 +103,39 @@ namespace Game.Tests
             Game.RunUntilLevel(10, 200);
             Game.Run("frames 2");
             Assert.Equal(DataLogic.SceneID.ToString(), Object.FindObjectOfType<PlayerMapLoader>().mapID.GetText());
+        }
+    
+        [Fact]
+        public void AgainstTheLaneOffTheRoadAndOutOfTimeEachWarnAndReport()
+        {
+            TrafficVehicle bike = Ride(true, () => PlayerPrefs.SetFloat("TimeLimit", 32));
+            // turned round where it stands: against its lane
+            Game.Run("tilt 0.5", "frames 300", "tilt 0");
+            Assert.Contains("OppositeDirWarning: FALSCHE RICHTUNG", Shown());
+            Assert.Contains("Timer: 25", Shown());
+            Assert.Equal(new[] { "PT", "SOD" }, Events().Distinct().ToArray());
+
+            // a quarter further round and off the road
+            Game.Run("tilt 0.5", "frames 100", "tilt 0", SwipeUp, "frames 250");
+            Assert.Equal(-1, bike.currentEdge);
+            Assert.Contains("OutOfAreaWarning: AUF STRAßE [2", Shown());
+            Assert.Contains("SOA", Events());
+
+            // the time limit
+            Game.RunUntilLevel(10, 1200);
+            Assert.Equal("STO", Events().Last());
+            Assert.Equal(-1, PlayerPrefs.GetInt("AutoLoadNextMap"));
+        }
+
+        [Fact]
+        public void InTestModeNoWarningShowsAndEscapeGoesToTheSummary()
+        {
+            Ride(beforeGame: () => PlayerPrefs.SetInt("ShowHints", 0));
+            Game.Run("frames 520");
+            Assert.False(Game.Find("HUDCamera/RideBar/MustMoveWarning").activeSelf);
+            Game.Run("key escape");
+            Game.RunUntilLevel(10, 5);
+            Assert.Equal(-1, PlayerPrefs.GetInt("AutoLoadNextMap"));
         }
     }
 }
