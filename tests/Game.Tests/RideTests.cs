@@ -137,5 +137,16 @@ namespace Game.Tests
             Game.RunUntilLevel(10, 5);
             Assert.Equal(-1, PlayerPrefs.GetInt("AutoLoadNextMap"));
         }
+    
+        [Fact]
+        public void OnTheSidewalkTheRideReportsWAndAPedestrianRunIntoAP()
+        {
+            TrafficVehicle bike = Ride(server: true);
+            // a little to the right, onto the sidewalk, and along it where a pedestrian walks
+            Game.Run(SwipeUp, "frames 100", "tilt 0.5", "frames 25", "tilt 0", "frames 20", "tilt -0.5", "frames 25", "tilt 0", "frames 100");
+            Assert.True(Object.FindObjectOfType<CompiledGraph>().OnlyPedestrians(bike.currentEdge));
+            Assert.Contains("PW", Events());
+            Assert.Contains("PAP", Events());
+        }
     }
 }

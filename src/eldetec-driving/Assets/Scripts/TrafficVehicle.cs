@@ -287,7 +287,7 @@ public class TrafficVehicle : MonoBehaviour
                 }
             }
         }
-        if (carv != null && isPlayer && carv.typeOfVehicle == VehicleType.Car)
+        if (carv != null && isPlayer && carv.typeOfVehicle == VehicleType.Pedestrians)
         {
             PedestrianAnimator an = carv.GetComponent<PedestrianAnimator>();
             an.SetHitAngle(Vector3.Angle(transform.forward, carv.transform.forward), transform.position);
