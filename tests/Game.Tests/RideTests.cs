@@ -148,5 +148,18 @@ namespace Game.Tests
             Assert.Contains("PW", Events());
             Assert.Contains("PAP", Events());
         }
+    
+        [Fact]
+        public void RunningARedLightWarnsStopAndReportsSSAndD()
+        {
+            // a light that stays red at the entrance of the crossing ahead
+            Ride(true, () => Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().TrafficLights.Add(
+                new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = "R" }));
+            Game.Run(SwipeUp, "frames 85");
+            Assert.Contains("StopWarning: STOPP", Shown());
+            Assert.Contains("SSS", Events());
+            Game.Run("frames 30");
+            Assert.Contains("PD", Events());
+        }
     }
 }
