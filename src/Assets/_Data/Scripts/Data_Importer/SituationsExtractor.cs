@@ -10,6 +10,7 @@ public class SituationsExtractor : MonoBehaviour
     public List<SituationData> allSituations;
     [HideInInspector]
     public List<int> playerPathEdges = new List<int>();
+    private List<int> tracedEdges = new List<int>();
     private float longestEdge = 0f;
 
     [HideInInspector]
@@ -59,6 +60,7 @@ public class SituationsExtractor : MonoBehaviour
         if (objectives != null)
         {
             playerPathEdges.Clear();
+            tracedEdges.Clear();
             TracePlayersPath(startEdge, playerPathEdges, objectives);
         }
 
@@ -195,6 +197,9 @@ public class SituationsExtractor : MonoBehaviour
 
     private bool TracePlayersPath(int startEdge, List<int> pathEdges, List<int> objectives)
     {
+        if (tracedEdges.Contains(startEdge))
+            return pathEdges.Contains(startEdge);
+        tracedEdges.Add(startEdge);
         bool found = false;
 
         int endNode = graph.GetGoalNode(startEdge);
