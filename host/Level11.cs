@@ -14,7 +14,7 @@ namespace Host
             GameObject bike = PlayerBike();
             Ride(e, bike);
             Traffic(e, true);
-            Generator(bike, true);
+            Telemetry(e, bike, Generator(bike, true));
             ConnectionWarning(e);
         }
 

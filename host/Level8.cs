@@ -11,7 +11,7 @@ namespace Host
             GameObject bike = PlayerBike();
             Ride(e, bike);
             Traffic(e, true);
-            Generator(bike, true);
+            Telemetry(e, bike, Generator(bike, true));
         }
     }
 }

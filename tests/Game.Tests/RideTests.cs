@@ -31,7 +31,8 @@ namespace Game.Tests
 
         static string Shown() { return Host.Session.Show(); }
 
-        static string[] Events() { return EventReporter.GetEventCache().Select(e => e.owner + e.data).ToArray(); }
+        /// <summary>The events of the ride but the moves and looks that the telemetry reports every half second.</summary>
+        static string[] Events() { return EventReporter.GetEventCache().Where(e => e.data != "M" && e.data != "K").Select(e => e.owner + e.data).ToArray(); }
 
         const string SwipeUp = "swipe 512 200 512 400", SwipeDown = "swipe 512 400 512 200";
 
