@@ -1,0 +1,193 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The telemetry (J15), the session analysis (J16) and the theory questions (J17) on levels 8 and 11.</summary>
+    public class TelemetryTests
+    {
+        static Admintools.Server server;
+
+        const string SwipeUp = "swipe 512 200 512 400", SwipeDown = "swipe 512 400 512 200";
+
+        /// <summary>
+        /// The cross of two streets with three objectives on the eastbound lane (the crossing's entrance, its exit and the
+        /// lane's end), saved on the server from the editor; with a light, one that stays red at that entrance.
+        /// </summary>
+        static void SavedCross(bool redLight)
+        {
+            Game.Start();
+            server = Game.StartServer();
+            Game.RunUntilLevel(1);
+            Game.Run("frames 10", "click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
+            GridState map = Object.FindObjectOfType<GridStateRepository>().getCurrentGridState();
+            map.PlayerObjectives.AddRange(new[] { new Vector3(-3, 0.8f, 1), new Vector3(3, 0.8f, 2), new Vector3(23, 0.8f, 3) });
+            if (redLight) map.TrafficLights.Add(new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = "R" });
+            Game.Run("click SaveToServer", "frames 10", "click MapNameBox", "type cross", "click SaveMap", "frames 2");
+        }
+
+        /// <summary>The player menu (in that language), the map's id and key typed in as the editor shows them, then level 11.</summary>
+        static void PlayOnLevel11(string language)
+        {
+            string id = DataLogic.SceneID.ToString(), key = DataLogic.GetCurrentMapKey().ToString();
+            Object.FindObjectOfType<EditorModeManager>().SetPlayerMain();
+            Game.RunUntilLevel(10);
+            Game.Run("frames 2", "button " + language, "click MapIdBox", "key backspace", "key backspace", "type " + id, "click MapKeyBox");
+            Game.Run(Enumerable.Repeat("key backspace", 5).Concat(new[] { "type " + key, "click LoadMapById" }).ToArray());
+            Game.RunUntilLevel(11);
+        }
+
+        static string[] Events(IEnumerable<GameEvent> events) { return events.Select(e => e.owner + " " + e.data).ToArray(); }
+
+        /// <summary>The rows the back-end stand-in keeps in one of its tables (it has no page that gives them all back).</summary>
+        static object[] Stored(string table)
+        {
+            FieldInfo rows = typeof(Admintools.Backend).GetField(table, BindingFlags.NonPublic | BindingFlags.Instance);
+            return ((IEnumerable)rows.GetValue(server.Backend)).Cast<object>().ToArray();
+        }
+
+        static object Field(object row, string name) { return row.GetType().GetField(name).GetValue(row); }
+
+        [Fact]
+        public void ARideOnAMapLoadedByIdAndKeyHasASessionWhoseEventsArePostedOnEscape()
+        {
+            SavedCross(redLight: true);
+            PlayOnLevel11("English");
+            Game.Run("frames 20", SwipeUp, "frames 100", "key escape");
+            Game.RunUntilLevel(10, 5);
+
+            // the session: of the user the computer was registered as (under GUID), on the map
+            List<GameEvent> cached = EventReporter.GetEventCache();
+            int session = cached[0].sessionID;
+            Assert.Equal(DataLogic.GetUserIDForComputer(PlayerPrefs.GetString("GUID")), DataLogic.UserID);
+            Assert.Equal(new[] { session.ToString() }, DataLogic.GetPlayerSessions(DataLogic.UserID, DataLogic.SceneID)[0]);
+            // the bike's moves and looks, the light, the monitor, the traffic: all on the back end
+            string[] events = Events(cached);
+            Assert.Contains("P M", events);
+            Assert.Contains("P K", events);
+            Assert.Contains("T0 r", events);
+            Assert.Contains("S SS", events);
+            Assert.Contains(events, e => e.StartsWith("E1:") && e.EndsWith(" M"));
+            Assert.Equal(events, Events(DataLogic.GetEvents(session)));
+        }
+
+        [Fact]
+        public void ARedLightRunThroughScoresTheCrossingsSituationAsFailedWhenTheLevelIsComplete()
+        {
+            SavedCross(redLight: true);
+            Game.Run("click Game");
+            Game.RunUntilLevel(8);
+            // the bike sets off after 8 s (a situation is scored from the 8th second on), past the red light to the goal
+            Game.Run("frames 400", SwipeUp, "frames 325", SwipeDown, "frames 40");
+            Assert.Contains("LevelComplete: GESCHAFFT", Host.Session.Show());
+
+            // the situations along the player's path: the lit crossing's entrance (N1) among them
+            object map = Assert.Single(Stored("maps"));
+            Dictionary<string, int> situations = (Dictionary<string, int>)Field(map, "Situations");
+            Assert.Equal(1, situations["N1"]);
+            Assert.Equal(0, situations["A1"]);
+            // its score, posted as E1 (success/count): failed
+            object session = Assert.Single(Stored("sessions"));
+            string[] scores = ((string)Field(session, "Evaluations")).Split(';');
+            Assert.Equal("0/1", scores[System.Array.IndexOf(Admintools.Backend.Situations, "E1")]);
+            // the level was completed after 15 s: the frame rate was posted too
+            Assert.InRange((int)Field(session, "Fps"), 1, 100);
+            Assert.Contains("S LC", Events(DataLogic.GetEvents((int)Field(session, "Id"))));
+        }
+
+        static bool Drawn(string kind, string text) { return Gui.Drawn.Any(i => i.Kind == kind && i.Text == text); }
+
+        [Fact]
+        public void TheQuestionOfTheMapPausesTheGameInTheMenusLanguageAndItsAnswerIsPostedATutorialShowsItsHints()
+        {
+            SavedCross(redLight: false);
+            PlayerPrefs.SetString("QuestionToAsk", "C1");
+            PlayOnLevel11("Deutsch");
+            Game.Run("frames 95");
+            Assert.False(Drawn("Button", "Keine Ahnung"));
+            Game.Run("frames 10");
+            Assert.Equal(0, Time.timeScale);
+            Assert.True(Drawn("Label", "Du willst links abbiegen. Ein Auto kommt dir entgegen. Was tust du?"));
+            foreach (string answer in new[] { "Vor ihm abbiegen", "Auf der linken Spur anhalten", "Auf den Gehweg fahren",
+                "Das entgegenkommende Auto vorbeilassen und dann abbiegen", "Keine Ahnung" })
+                Assert.True(Drawn("Button", answer), answer);
+
+            Game.Run("button Das entgegenkommende Auto vorbeilassen und dann abbiegen", "frames 1");
+            Assert.Equal(1, Time.timeScale);
+            Assert.False(Drawn("Button", "Keine Ahnung"));
+            object answered = Assert.Single(Stored("answers"));
+            Assert.Equal("C1", Field(answered, "Situation"));
+            Assert.Equal(1, Field(answered, "Value"));
+            Assert.Equal(EventReporter.GetEventCache()[0].sessionID, Field(answered, "SessionId"));
+
+            // the first tutorial map: the hint to ride off, no question and no traffic
+            Game.Run("key escape");
+            Game.RunUntilLevel(10, 5);
+            PlayerPrefs.SetString("QuestionToAsk", "T1");
+            Game.Run("frames 2", "click LoadMapById");
+            Game.RunUntilLevel(11);
+            Game.Run("frames 105");
+            Assert.Contains("DriveHint: FAHREN", Host.Session.Show());
+            Assert.Equal(1, Time.timeScale);
+            Assert.Equal(0, Object.FindObjectOfType<TrafficGenerator>().maxNonPedestrians);
+        }
+
+        [Fact]
+        public void AVehiclesActorNameIsItsTypesLetterItsModelsNumberAndTheOrderOfItsGeneration()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5", "click Play");
+            Game.RunUntilLevel(5);
+            Game.Run("frames 20");
+            // the generator names its vehicles after their model and the count of vehicles it generated ("Car1 4")
+            TrafficVehicle[] vehicles = Object.FindObjectsOfType<TrafficVehicle>().Where(v => v.name.Contains(" ")).ToArray();
+            TrafficVehicle car = vehicles.First(v => v.typeOfVehicle == VehicleType.Car);
+            TrafficVehicle walker = vehicles.First(v => v.typeOfVehicle == VehicleType.Pedestrians);
+            Assert.Equal("C1:0", EventReporter.GetVehicleActorName(car));
+            Assert.Equal("E1:1", EventReporter.GetVehicleActorName(walker));
+            Assert.Equal("C1:0", EventReporter.GetVehicleActorName(car));
+            // generated again, under a new count: a new actor
+            car.name = "Car1 99";
+            Assert.Equal("C1:2", EventReporter.GetVehicleActorName(car));
+        }
+
+        [Fact]
+        public void ASpecialEventOfThePlayerRepeatedWithin2SecondsIsDroppedUnlessItDiffersFromTheLastTwo()
+        {
+            SavedCross(redLight: false);
+            Game.Run("click Game");
+            Game.RunUntilLevel(8);
+            Game.Run("frames 5");
+            foreach (string data in new[] { "D", "D", "AC", "D", "M", "M" }) EventReporter.ReportEvent("P", 0, 0, 0, data);
+            Game.Run("frames 105");
+            EventReporter.ReportEvent("P", 0, 0, 0, "D");
+            Assert.Equal(new[] { "D", "AC", "M", "M", "D" },
+                EventReporter.GetEventCache().Where(e => e.posX == 0 && e.posZ == 0).Select(e => e.data).ToArray());
+        }
+
+        [Fact]
+        public void OnKeyLTheLitEntranceIsARedLightSituationAndTheOthersWithoutLightAreTurningSituations()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
+            Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().TrafficLights.Add(
+                new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = "R" });
+            Game.Run("click Game");
+            Game.RunUntilLevel(8);
+            Game.Run("frames 2", "key l");
+            CompiledGraph graph = Object.FindObjectOfType<CompiledGraph>();
+            List<SituationData> found = Object.FindObjectOfType<SituationsExtractor>().allSituations;
+            // the crossing's node at the light: N1 (a light at the crossing) there, K1 (a turn without a light) only elsewhere
+            int lit = Assert.Single(graph.GetGroupNodes("TLG0"));
+            Assert.Equal(new[] { lit }, found.Where(s => s.situationName == "N1").Select(s => s.playersPaths[0].nodeID).ToArray());
+            int[] turns = found.Where(s => s.situationName == "K1").Select(s => s.playersPaths[0].nodeID).ToArray();
+            Assert.Equal(3, turns.Length);
+            Assert.DoesNotContain(lit, turns);
+        }
+    }
+}
