@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -9,9 +10,21 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The telemetry (J15), the session analysis (J16) and the theory questions (J17) on levels 8 and 11.</summary>
-    public class TelemetryTests
+    public class TelemetryTests : System.IDisposable
     {
+        /// <summary>The back end of a test, that outlives a run (as one server serves the editor and the players).</summary>
         static Admintools.Server server;
+
+        public void Dispose()
+        {
+            if (server != null) server.Stop();
+            server = null;
+        }
+
+        static void UseServer()
+        {
+            File.WriteAllText(Path.Combine(Application.dataPath, "proxy.txt"), "ip=127.0.0.1\nport=" + server.Port + "\n");
+        }
 
         const string SwipeUp = "swipe 512 200 512 400", SwipeDown = "swipe 512 400 512 200";
 
@@ -22,7 +35,9 @@ namespace Game.Tests
         static void SavedCross(bool redLight)
         {
             Game.Start();
-            server = Game.StartServer();
+            server = new Admintools.Server();
+            server.Start(0);
+            UseServer();
             Game.RunUntilLevel(1);
             Game.Run("frames 10", "click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
             GridState map = Object.FindObjectOfType<GridStateRepository>().getCurrentGridState();
@@ -31,12 +46,17 @@ namespace Game.Tests
             Game.Run("click SaveToServer", "frames 10", "click MapNameBox", "type cross", "click SaveMap", "frames 2");
         }
 
-        /// <summary>The player menu (in that language), the map's id and key typed in as the editor shows them, then level 11.</summary>
-        static void PlayOnLevel11(string language)
+        /// <summary>
+        /// The player program with its menu (in that language): the map's id and key typed in as the editor shows them,
+        /// then level 11. A question to ask is set before the map loads, as the menu sets it.
+        /// </summary>
+        static void PlayOnLevel11(string language, string question = null)
         {
             string id = DataLogic.SceneID.ToString(), key = DataLogic.GetCurrentMapKey().ToString();
-            Object.FindObjectOfType<EditorModeManager>().SetPlayerMain();
+            Game.Start(playerMode: true);
+            UseServer();
             Game.RunUntilLevel(10);
+            if (question != null) PlayerPrefs.SetString("QuestionToAsk", question);
             Game.Run("frames 2", "button " + language, "click MapIdBox", "key backspace", "key backspace", "type " + id, "click MapKeyBox");
             Game.Run(Enumerable.Repeat("key backspace", 5).Concat(new[] { "type " + key, "click LoadMapById" }).ToArray());
             Game.RunUntilLevel(11);
@@ -106,8 +126,7 @@ namespace Game.Tests
         public void TheQuestionOfTheMapPausesTheGameInTheMenusLanguageAndItsAnswerIsPostedATutorialShowsItsHints()
         {
             SavedCross(redLight: false);
-            PlayerPrefs.SetString("QuestionToAsk", "C1");
-            PlayOnLevel11("Deutsch");
+            PlayOnLevel11("Deutsch", "C1");
             Game.Run("frames 95");
             Assert.False(Drawn("Button", "Keine Ahnung"));
             Game.Run("frames 10");
