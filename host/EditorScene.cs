@@ -33,22 +33,9 @@ namespace Host
         /// </summary>
         static EditorParts EditorScene(bool withCursor = true, bool flyCamera = false)
         {
-            EditorParts e = new EditorParts();
-            e.Repository = new GameObject(GridStateRepository.GRID_STATE_REPOSITORY_NAME);
-            e.Repository.AddComponent<GridStateRepository>().maxElements = 10;
+            EditorParts e = MapParts();
             e.Repository.AddComponent<Undo>();
             e.Repository.AddComponent<Redo>();
-
-            e.Streets = StreetRepositoryObject();
-
-            e.Grid = new GameObject("Grid");
-            EditorGrid grid = e.Grid.AddComponent<EditorGrid>();
-            grid.width = GridWidth;
-            grid.height = GridHeight;
-            grid.cellSize = 1f;
-            grid.material = Make.Material("Grid", Color.gray);
-            grid.color = Color.gray;
-            e.Grid.AddComponent<StreetManager>();
 
             e.MainCamera = new GameObject("Main Camera");
             e.MainCamera.tag = "MainCamera";
@@ -68,18 +55,8 @@ namespace Host
                 e.MainCamera.AddComponent<Fixed2DCamera>();
             }
 
-            e.HudCamera = new GameObject("HUDCamera");
-            e.HudCamera.tag = HUDCamera.TAG;
-            e.HudCamera.layer = Make.HudLayer;
-            e.HudCamera.transform.position = new Vector3(1000, 0, 0);
-            Camera hud = e.HudCamera.AddComponent<Camera>();
-            hud.orthographic = true;
-            hud.orthographicSize = 5;
-            hud.depth = 1;
-            hud.nearClipPlane = 0.3f;
-            hud.farClipPlane = 100;
-            hud.cullingMask = 1 << Make.HudLayer;
-            e.HudCamera.AddComponent<HUDCamera>();
+            e.HudCamera = HudCameraObject();
+            Camera hud = e.HudCamera.GetComponent<Camera>();
             if (!flyCamera) e.MainCamera.AddComponent<NoMouseOnGrid>().cam = hud;
 
             CrossingFiller filler = e.Grid.AddComponent<CrossingFiller>();
@@ -90,7 +67,7 @@ namespace Host
 
             if (withCursor)
             {
-                e.Cursor = CursorObject(grid, hud);
+                e.Cursor = CursorObject(e.Grid.GetComponent<EditorGrid>(), hud);
             }
 
             e.ModeBar = HudBar("ModeBar", e.HudCamera.transform, HUDAnchor.upLeft);
@@ -120,6 +97,42 @@ namespace Host
             help.AddComponent<MeshRenderer>().sharedMaterial = Make.Material("HelpScreen", Color.white);
             help.AddComponent<F1HelpShower>();
             return e;
+        }
+
+        /// <summary>What loading a map needs: the map's repository, the street types and "Grid".</summary>
+        static EditorParts MapParts()
+        {
+            EditorParts e = new EditorParts();
+            e.Repository = new GameObject(GridStateRepository.GRID_STATE_REPOSITORY_NAME);
+            e.Repository.AddComponent<GridStateRepository>().maxElements = 10;
+            e.Streets = StreetRepositoryObject();
+            e.Grid = new GameObject("Grid");
+            EditorGrid grid = e.Grid.AddComponent<EditorGrid>();
+            grid.width = GridWidth;
+            grid.height = GridHeight;
+            grid.cellSize = 1f;
+            grid.material = Make.Material("Grid", Color.gray);
+            grid.color = Color.gray;
+            e.Grid.AddComponent<StreetManager>();
+            return e;
+        }
+
+        /// <summary>The camera of the HUD, tagged HUDCamera, away from the map at x = 1000: the HUD objects are its children.</summary>
+        static GameObject HudCameraObject()
+        {
+            GameObject go = new GameObject("HUDCamera");
+            go.tag = HUDCamera.TAG;
+            go.layer = Make.HudLayer;
+            go.transform.position = new Vector3(1000, 0, 0);
+            Camera hud = go.AddComponent<Camera>();
+            hud.orthographic = true;
+            hud.orthographicSize = 5;
+            hud.depth = 1;
+            hud.nearClipPlane = 0.3f;
+            hud.farClipPlane = 100;
+            hud.cullingMask = 1 << Make.HudLayer;
+            go.AddComponent<HUDCamera>();
+            return go;
         }
 
         /// <summary>The level indices and mode of the EditorModeManager, as every scene set them.</summary>

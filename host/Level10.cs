@@ -10,27 +10,13 @@ namespace Host
         /// </summary>
         static void BuildLevel10()
         {
-            GameObject repository = new GameObject(GridStateRepository.GRID_STATE_REPOSITORY_NAME);
-            repository.AddComponent<GridStateRepository>().maxElements = 10;
-            StreetRepositoryObject();
-            GameObject grid = new GameObject("Grid");
-            EditorGrid editorGrid = grid.AddComponent<EditorGrid>();
-            editorGrid.width = GridWidth;
-            editorGrid.height = GridHeight;
-            grid.AddComponent<StreetManager>();
+            MapParts();
             new GameObject("DataAccess").AddComponent<DataAccess>();
 
             GameObject main = new GameObject("Main Camera");
             main.tag = "MainCamera";
             main.AddComponent<Camera>();
-            GameObject hudCamera = new GameObject("HUDCamera");
-            hudCamera.tag = HUDCamera.TAG;
-            hudCamera.transform.position = new Vector3(1000, 0, 0);
-            Camera hud = hudCamera.AddComponent<Camera>();
-            hud.orthographic = true;
-            hud.orthographicSize = 5;
-            hud.depth = 1;
-            hudCamera.AddComponent<HUDCamera>();
+            GameObject hudCamera = HudCameraObject();
             Transform bar = HudBar("MapLoaderBar", hudCamera.transform, HUDAnchor.downLeft).transform;
 
             PlayerMapLoader loader = Make.Obj("PlayerMapLoader", bar).AddComponent<PlayerMapLoader>();

@@ -127,27 +127,8 @@ namespace Host
         /// </summary>
         static EditorParts GameScene()
         {
-            EditorParts e = new EditorParts();
-            e.Repository = new GameObject(GridStateRepository.GRID_STATE_REPOSITORY_NAME);
-            e.Repository.AddComponent<GridStateRepository>().maxElements = 10;
-            e.Streets = StreetRepositoryObject();
-            e.Grid = new GameObject("Grid");
-            EditorGrid grid = e.Grid.AddComponent<EditorGrid>();
-            grid.width = GridWidth;
-            grid.height = GridHeight;
-            grid.cellSize = 1f;
-            e.Grid.AddComponent<StreetManager>();
-
-            e.HudCamera = new GameObject("HUDCamera");
-            e.HudCamera.tag = HUDCamera.TAG;
-            e.HudCamera.layer = Make.HudLayer;
-            e.HudCamera.transform.position = new Vector3(1000, 0, 0);
-            Camera hud = e.HudCamera.AddComponent<Camera>();
-            hud.orthographic = true;
-            hud.orthographicSize = 5;
-            hud.depth = 1;
-            hud.cullingMask = 1 << Make.HudLayer;
-            e.HudCamera.AddComponent<HUDCamera>();
+            EditorParts e = MapParts();
+            e.HudCamera = HudCameraObject();
 
             e.Manager = new GameObject("EditorModeManager");
             SetLevelIndices(e.Manager.AddComponent<EditorModeManager>());
