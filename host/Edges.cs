@@ -57,14 +57,9 @@ namespace Host
         static HUDBinaryStateSwitcher OnOffButton(string name, Transform parent, float x, float y, string message, string group, GameObject grid)
         {
             GameObject button = Make.Button(name, parent, x, y, name.EndsWith("On") ? "On" : "Off", Make.Msg(grid, message));
-            TextureSwitcher state = button.AddComponent<TextureSwitcher>();
-            state.switchOnWhen = MouseActionType.MouseClicked;
-            state.switchOffWhen = MouseActionType.None;
-            state.cycleStateWhen = MouseActionType.None;
-            state.switchGroup = group;
+            TextureSwitcher state = Make.Textures(button, MouseActionType.MouseClicked, MouseActionType.None, MouseActionType.None, group,
+                Make.Material(name + "Lit", Color.green), button.GetComponent<Renderer>().sharedMaterial);
             state.speed = 0;
-            state.switchedOnMaterial = Make.Material(name + "Lit", Color.green);
-            state.switchedOffMaterial = button.GetComponent<Renderer>().sharedMaterial;
             return state;
         }
 

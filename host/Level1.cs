@@ -17,13 +17,8 @@ namespace Host
                 GameObject tile = Make.Button((string)StreetTypes[DrawableStreets[i]][0], palette.transform, 0.5f, 3f - 0.5f * i, null,
                     Make.Msg(null, "ChangeCurrentStreet"));
                 tile.AddComponent<DrawStreetTileChanger>();
-                TextureSwitcher highlight = tile.AddComponent<TextureSwitcher>();
-                highlight.switchOnWhen = MouseActionType.MouseClicked;
-                highlight.switchOffWhen = MouseActionType.None;
-                highlight.cycleStateWhen = MouseActionType.None;
-                highlight.switchGroup = "StreetPalette";
-                highlight.switchedOnMaterial = Make.Material("PaletteSelected", Color.white);
-                highlight.switchedOffMaterial = tile.GetComponent<Renderer>().sharedMaterial;
+                Make.Textures(tile, MouseActionType.MouseClicked, MouseActionType.None, MouseActionType.None, "StreetPalette",
+                    Make.Material("PaletteSelected", Color.white), tile.GetComponent<Renderer>().sharedMaterial);
             }
             Make.Button("DeleteMode", palette.transform, 0.5f, 3f - 0.5f * DrawableStreets.Length, "Delete", Make.Msg(e.Cursor, "SetDeleteMode"));
 

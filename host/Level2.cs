@@ -68,19 +68,10 @@ namespace Host
             SignPlane("OriginalBox", button.transform, 0, 0.1f, 0.7f, 0.7f);
             SignPlane("AdditionalBox", button.transform, 0, -0.35f, 0.7f, 0.2f).GetComponent<Renderer>().enabled = false;
 
-            TextureSwitcher hover = button.AddComponent<TextureSwitcher>();
-            hover.switchOnWhen = MouseActionType.MouseEntered;
-            hover.switchOffWhen = MouseActionType.MouseExited;
-            hover.cycleStateWhen = MouseActionType.None;
-            hover.switchedOnMaterial = Make.Material("SignButtonHover", Color.white);
-            hover.switchedOffMaterial = off;
-            TextureSwitcher picked = button.AddComponent<TextureSwitcher>();
-            picked.switchOnWhen = MouseActionType.MouseClicked;
-            picked.switchOffWhen = MouseActionType.None;
-            picked.cycleStateWhen = MouseActionType.None;
-            picked.switchGroup = "TrafficSignButtons";
-            picked.switchedOnMaterial = Make.Material("SignButtonPicked", Color.white);
-            picked.switchedOffMaterial = off;
+            Make.Textures(button, MouseActionType.MouseEntered, MouseActionType.MouseExited, MouseActionType.None, null,
+                Make.Material("SignButtonHover", Color.white), off);
+            TextureSwitcher picked = Make.Textures(button, MouseActionType.MouseClicked, MouseActionType.None, MouseActionType.None,
+                "TrafficSignButtons", Make.Material("SignButtonPicked", Color.white), off);
             picked.speed = 0; // at once: the manager lights the first button as soon as it is made
 
             button.AddComponent<TrafficSignButton>();

@@ -65,13 +65,8 @@ namespace Host
             Material off = Make.Material("TrafficLightOff", Color.gray);
             light.AddComponent<MeshRenderer>().sharedMaterial = off;
             light.AddComponent<BoxCollider>();
-            TextureSwitcher state = light.AddComponent<TextureSwitcher>();
-            state.switchOnWhen = MouseActionType.None;
-            state.switchOffWhen = MouseActionType.None;
-            state.cycleStateWhen = MouseActionType.MouseClicked;
-            state.speed = 0;
-            state.switchedOnMaterial = Make.Material("TrafficLightOn", Color.red);
-            state.switchedOffMaterial = off;
+            Make.Textures(light, MouseActionType.None, MouseActionType.None, MouseActionType.MouseClicked, null,
+                Make.Material("TrafficLightOn", Color.red), off).speed = 0;
             Make.On(light, MouseActionType.MouseClicked, Make.Msg(null, "CycleTrafficLightState"));
             Make.On(light, MouseActionType.MouseStayed, Make.Msg(null, "ShowToolTip"));
             Make.On(light, MouseActionType.MouseExited, Make.Msg(null, "HideToolTip"));

@@ -68,12 +68,29 @@ namespace Host
             go.layer = HudLayer;
             if (label != null) Text("Label", go.transform, label);
             On(go, MouseActionType.MouseClicked, messages);
-            ScaleSwitcher hover = go.AddComponent<ScaleSwitcher>();
-            hover.switchOnScaleFactor = new Vector2(1.1f, 1.1f);
-            hover.switchOnWhen = MouseActionType.MouseEntered;
-            hover.switchOffWhen = MouseActionType.MouseExited;
-            hover.cycleStateWhen = MouseActionType.None;
+            Switcher<ScaleSwitcher>(go, MouseActionType.MouseEntered, MouseActionType.MouseExited, MouseActionType.None, null)
+                .switchOnScaleFactor = new Vector2(1.1f, 1.1f);
             return go;
+        }
+
+        /// <summary>A switcher that switches on, off or cycles on these mouse events (None: never), within its group.</summary>
+        public static T Switcher<T>(GameObject go, MouseActionType on, MouseActionType off, MouseActionType cycle, string group) where T : HUDBinaryStateSwitcher
+        {
+            T switcher = go.AddComponent<T>();
+            switcher.switchOnWhen = on;
+            switcher.switchOffWhen = off;
+            switcher.cycleStateWhen = cycle;
+            switcher.switchGroup = group;
+            return switcher;
+        }
+
+        /// <summary>A texture switcher between its lit and unlit materials.</summary>
+        public static TextureSwitcher Textures(GameObject go, MouseActionType on, MouseActionType off, MouseActionType cycle, string group, Material lit, Material unlit)
+        {
+            TextureSwitcher switcher = Switcher<TextureSwitcher>(go, on, off, cycle, group);
+            switcher.switchedOnMaterial = lit;
+            switcher.switchedOffMaterial = unlit;
+            return switcher;
         }
 
         /// <summary>A tool tip: hidden text boxes that ShowToolTip shows.</summary>
