@@ -10,12 +10,7 @@ namespace Host
         /// </summary>
         static void BuildLevel11()
         {
-            EditorParts e = GameScene();
-            GameObject bike = PlayerBike();
-            Ride(e, bike);
-            Traffic(e, true);
-            Telemetry(e, bike, Generator(bike, true));
-            ConnectionWarning(e);
+            ConnectionWarning(GameLevel());
         }
 
         /// <summary>The ConnectionState: a warning sign and its message on the HUD, hidden while the server answers.</summary>

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace Host
 {
     public static partial class Levels
@@ -7,11 +5,7 @@ namespace Host
         /// <summary>Level 8, the editor's game: the ride on the player's bike through the map's traffic (game mode).</summary>
         static void BuildLevel8()
         {
-            EditorParts e = GameScene();
-            GameObject bike = PlayerBike();
-            Ride(e, bike);
-            Traffic(e, true);
-            Telemetry(e, bike, Generator(bike, true));
+            GameLevel();
         }
     }
 }

@@ -121,6 +121,17 @@ namespace Host
             return bike;
         }
 
+        /// <summary>What levels 8 and 11 hold in common: the map, the player's bike and its ride, the traffic and the telemetry.</summary>
+        static EditorParts GameLevel()
+        {
+            EditorParts e = GameScene();
+            GameObject bike = PlayerBike();
+            Ride(e, bike);
+            Traffic(e, true);
+            Telemetry(e, bike, Generator(bike, true));
+            return e;
+        }
+
         /// <summary>
         /// The levels of the game (8 and 11): what loading a map needs (repository, street types, "Grid"), the HUD camera
         /// and the EditorModeManager, without the editor's HUD.
