@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -59,13 +58,14 @@ namespace Game.Tests
             Assert.Equal(new[] { 10f, 10f, 1, 1 }, new[] { shop.position.x, shop.position.y, shop.prefabIndex, shop.rotationCount });
             Assert.Equal(Game.Find("Grid/Shop").transform.rotation, Game.Find("Grid/Shop/___COLLIDER").transform.rotation);
 
-            // back to marking objectives: the first marked is the start (1), the next one the goal (2)
+            // back to marking objectives: the first marked is the start (1), the next one the goal (2); the lane's start at
+            // the map's edge, which nothing leads into, has no button
             Game.Run("click Objectives");
-            Vector3[] marked = { new Vector3(23, 0.8f, 1), new Vector3(-23, 0.8f, 2) };
+            Vector3[] marked = { new Vector3(3, 0.8f, 1), new Vector3(23, 0.8f, 2) };
             foreach (Vector3 objective in marked) ClickAt(objective);
+            ClickAt(new Vector3(-23, 0.8f, 0));
             Assert.Equal(marked, State().PlayerObjectives);
-            Vector3[] nodes = Object.FindObjectsOfType<EditorEdge>().SelectMany(e => new[] { e.properties.start, e.properties.goal }).ToArray();
-            Assert.All(marked, o => Assert.Contains(nodes, n => n.x == o.x && n.y == o.y));
+            Assert.DoesNotContain(Object.FindObjectsOfType<PlayerObjectiveButton>(), b => b.transform.position.x == -23);
         }
     }
 }

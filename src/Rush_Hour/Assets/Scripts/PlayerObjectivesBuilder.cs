@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Keeps the player's objectives on the environment level: a button stands on each lane node,
-/// and the marked ones are the objectives, numbered in the order they were marked
+/// Keeps the player's objectives on the environment level: a button stands on each lane node
+/// that the game's graph leads into (a lane's goal, a lane's start at a crossing), and the marked ones are the objectives, numbered in the order they were marked
 /// (1 = start, the last one the goal).
 /// </summary>
 public class PlayerObjectivesBuilder : MonoBehaviour
@@ -24,7 +24,11 @@ public class PlayerObjectivesBuilder : MonoBehaviour
         {
             if (!edge.properties.PedestriansOnly())
             {
-                AddButton(edge.properties.start);
+                // only a crossing's connections lead into a lane's start
+                if (OnCrossing(edge.properties.start))
+                {
+                    AddButton(edge.properties.start);
+                }
                 AddButton(edge.properties.goal);
             }
         }
@@ -54,6 +58,19 @@ public class PlayerObjectivesBuilder : MonoBehaviour
         button.Initialize();
         button.Deactivate();
         buttons.Add(button);
+    }
+
+    private bool OnCrossing(Vector3 node)
+    {
+        foreach (RouteElement element in repository.getCurrentGridState().RouteElements)
+        {
+            if (element is Crossing && node.x >= element.LowerRight.x && node.x <= element.UpperLeft.x
+                && node.y >= element.LowerRight.y && node.y <= element.UpperLeft.y)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     private PlayerObjectiveButton FindButton(Vector3 node)
