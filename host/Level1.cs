@@ -21,6 +21,8 @@ namespace Host
                     Make.Material("PaletteSelected", Color.white), tile.GetComponent<Renderer>().sharedMaterial);
             }
             Make.Button("DeleteMode", palette.transform, 0.5f, 3f - 0.5f * DrawableStreets.Length, "Delete", Make.Msg(e.Cursor, "SetDeleteMode"));
+            // the board behind the tiles: a drag that starts between two of them does not reach the grid
+            Make.Box("PaletteBoard", palette.transform, 0.5f, 1f, 0, 1, 4.5f, Color.white);
 
             GameObject blocker = Make.Box("DialogBlocker", hud, 0, 0, 60, 14, 10, Color.gray);
             blocker.layer = Make.HudLayer;
@@ -44,21 +46,20 @@ namespace Host
         /// <summary>A dialog that slides in when its HUD button is clicked and out with its X.</summary>
         static GameObject Dialog(string name, Transform hud, string opener, Transform bar, float x)
         {
-            GameObject dialog = Make.Box(name, hud, 0, 20, 4, 8, 7, Color.white);
-            dialog.layer = Make.HudLayer;
+            GameObject dialog = Panel(name, hud, 20, 4);
             PositionSwitcher slide = dialog.AddComponent<PositionSwitcher>();
             slide.switchOnTranslationDelta = new Vector2(0, -20);
             slide.listenToMouseEvents = false;
             dialog.AddComponent<RemotePositionSwitcherControl>();
-            Make.Button(name + "Close", dialog.transform, 0.45f, 0.45f, "X", Make.Msg(dialog, "SwitchPositionOff"));
-            Make.Button(opener, bar, x, -0.3f, opener, Make.Msg(dialog, "SwitchPositionOn"));
+            Make.Button(name + "Close", dialog.transform, 3.6f, 3.15f, "X", Make.Msg(dialog, "SwitchPositionOff"));
+            Make.Button(opener, bar, x, -0.8f, opener, Make.Msg(dialog, "SwitchPositionOn"));
             return dialog;
         }
 
         /// <summary>A text box: a click activates it for typed keys; it sends its text to its receivers.</summary>
         static TextBox TextField(string name, Transform parent, float x, float y, params MessageSender[] textChanged)
         {
-            GameObject go = Make.Box(name, parent, x, y, -0.2f, 0.5f, 0.06f, Color.white);
+            GameObject go = Make.Box(name, parent, x, y, -0.2f, 2, 0.3f, Color.white);
             Make.Text("Text", go.transform, "");
             TextBox box = go.AddComponent<TextBox>();
             box.activeColor = Color.yellow;
@@ -71,14 +72,14 @@ namespace Host
         /// <summary>Saving the map on the server: the user's maps, the name box and Save (SaveScene).</summary>
         static void ServerSaveDialog(Transform hud, Transform bar)
         {
-            GameObject dialog = Dialog("ServerSaveDialog", hud, "SaveToServer", bar, -6.2f);
+            GameObject dialog = Dialog("ServerSaveDialog", hud, "SaveToServer", bar, -0.5f);
             SaveScene save = dialog.AddComponent<SaveScene>();
             save.successMessage = Make.ToolTip("SaveSuccess", hud, "The map was saved");
             save.errorMessage = Make.ToolTip("SaveServerError", hud, "The map could not be saved on the server");
-            TextBox name = TextField("MapNameBox", dialog.transform, 0, -0.3f, Make.Msg(dialog, "SetSceneName"));
+            TextBox name = TextField("MapNameBox", dialog.transform, 0, -2.1f, Make.Msg(dialog, "SetSceneName"));
             ScrollPane maps = List("ServerMapList", dialog.transform, null, null);
             maps.selectionChangeMessages = new[] { Make.Msg(name.gameObject, "SetText") };
-            Make.Button("SaveMap", dialog.transform, 0.3f, -0.4f, "Save", Make.Msg(dialog, "PerformSave"));
+            Make.Button("SaveMap", dialog.transform, 2.4f, -2.8f, "Save", Make.Msg(dialog, "PerformSave"));
         }
 
         /// <summary>The map's id and key on the server (SceneKey), in two read-only boxes.</summary>
@@ -108,11 +109,11 @@ namespace Host
 
             GameObject managerObject = Make.Obj("MainMenuManager", root.transform);
             MainMenuManager manager = managerObject.AddComponent<MainMenuManager>();
-            manager.mainMenu = Panel("MainMenu", root);
-            manager.helpScreen = Panel("HelpScreen", root);
-            manager.helpScreen2 = Panel("HelpScreen2", root);
-            manager.tutorialList = Panel("TutorialList", root);
-            manager.loadDialog = Panel("LoadDialog", root);
+            manager.mainMenu = Panel("MainMenu", root.transform);
+            manager.helpScreen = Panel("HelpScreen", root.transform);
+            manager.helpScreen2 = Panel("HelpScreen2", root.transform);
+            manager.tutorialList = Panel("TutorialList", root.transform);
+            manager.loadDialog = Panel("LoadDialog", root.transform);
 
             ScrollPane list = List("MainMenuList", manager.mainMenu.transform,
                 new List<string> { "Help", "Tutorials", "Load a map", "Test a map", "Exit" },
@@ -149,10 +150,11 @@ namespace Host
                 Make.Msg(managerObject, "ShowMainMenu"), Make.Msg(root, "SwitchPositionOn"));
         }
 
-        static GameObject Panel(string name, GameObject root)
+        /// <summary>A panel: its controls stand in HUD units on its 8 x 7 board, which takes the clicks between them.</summary>
+        static GameObject Panel(string name, Transform parent, float y = 0, float z = 0)
         {
-            GameObject panel = Make.Box(name, root.transform, 0, 0, 0, 8, 7, Color.white);
-            panel.layer = Make.HudLayer;
+            GameObject panel = Make.Obj(name, parent, 0, y, z);
+            Make.Box("Board", panel.transform, 0, 0, 0, 8, 7, Color.white);
             return panel;
         }
 

@@ -11,7 +11,11 @@ namespace Host
         public static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0, float z = 0)
         {
             GameObject go = parent != null && parent.gameObject.isAssetInternal() ? Engine.Prefab(name) : new GameObject(name);
-            if (parent != null) go.transform.parent = parent;
+            if (parent != null)
+            {
+                go.transform.parent = parent;
+                go.layer = parent.gameObject.layer;
+            }
             go.transform.localPosition = new Vector3(x, y, z);
             return go;
         }
@@ -31,7 +35,6 @@ namespace Host
             go.AddComponent<MeshFilter>();
             go.AddComponent<MeshRenderer>().sharedMaterial = Material(name, color);
             go.AddComponent<BoxCollider>();
-            if (parent != null) go.layer = parent.gameObject.layer;
             return go;
         }
 
@@ -61,10 +64,10 @@ namespace Host
             return listener;
         }
 
-        /// <summary>A HUD button: a box on the HUD layer that sends its messages when clicked.</summary>
+        /// <summary>A HUD button: a box on the HUD layer, in front of its parent, that sends its messages when clicked.</summary>
         public static GameObject Button(string name, Transform parent, float x, float y, string label, params MessageSender[] messages)
         {
-            GameObject go = Box(name, parent, x, y, 1, 0.8f, 0.4f, Color.gray);
+            GameObject go = Box(name, parent, x, y, -1, 0.8f, 0.4f, Color.gray);
             go.layer = HudLayer;
             if (label != null) Text("Label", go.transform, label);
             On(go, MouseActionType.MouseClicked, messages);
