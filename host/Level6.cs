@@ -64,7 +64,8 @@ namespace Host
             light.AddComponent<MeshFilter>();
             Material off = Make.Material("TrafficLightOff", Color.gray);
             light.AddComponent<MeshRenderer>().sharedMaterial = off;
-            light.AddComponent<BoxCollider>();
+            // its colliders reach in front of the streets' (TrafficLightButton moves it 1 behind them: towards the camera in Unity's view)
+            light.AddComponent<BoxCollider>().size = new Vector3(1, 1, 4);
             Make.Textures(light, MouseActionType.None, MouseActionType.None, MouseActionType.MouseClicked, null,
                 Make.Material("TrafficLightOn", Color.red), off).speed = 0;
             Make.On(light, MouseActionType.MouseClicked, Make.Msg(null, "CycleTrafficLightState"));
@@ -72,6 +73,7 @@ namespace Host
             Make.On(light, MouseActionType.MouseExited, Make.Msg(null, "HideToolTip"));
 
             GameObject config = Make.Box("Config", light.transform, 0.6f, -0.6f, -0.1f, 0.5f, 0.5f, Color.white);
+            config.GetComponent<BoxCollider>().size = new Vector3(1, 1, 5);
             Make.On(config, MouseActionType.MouseClicked, Make.Msg(light, "SwitchEditMode"));
             Make.On(config, MouseActionType.MouseStayed, Make.Msg(null, "ShowToolTip"));
             Make.On(config, MouseActionType.MouseExited, Make.Msg(null, "HideToolTip"));
