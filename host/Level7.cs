@@ -48,7 +48,8 @@ namespace Host
                 adder.prefabs[i] = BuildingPrefab(name, width, height, (string)Buildings[i][3]);
 
                 GameObject button = Make.Button(name + "Button", palette.transform, 0.5f, 3f - 0.5f * i, null);
-                Make.Box(name, button.transform, 0, 0, -0.1f, 0.8f, 0.8f, Color.white).layer = Make.HudLayer;
+                // the building's icon on the button: only the button takes the click
+                Object.DestroyImmediate(Make.Box(name, button.transform, 0, 0, -0.1f, 0.8f, 0.8f, Color.white).GetComponent<Collider>());
                 BuildingButton pick = button.AddComponent<BuildingButton>();
                 pick.width = width;
                 pick.height = height;
@@ -62,6 +63,7 @@ namespace Host
                 VisibilitySwitcher shown = model.AddComponent<VisibilitySwitcher>();
                 shown.listenToMouseEvents = false;
                 shown.switchGroup = "BuildingDisplay";
+                shown.speed = 5; // a fade in 10 frames of 0.02 s (at 20, each step overshoots 0 and it never ends)
                 model.AddComponent<Rotator>();
             }
             Make.Button("Objectives", palette.transform, 0.5f, 3f - 0.5f * Buildings.Length, "Goals", Make.Msg(objectives, "SwitchOn"));
