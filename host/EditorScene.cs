@@ -52,7 +52,8 @@ namespace Host
             }
             else
             {
-                e.MainCamera.AddComponent<Fixed2DCamera>();
+                // zoomed out at most as far as EditorModeManager starts it (70)
+                e.MainCamera.AddComponent<Fixed2DCamera>().maxZoomFOV = 70;
             }
 
             e.HudCamera = HudCameraObject();
