@@ -157,6 +157,7 @@ namespace Host
             MeshRenderer body = light.AddComponent<MeshRenderer>();
             body.sharedMaterials = new[] { Make.Material(name, Color.gray), Make.Material(name + "Lamps", Color.black) };
             TrafficLightSystem system = light.AddComponent<TrafficLightSystem>();
+            system.ticksPerSecond = 1f / 3; // a step of the program is a marker of the light editor, 3 s (TransitionEditor)
             system.lightsRenderer = body;
             system.redMask = new Texture2D(1, 1) { name = "RedMask" };
             system.yellowMask = new Texture2D(1, 1) { name = "YellowMask" };

@@ -34,7 +34,7 @@ namespace Game.Tests
         [Fact]
         public void TheMapBecomesTheGraphAndVehiclesDriveWaitingAtRedUntilGreen()
         {
-            CompiledGraph graph = PlayCrossWithLight("RRRRRGGGGGY");
+            CompiledGraph graph = PlayCrossWithLight("RRGGY");
 
             // the lane edges of four half streets (two car lanes and two sidewalks each), the twelve crossing paths
             Assert.Equal(40, graph.GetNodeCount());
@@ -74,24 +74,24 @@ namespace Game.Tests
             CompiledGraph graph = PlayCrossWithLight("RGGY");
             TrafficLightSystem system = GameObject.Find("TL-3_-1").GetComponent<TrafficLightSystem>();
             int node = Assert.Single(graph.GetGroupNodes("TLG0"));
-            // the lamp shown and whether the node is open, frame by frame for two rounds of four ticks of a second
+            // the lamp shown and whether the node is open, frame by frame for two rounds of four ticks of 3 s (a marker of the light editor)
             string shown = "", open = "";
-            for (int i = 0; i < 400; i++)
+            for (int i = 0; i < 1200; i++)
             {
                 Engine.Frame();
                 shown += system.red.gameObject.activeSelf ? 'R' : system.green.gameObject.activeSelf ? 'G' : system.yellow.gameObject.activeSelf ? 'Y' : '-';
                 open += graph.IsNodeOpen(node) ? 'o' : 'c';
             }
-            string ticks = "", middle = "";
+            string ticks = "", early = "";
             for (int start = 0, end; start < shown.Length; start = end)
             {
                 for (end = start; end < shown.Length && shown[end] == shown[start]; end++) { }
-                ticks += shown[start] + Mathf.RoundToInt((end - start) / 50f).ToString();
-                middle += open[(start + end) / 2];
+                ticks += shown[start] + Mathf.RoundToInt((end - start) / 150f).ToString();
+                early += open[start + 25];
             }
             Assert.Equal("R1G2Y1R1G2Y1", ticks);
-            // red closes the node, green opens it, yellow after green keeps it open for its second
-            Assert.Equal("cooco", middle.Substring(0, 5));
+            // half a second into each: red closes the node, green opens it, yellow after green keeps it open for its first second
+            Assert.Equal("cooco", early.Substring(0, 5));
         }
 
         [Fact]
