@@ -36,8 +36,8 @@ namespace Host
             arrow.AddComponent<ArrowScript>();
 
             // the hand signals: a tap on an icon signals right (2 s) or left (-2 s)
-            SignalIcon("RightSignalIcon", camera, 0.8f, 2f);
-            SignalIcon("LeftSignalIcon", camera, -0.8f, -2f);
+            SignalIcon("RightSignalIcon", camera, 0.2f, 2f);
+            SignalIcon("LeftSignalIcon", camera, -0.2f, -2f);
 
             Monitor(bike.GetComponent<PlayerMonitor>(), bar.transform);
             Density(e.HudCamera.transform);
@@ -92,9 +92,11 @@ namespace Host
             return marker;
         }
 
+        /// <summary>A hand-signal icon 0.5 in front of the camera, its collider inside the bike's body box: it meets nothing before the bike.</summary>
         static void SignalIcon(string name, Transform camera, float x, float signalTime)
         {
-            GameObject icon = Make.Box(name, camera, x, -0.5f, 2, 0.3f, 0.3f, Color.white);
+            GameObject icon = Make.Box(name, camera, x, -0.125f, 0.5f, 0.075f, 0.075f, Color.white);
+            icon.transform.localScale = new Vector3(0.075f, 0.075f, 0.25f);
             icon.layer = SignalLayer;
             TouchHandSignal signal = icon.AddComponent<TouchHandSignal>();
             signal.fpsCam = camera.GetComponent<Camera>();
