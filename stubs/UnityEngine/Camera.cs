@@ -4,8 +4,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         [SerializeField] bool m_Orthographic;
@@ -16,47 +14,35 @@ namespace UnityEngine
         [SerializeField] float m_Depth;
         [SerializeField] int m_CullingMask = -1;
         [SerializeField] Rect m_Rect = new Rect(0, 0, 1, 1);
-        [SerializeField] Color m_BackgroundColor;
         float m_Aspect = -1f;
 
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-        public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public float nearClipPlane { get { return m_Near; } set { m_Near = value; } }
         public float farClipPlane { get { return m_Far; } set { m_Far = value; } }
         public float depth { get { return m_Depth; } set { m_Depth = value; } }
         public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
-        public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
-        public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-        public CameraClearFlags clearFlags { get; set; }
 
         public Rect pixelRect
         {
             get { return new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height); }
         }
-        public float pixelWidth { get { return pixelRect.width; } }
-        public float pixelHeight { get { return pixelRect.height; } }
 
         public float aspect
         {
             get { return m_Aspect > 0f ? m_Aspect : pixelRect.height > 0 ? pixelRect.width / pixelRect.height : 1f; }
             set { m_Aspect = value; }
         }
-        public void ResetAspect() { m_Aspect = -1f; }
 
         public static Camera main
         {
             get { return allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")); }
         }
 
-        public static Camera current { get { return main; } }
-
         public static Camera[] allCameras
         {
             get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); }
         }
-
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
         // half extents of the view at distance z, in camera space
         Vector2 HalfSize(float z)

@@ -18,8 +18,6 @@ namespace UnityEngine.StandIn
 
         /// <summary>The touches of the coming frames, one array a frame.</summary>
         public static void QueueTouches(IEnumerable<Touch[]> frames) { foreach (Touch[] f in frames) Input.touchFrames.Enqueue(f); }
-
-        public static bool TouchesPending { get { return Input.touchFrames.Count > 0; } }
     }
 
     internal static class MouseEvents

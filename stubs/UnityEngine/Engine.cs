@@ -58,14 +58,13 @@ namespace UnityEngine.StandIn
 
         public static bool Loading { get { return loadingDepth > 0; } }
 
-        /// <summary>Loads a level now: every scene object not kept by DontDestroyOnLoad goes, then the builder makes the level.</summary>
+        /// <summary>Loads a level now: every scene object goes, then the builder makes the level.</summary>
         public static void LoadLevel(int level)
         {
             pendingLevel = -1;
-            foreach (GameObject go in SceneObjects().Where(g => g.transform.parentInternal == null && !g.dontDestroy).ToList())
+            foreach (GameObject go in SceneObjects().Where(g => g.transform.parentInternal == null).ToList())
                 DestroyNow(go);
             Application.loadedLevel = level;
-            Time.LevelLoaded();
             BeginLoad();
             try
             {

@@ -10,19 +10,8 @@ namespace UnityEngine
     public class GUIContent
     {
         public string text = "";
-        public Texture image;
-        public string tooltip = "";
         public GUIContent() { }
         public GUIContent(string text) { this.text = text ?? ""; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(string text, Texture image) { this.text = text ?? ""; this.image = image; }
-        public static GUIContent none { get { return new GUIContent(); } }
-    }
-
-    public class GUIStyleState
-    {
-        public Color textColor = Color.black;
-        public Texture2D background;
     }
 
     public class GUIStyle
@@ -31,21 +20,8 @@ namespace UnityEngine
         public int fontSize;
         public Font font;
         public bool wordWrap;
-        public bool richText;
-        public TextAnchor alignment;
-        public FontStyle fontStyle;
-        public GUIStyleState normal = new GUIStyleState();
-        public GUIStyleState hover = new GUIStyleState();
-        public GUIStyleState active = new GUIStyleState();
 
         public GUIStyle() { }
-        public GUIStyle(GUIStyle other)
-        {
-            name = other.name; fontSize = other.fontSize; font = other.font; wordWrap = other.wordWrap;
-            alignment = other.alignment; fontStyle = other.fontStyle;
-            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-        }
-        public static implicit operator GUIStyle(string name) { return GUI.skin.GetStyle(name); }
 
         public float lineHeight { get { return (fontSize > 0 ? fontSize : 12) * 1.25f; } }
 
@@ -54,7 +30,6 @@ namespace UnityEngine
             float size = fontSize > 0 ? fontSize : 12;
             return new Vector2((content.text ?? "").Length * size * 0.6f + 8f, lineHeight + 6f);
         }
-        public float CalcHeight(GUIContent content, float width) { return CalcSize(content).y; }
     }
 
     public sealed class GUISkin : Object
@@ -65,7 +40,6 @@ namespace UnityEngine
         public GUIStyle textField = new GUIStyle { name = "textfield" };
         public GUIStyle textArea = new GUIStyle { name = "textarea" };
         public GUIStyle window = new GUIStyle { name = "window" };
-        public Font font;
 
         public GUIStyle GetStyle(string styleName)
         {
@@ -77,7 +51,7 @@ namespace UnityEngine
 
     public sealed class GUILayoutOption
     {
-        internal float width = -1f, height = -1f;
+        internal float width = -1f;
     }
 
     public static class GUI
@@ -90,7 +64,6 @@ namespace UnityEngine
         public static Color backgroundColor { get; set; }
         public static Color contentColor { get; set; }
         public static bool enabled { get; set; }
-        public static int depth { get; set; }
         public static bool changed { get; set; }
 
         internal static void Reset()
@@ -101,28 +74,12 @@ namespace UnityEngine
         }
 
         public static void Label(Rect r, string text) { Gui.Record("Label", r, text); }
-        public static void Label(Rect r, string text, GUIStyle style) { Gui.Record("Label", r, text); }
-        public static void Label(Rect r, GUIContent c) { Gui.Record("Label", r, c.text); }
-        public static void Label(Rect r, Texture t) { Gui.Record("Label", r, t == null ? "" : t.name); }
         public static void Box(Rect r, string text) { Gui.Record("Box", r, text); }
-        public static void Box(Rect r, string text, GUIStyle style) { Gui.Record("Box", r, text); }
-        public static void Box(Rect r, GUIContent c) { Gui.Record("Box", r, c.text); }
-        public static void Box(Rect r, Texture t) { Gui.Record("Box", r, t == null ? "" : t.name); }
         public static void DrawTexture(Rect r, Texture t) { Gui.Record("Texture", r, t == null ? "" : t.name); }
-        public static void DrawTexture(Rect r, Texture t, ScaleMode mode) { DrawTexture(r, t); }
 
         public static bool Button(Rect r, string text) { return Gui.Button(r, text); }
-        public static bool Button(Rect r, string text, GUIStyle style) { return Gui.Button(r, text); }
-        public static bool Button(Rect r, GUIContent c) { return Gui.Button(r, c.text); }
-        public static bool Button(Rect r, GUIContent c, GUIStyle style) { return Gui.Button(r, c.text); }
-        public static bool Button(Rect r, Texture t) { return Gui.Button(r, t == null ? "" : t.name); }
-        public static bool Button(Rect r, Texture t, GUIStyle style) { return Gui.Button(r, t == null ? "" : t.name); }
 
-        public static string TextField(Rect r, string text) { return Gui.Field("TextField", r, text, -1); }
         public static string TextField(Rect r, string text, int maxLength) { return Gui.Field("TextField", r, text, maxLength); }
-        public static string TextField(Rect r, string text, GUIStyle style) { return Gui.Field("TextField", r, text, -1); }
-        public static string TextField(Rect r, string text, int maxLength, GUIStyle style) { return Gui.Field("TextField", r, text, maxLength); }
-        public static string TextArea(Rect r, string text) { return Gui.Field("TextArea", r, text, -1); }
 
         public static Rect Window(int id, Rect r, WindowFunction func, string title)
         {
@@ -132,47 +89,22 @@ namespace UnityEngine
             finally { Gui.PopArea(); }
             return r;
         }
-        public static Rect Window(int id, Rect r, WindowFunction func, GUIContent title) { return Window(id, r, func, title.text); }
-        public static Rect Window(int id, Rect r, WindowFunction func, string title, GUIStyle style) { return Window(id, r, func, title); }
-        public static void DragWindow() { }
-        public static void DragWindow(Rect r) { }
-        public static void FocusControl(string name) { }
-        public static void SetNextControlName(string name) { }
     }
-
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
 
     public static class GUILayout
     {
         public static GUILayoutOption Width(float w) { return new GUILayoutOption { width = w }; }
-        public static GUILayoutOption Height(float h) { return new GUILayoutOption { height = h }; }
-        public static GUILayoutOption ExpandWidth(bool e) { return new GUILayoutOption(); }
-        public static GUILayoutOption ExpandHeight(bool e) { return new GUILayoutOption(); }
 
         public static void BeginArea(Rect r) { Gui.PushArea(Gui.Absolute(r)); }
-        public static void BeginArea(Rect r, string text) { Gui.Record("Box", r, text); BeginArea(r); }
         public static void EndArea() { Gui.PopArea(); }
         public static void BeginHorizontal(params GUILayoutOption[] options) { Gui.BeginGroup(true); }
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { Gui.BeginGroup(true); }
         public static void EndHorizontal() { Gui.EndGroup(); }
-        public static void BeginVertical(params GUILayoutOption[] options) { Gui.BeginGroup(false); }
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { Gui.BeginGroup(false); }
-        public static void EndVertical() { Gui.EndGroup(); }
         public static Vector2 BeginScrollView(Vector2 scroll, params GUILayoutOption[] options) { Gui.BeginGroup(false); return scroll; }
         public static void EndScrollView() { Gui.EndGroup(); }
-        public static void Space(float pixels) { Gui.Next(new GUILayoutOption[0], pixels); }
-        public static void FlexibleSpace() { }
 
         public static void Label(string text, params GUILayoutOption[] options) { Gui.Record("Label", Gui.Next(options, 20), text, false); }
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { Label(text, options); }
-        public static void Label(Texture t, params GUILayoutOption[] options) { Label(t == null ? "" : t.name, options); }
-        public static void Box(string text, params GUILayoutOption[] options) { Gui.Record("Box", Gui.Next(options, 20), text, false); }
         public static bool Button(string text, params GUILayoutOption[] options) { return Gui.Button(Gui.Next(options, 20), text, false); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return Button(text, options); }
-        public static bool Button(GUIContent c, params GUILayoutOption[] options) { return Button(c.text, options); }
-        public static bool Button(Texture t, params GUILayoutOption[] options) { return Button(t == null ? "" : t.name, options); }
-        public static string TextField(string text, params GUILayoutOption[] options) { return Gui.Field("TextField", Gui.Next(options, 20), text, -1, false); }
-        public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return Gui.Field("TextField", Gui.Next(options, 20), text, maxLength, false); }
         public static string TextArea(string text, params GUILayoutOption[] options) { return Gui.Field("TextArea", Gui.Next(options, 20), text, -1, false); }
     }
 }
@@ -266,9 +198,8 @@ namespace UnityEngine.StandIn
         {
             Group g = groups.Count > 0 ? groups.Peek() : new Group();
             float w = options.Select(o => o.width).Where(x => x >= 0).DefaultIfEmpty(g.horizontal ? 100f : g.rect.width).First();
-            float h = options.Select(o => o.height).Where(x => x >= 0).DefaultIfEmpty(height).First();
-            Rect r = g.horizontal ? new Rect(g.rect.x + g.cursor, g.rect.y, w, h) : new Rect(g.rect.x, g.rect.y + g.cursor, w, h);
-            g.cursor += g.horizontal ? w : h;
+            Rect r = g.horizontal ? new Rect(g.rect.x + g.cursor, g.rect.y, w, height) : new Rect(g.rect.x, g.rect.y + g.cursor, w, height);
+            g.cursor += g.horizontal ? w : height;
             return r;
         }
 

@@ -50,8 +50,6 @@ namespace UnityEngine.StandIn
             return value is IConvertible && (to.IsPrimitive || to == typeof(string));
         }
 
-        internal static bool Has(MonoBehaviour mb, string name) { return Methods(mb.GetType(), name).Length > 0; }
-
         internal static object CallIfPresent(MonoBehaviour mb, string name)
         {
             MethodInfo m = Pick(mb.GetType(), name, null, false);
@@ -121,14 +119,6 @@ namespace UnityEngine.StandIn
         {
             bool received = false;
             for (Transform t = go.transform; t != null; t = t.parentInternal)
-                received |= Deliver(t.gameObject, name, value, hasValue);
-            Missing(go, name, received, options);
-        }
-
-        internal static void Broadcast(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (Transform t in go.transform.SelfAndDescendants().ToList())
                 received |= Deliver(t.gameObject, name, value, hasValue);
             Missing(go, name, received, options);
         }

@@ -82,22 +82,13 @@ namespace UnityEngine
 
     public class MeshCollider : Collider
     {
-        [SerializeField] Mesh m_Mesh;
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-        public bool convex { get; set; }
         internal override Bounds LocalBox()
         {
-            Mesh mesh = m_Mesh;
-            if (mesh == null)
-            {
-                MeshFilter f = GetComponent<MeshFilter>();
-                if (f != null) mesh = f.sharedMesh;
-            }
+            MeshFilter f = GetComponent<MeshFilter>();
+            Mesh mesh = f != null ? f.sharedMesh : null;
             return mesh != null && mesh.vertices.Length > 0 ? mesh.bounds : base.LocalBox();
         }
     }
-
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
     public class Rigidbody : Component
     {
@@ -105,31 +96,21 @@ namespace UnityEngine
         [SerializeField] Vector3 m_AngularVelocity;
         [SerializeField] bool m_IsKinematic;
         [SerializeField] bool m_UseGravity = true;
-        [SerializeField] float m_Mass = 1f;
         internal Vector3? movePosition;
-        internal Quaternion? moveRotation;
 
         public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public Vector3 angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
         public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
         public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
-        public float mass { get { return m_Mass; } set { m_Mass = value; } }
         public bool freezeRotation { get; set; }
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         public void MovePosition(Vector3 p) { movePosition = p; }
-        public void MoveRotation(Quaternion q) { moveRotation = q; }
-        public void Sleep() { m_Velocity = m_AngularVelocity = Vector3.zero; }
-        public void WakeUp() { }
     }
 
     public class Collision
     {
         public Collider collider { get; internal set; }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
         public Transform transform { get { return collider.transform; } }
-        public GameObject gameObject { get { return collider.gameObject; } }
         public Vector3 relativeVelocity { get; internal set; }
     }
 
@@ -158,19 +139,8 @@ namespace UnityEngine
             hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
             return hits.Length > 0;
         }
-        public static bool Raycast(Ray ray) { RaycastHit h; return Raycast(ray, out h); }
-        public static bool Raycast(Ray ray, float maxDistance) { RaycastHit h; return Raycast(ray, out h, maxDistance); }
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask) { RaycastHit h; return Raycast(ray, out h, maxDistance, layerMask); }
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return Raycast(new Ray(origin, direction)); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return Raycast(new Ray(origin, direction), maxDistance); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return Raycast(new Ray(origin, direction), maxDistance, layerMask); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(new Ray(origin, direction), out hitInfo); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask); }
 
         // nearest hit first
-        public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, Mathf.Infinity, DefaultRaycastLayers); }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return RaycastAll(ray, maxDistance, DefaultRaycastLayers); }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
             List<RaycastHit> hits = new List<RaycastHit>();
@@ -204,9 +174,7 @@ namespace UnityEngine
                         rb.transform.rotation = Quaternion.AngleAxis(rb.angularVelocity.magnitude * dt * Mathf.Rad2Deg, rb.angularVelocity) * rb.transform.rotation;
                 }
                 if (rb.movePosition.HasValue) rb.transform.position = rb.movePosition.Value;
-                if (rb.moveRotation.HasValue) rb.transform.rotation = rb.moveRotation.Value;
                 rb.movePosition = null;
-                rb.moveRotation = null;
             }
             Contacts();
         }

@@ -29,15 +29,11 @@ namespace UnityEngine
         [SerializeField] Shader m_Shader;
         [SerializeField] Texture m_MainTexture;
         [SerializeField] Vector2 m_MainTextureScale = Vector2.one;
-        [SerializeField] Vector2 m_MainTextureOffset;
-        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
         public Material() { }
-        public Material(Shader shader) { m_Shader = shader; }
         public Material(Material source)
         {
             StandIn.Serialization.Copy(source, this, new Dictionary<Object, Object>(), 0);
-            foreach (KeyValuePair<string, object> kv in source.properties) properties[kv.Key] = kv.Value;
             name = source.name;
         }
 
@@ -45,19 +41,14 @@ namespace UnityEngine
         public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
         public Texture mainTexture { get { return m_MainTexture; } set { m_MainTexture = value; } }
         public Vector2 mainTextureScale { get { return m_MainTextureScale; } set { m_MainTextureScale = value; } }
-        public Vector2 mainTextureOffset { get { return m_MainTextureOffset; } set { m_MainTextureOffset = value; } }
 
-        public void SetColor(string prop, Color c) { if (prop == "_Color") m_Color = c; else properties[prop] = c; }
-        public Color GetColor(string prop) { object v; return prop == "_Color" ? m_Color : properties.TryGetValue(prop, out v) ? (Color)v : Color.black; }
-        public void SetTexture(string prop, Texture t) { if (prop == "_MainTex") m_MainTexture = t; else properties[prop] = t; }
-        public Texture GetTexture(string prop) { object v; return prop == "_MainTex" ? m_MainTexture : properties.TryGetValue(prop, out v) ? (Texture)v : null; }
-        public void SetFloat(string prop, float f) { properties[prop] = f; }
+        public void SetTexture(string prop, Texture t) { if (prop == "_MainTex") m_MainTexture = t; }
+        public void SetFloat(string prop, float f) { }
         public void Lerp(Material start, Material end, float t)
         {
             m_Color = Color.Lerp(start.color, end.color, t);
             m_MainTexture = t < 0.5f ? start.mainTexture : end.mainTexture;
         }
-        public float GetFloat(string prop) { object v; return properties.TryGetValue(prop, out v) ? (float)v : 0f; }
     }
 
     public class Renderer : Component
@@ -69,7 +60,6 @@ namespace UnityEngine
         bool instanced;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
         public bool castShadows { get { return m_CastShadows; } set { m_CastShadows = value; } }
         public bool receiveShadows { get { return m_ReceiveShadows; } set { m_ReceiveShadows = value; } }
 
@@ -111,19 +101,6 @@ namespace UnityEngine
                 if (m_Materials[i] != null)
                     m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
         }
-
-        public Bounds bounds
-        {
-            get
-            {
-                MeshFilter f = GetComponent<MeshFilter>();
-                Bounds local = f != null && f.sharedMesh != null && f.sharedMesh.vertices.Length > 0 ? f.sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one);
-                Matrix4x4 m = transform.localToWorldMatrix;
-                Bounds w = new Bounds(m.MultiplyPoint3x4(local.min), Vector3.zero);
-                w.Encapsulate(m.MultiplyPoint3x4(local.max));
-                return w;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -132,15 +109,10 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         [SerializeField] Vector3[] m_Positions = new Vector3[0];
-        [SerializeField] bool m_UseWorldSpace = true;
         public Color startColor { get; private set; }
         public Color endColor { get; private set; }
         public float startWidth { get; private set; }
         public float endWidth { get; private set; }
-
-        public bool useWorldSpace { get { return m_UseWorldSpace; } set { m_UseWorldSpace = value; } }
-        public int positionCount { get { return m_Positions.Length; } }
-        public Vector3 GetPosition(int i) { return m_Positions[i]; }
 
         public void SetVertexCount(int count) { Array.Resize(ref m_Positions, count); }
         public void SetPosition(int index, Vector3 p) { m_Positions[index] = p; }
@@ -165,10 +137,8 @@ namespace UnityEngine
         public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = value ?? new Color[0]; } }
         public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = value ?? new int[0]; } }
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
-        public int vertexCount { get { return m_Vertices.Length; } }
 
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { m_Triangles = indices ?? new int[0]; }
-        public int[] GetIndices(int submesh) { return triangles; }
 
         public void Clear()
         {
@@ -183,8 +153,6 @@ namespace UnityEngine
             foreach (Vector3 v in m_Vertices) b.Encapsulate(v);
             m_Bounds = b;
         }
-
-        public void RecalculateNormals() { }
     }
 
     public sealed class MeshFilter : Component
@@ -206,54 +174,33 @@ namespace UnityEngine
         }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-
     public class Font : Object { }
 
     public sealed class TextMesh : Component
     {
         [SerializeField] string m_Text = "";
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] Font m_Font;
-        [SerializeField] int m_FontSize;
-        [SerializeField] float m_CharacterSize = 1f;
-        [SerializeField] TextAnchor m_Anchor;
-        [SerializeField] TextAlignment m_Alignment;
 
         public string text { get { return m_Text; } set { m_Text = value; } }
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        public Font font { get { return m_Font; } set { m_Font = value; } }
-        public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
-        public float characterSize { get { return m_CharacterSize; } set { m_CharacterSize = value; } }
-        public TextAnchor anchor { get { return m_Anchor; } set { m_Anchor = value; } }
-        public TextAlignment alignment { get { return m_Alignment; } set { m_Alignment = value; } }
     }
-
-    public enum LightType { Spot, Directional, Point }
 
     public sealed class Light : Behaviour
     {
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] float m_Intensity = 1f;
         [SerializeField] float m_Range = 10f;
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        public float intensity { get { return m_Intensity; } set { m_Intensity = value; } }
         public float range { get { return m_Range; } set { m_Range = value; } }
-        public LightType type { get; set; }
     }
 
     public struct AnimatorStateInfo
     {
         public int nameHash { get; internal set; }
-        public bool IsName(string name) { return nameHash == Animator.StringToHash(name); }
     }
 
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
         public float speed { get; set; }
 
         public Animator() { speed = 1f; }
@@ -271,11 +218,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
-        public float GetFloat(string name) { object v; return parameters.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
-        public void SetInteger(string name, int value) { parameters[name] = value; }
-        public void SetTrigger(string name) { parameters[name] = true; }
-        public void SetLayerWeight(int layer, float weight) { layerWeights[layer] = weight; }
-        public float GetLayerWeight(int layer) { float w; return layerWeights.TryGetValue(layer, out w) ? w : 0f; }
+        public void SetLayerWeight(int layer, float weight) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo(); }
     }
 
@@ -284,13 +227,9 @@ namespace UnityEngine
     public sealed class Animation : Behaviour
     {
         string playing;
-        public bool isPlaying { get { return playing != null; } }
-        public bool Play() { playing = ""; return true; }
         public bool Play(string name) { playing = name; return true; }
         public void CrossFade(string name) { playing = name; }
-        public void CrossFade(string name, float fadeLength) { playing = name; }
         public bool IsPlaying(string name) { return playing == name; }
-        public void Stop() { playing = null; }
     }
 
     public class AudioClip : Object { }
@@ -298,17 +237,11 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         [SerializeField] AudioClip m_Clip;
-        [SerializeField] float m_Volume = 1f;
-        [SerializeField] bool m_Loop;
         public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
-        public float volume { get { return m_Volume; } set { m_Volume = value; } }
-        public bool loop { get { return m_Loop; } set { m_Loop = value; } }
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = true; }
         public void Pause() { isPlaying = false; }
-        public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
@@ -318,13 +251,11 @@ namespace UnityEngine
         public TextAsset() { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; private set; }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text ?? ""); } }
     }
 
     public static class Resources
     {
         // a file under the Resources folder, or a blank placeholder for art that no file provides
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
         public static Object Load(string path, Type type)

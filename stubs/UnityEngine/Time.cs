@@ -13,7 +13,6 @@ namespace UnityEngine
         /// <summary>The length of a frame before timeScale: a fixed step, so runs repeat exactly.</summary>
         public const float FrameLength = 0.02f;
         static float fixedAccumulator;
-        static float levelLoadTime;
 
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
@@ -22,19 +21,14 @@ namespace UnityEngine
         public static float timeScale { get; set; }
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float unscaledTime { get { return realtimeSinceStartup; } }
-        public static float unscaledDeltaTime { get { return FrameLength; } }
-        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 
         internal static void Reset()
         {
-            time = deltaTime = fixedTime = realtimeSinceStartup = fixedAccumulator = levelLoadTime = 0f;
+            time = deltaTime = fixedTime = realtimeSinceStartup = fixedAccumulator = 0f;
             fixedDeltaTime = 0.02f;
             timeScale = 1f;
             frameCount = 0;
         }
-
-        internal static void LevelLoaded() { levelLoadTime = time; }
 
         internal static void BeginFrame()
         {
@@ -58,19 +52,11 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, Android, IPhonePlayer, WindowsEditor }
-
     public static class Application
     {
         public static string dataPath { get; internal set; }
-        public static string persistentDataPath { get { return dataPath; } }
         public static int loadedLevel { get; internal set; }
-        public static string loadedLevelName { get { return loadedLevel.ToString(); } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; }
 
         public static void LoadLevel(int index) { Engine.RequestLevel(index); }
         public static void Quit() { Engine.Quit(); }
@@ -102,18 +88,9 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.Error.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogException(Exception e) { Engine.ReportError(e); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void Break() { }
     }
 
     /// <summary>Typed preferences, kept in a file in the data folder so that they last from one run to the next.</summary>
@@ -179,8 +156,6 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { object v; return values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (values.Remove(key)) Save(); }
-        public static void DeleteAll() { values.Clear(); Save(); }
     }
 }
