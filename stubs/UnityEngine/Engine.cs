@@ -235,11 +235,7 @@ namespace UnityEngine.StandIn
                     {
                         if (!mb.awoken) Awaken(mb); else Enable(mb);
                     }
-                    else
-                    {
-                        Disable(mb);
-                        Scheduler.StopCoroutines(mb, null, null);
-                    }
+                    else Disable(mb);
                 }
             }
         }
@@ -320,13 +316,11 @@ namespace UnityEngine.StandIn
             {
                 ForEachStarted("FixedUpdate");
                 Physics.Step();
-                Scheduler.RunCoroutines(true);
             }
             MouseEvents.Process();
             RunStarts();
             ForEachStarted("Update");
             Scheduler.RunInvokes();
-            Scheduler.RunCoroutines(false);
             ForEachStarted("LateUpdate");
             Gui.BeginPass();
             foreach (MonoBehaviour mb in Behaviours())
@@ -354,9 +348,7 @@ namespace UnityEngine.StandIn
             {
                 if (mb.started || !mb.awoken || !mb.enabled || mb.destroyed || !mb.gameObject.activeInHierarchy) continue;
                 mb.started = true;
-                object r = Messages.CallIfPresent(mb, "Start");
-                System.Collections.IEnumerator routine = r as System.Collections.IEnumerator;
-                if (routine != null) Scheduler.StartCoroutine(mb, routine, "Start");
+                Messages.CallIfPresent(mb, "Start");
             }
         }
 
