@@ -38,7 +38,6 @@ namespace Admintools
         {
             public string ComputerId;
             public int UserId;
-            public string Cpu, Graphics, GraphicsRam, Ram, UserName;
         }
 
         private class Player
@@ -57,7 +56,7 @@ namespace Admintools
         private class Session
         {
             public int Id, UserId, MapId;
-            public string MapHash, Nickname, Lang;
+            public string Nickname;
             public long StartTime;
             public int Fps = -1;
             public int Evaluation = -1;     // update_session_evaluation (0-10, by a person)
@@ -151,12 +150,7 @@ namespace Admintools
             computers.Add(new Computer
             {
                 ComputerId = id,
-                UserId = nextUserId++,
-                Cpu = Arg(args, "cpu"),
-                Graphics = Arg(args, "gc"),
-                GraphicsRam = Arg(args, "gcram"),
-                Ram = Arg(args, "pcram"),
-                UserName = Arg(args, "user_name")
+                UserId = nextUserId++
             });
             return "1";
         }
@@ -321,10 +315,8 @@ namespace Admintools
                 Id = nextSessionId++,
                 UserId = Int(args, "user_id"),
                 MapId = mapId,
-                MapHash = Arg(args, "map_hash"),
                 StartTime = start,
-                Nickname = Arg(args, "nickname"),
-                Lang = Arg(args, "lang")
+                Nickname = Arg(args, "nickname")
             };
             sessions.Add(session);
             return session.Id.ToString(Inv);

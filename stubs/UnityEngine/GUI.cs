@@ -60,16 +60,11 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
 
         public static GUISkin skin { get { return m_Skin ?? (m_Skin = new GUISkin()); } set { m_Skin = value; } }
-        public static Color color { get; set; }
-        public static Color backgroundColor { get; set; }
-        public static Color contentColor { get; set; }
         public static bool enabled { get; set; }
-        public static bool changed { get; set; }
 
         internal static void Reset()
         {
             m_Skin = null;
-            color = backgroundColor = contentColor = Color.white;
             enabled = true;
         }
 
@@ -226,7 +221,6 @@ namespace UnityEngine.StandIn
                 fieldTaken = true;
                 text = pendingText;
                 if (maxLength >= 0 && text.Length > maxLength) text = text.Substring(0, maxLength);
-                GUI.changed = true;
             }
             Record(kind, r, text, relative);
             return text ?? "";

@@ -39,7 +39,7 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             float d;
             if (!bounds.IntersectRay(ray, out d) || d > maxDistance) return false;
-            hitInfo = new RaycastHit { collider = this, distance = d, point = ray.GetPoint(d), normal = -ray.direction };
+            hitInfo = new RaycastHit { collider = this, distance = d, point = ray.GetPoint(d) };
             return true;
         }
     }
@@ -111,7 +111,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Transform transform { get { return collider.transform; } }
-        public Vector3 relativeVelocity { get; internal set; }
     }
 
     public static class Physics
@@ -226,17 +225,11 @@ namespace UnityEngine
         static void Deliver(Collider self, Collider other, string message, bool trigger)
         {
             if (self == null || other == null) return;
-            object arg = trigger ? (object)other : new Collision { collider = other, relativeVelocity = Velocity(other) - Velocity(self) };
+            object arg = trigger ? (object)other : new Collision { collider = other };
             self.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
             Rigidbody rb = self.attachedRigidbody;
             if (rb != null && rb.gameObject != self.gameObject && self != null && other != null)
                 rb.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
-        }
-
-        static Vector3 Velocity(Collider c)
-        {
-            Rigidbody rb = c.attachedRigidbody;
-            return rb == null ? Vector3.zero : rb.velocity;
         }
     }
 }

@@ -11,16 +11,12 @@ namespace UnityEngine
         public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
-    public class Texture : Object
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-    }
+    public class Texture : Object { }
 
     public class Texture2D : Texture
     {
         public Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
     public class Material : Object
@@ -109,15 +105,11 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         [SerializeField] Vector3[] m_Positions = new Vector3[0];
-        public Color startColor { get; private set; }
-        public Color endColor { get; private set; }
-        public float startWidth { get; private set; }
-        public float endWidth { get; private set; }
 
         public void SetVertexCount(int count) { Array.Resize(ref m_Positions, count); }
         public void SetPosition(int index, Vector3 p) { m_Positions[index] = p; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
+        public void SetColors(Color start, Color end) { }
+        public void SetWidth(float start, float end) { }
     }
 
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
@@ -201,9 +193,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        public float speed { get; set; }
-
-        public Animator() { speed = 1f; }
 
         public static int StringToHash(string name)
         {
@@ -238,10 +227,9 @@ namespace UnityEngine
     {
         [SerializeField] AudioClip m_Clip;
         public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
-        public bool isPlaying { get; private set; }
 
-        public void Play() { isPlaying = true; }
-        public void Pause() { isPlaying = false; }
+        public void Play() { }
+        public void Pause() { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }

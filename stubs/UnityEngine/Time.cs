@@ -73,11 +73,10 @@ namespace UnityEngine
         public static int width { get; private set; }
         public static int height { get; private set; }
         public static bool lockCursor { get; set; }
-        public static bool fullScreen { get; set; }
 
         internal static void Reset() { width = 1024; height = 768; }
 
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 
     public static class Cursor
