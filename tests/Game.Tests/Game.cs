@@ -59,8 +59,14 @@ namespace Game.Tests
         {
             server = new Admintools.Server();
             server.Start(0);
-            File.WriteAllText(Path.Combine(Application.dataPath, "proxy.txt"), "ip=127.0.0.1\nport=" + server.Port + "\n");
+            UseServer(server);
             return server;
+        }
+
+        /// <summary>Points this run's proxy.txt at a back end (one may outlive the run, as one server serves the editor and the players).</summary>
+        public static void UseServer(Admintools.Server server)
+        {
+            File.WriteAllText(Path.Combine(Application.dataPath, "proxy.txt"), "ip=127.0.0.1\nport=" + server.Port + "\n");
         }
 
         /// <summary>Boots the editor and runs frames until level 1 is loaded.</summary>
@@ -70,6 +76,14 @@ namespace Game.Tests
             if (withServer) StartServer();
             RunUntilLevel(1);
             Engine.Frames(10);
+        }
+
+        /// <summary>Clicks an editor mode's button and runs frames until its level is loaded and set up.</summary>
+        public static void Open(string modeButton, int level)
+        {
+            Run("click " + modeButton);
+            RunUntilLevel(level);
+            Run("frames 5");
         }
 
         /// <summary>Runs frames until the level is loaded.</summary>
@@ -89,6 +103,15 @@ namespace Game.Tests
 
         public static T Find<T>(string path) where T : Component { return Find(path).GetComponent<T>(); }
 
+        /// <summary>The map as the editor or the game holds it.</summary>
+        public static GridState State() { return UnityEngine.Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
+
+        /// <summary>Whether the HUD object (a tooltip, a message) shows: all its renderers are on.</summary>
+        public static bool Shown(string toolTip) { return Find(toolTip).GetComponentsInChildren<Renderer>().All(r => r.enabled); }
+
+        /// <summary>Whether the last OnGUI pass drew a control of this kind with this text.</summary>
+        public static bool Drawn(string kind, string text) { return Gui.Drawn.Any(i => i.Kind == kind && i.Text == text); }
+
         /// <summary>The names of the tiles, crossings and other parts under "Grid".</summary>
         public static string[] GridChildren(string prefix)
         {
@@ -97,5 +120,15 @@ namespace Game.Tests
 
         /// <summary>A cross of two streets on level 1 (a horizontal street, then a vertical one across it).</summary>
         public const string HorizontalStreet = "drag 402 384 622 384", VerticalStreet = "drag 512 250 512 520";
+
+        /// <summary>Adds a light with these states to the cross's map, at the crossing's entrance from the lower eastbound lane
+        /// (the start node of that lane's crossing connections, where TrafficLightsBuilder puts a light).</summary>
+        public static void AddLightAtTheCrossing(string states)
+        {
+            State().TrafficLights.Add(new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = states });
+        }
+
+        /// <summary>On the touch screen: a swipe up (the bike speeds up) and a swipe down (it brakes).</summary>
+        public const string SwipeUp = "swipe 512 200 512 400", SwipeDown = "swipe 512 400 512 200";
     }
 }

@@ -6,15 +6,6 @@ namespace Game.Tests
     /// <summary>Traffic-light programs on level 6 (J9), buildings and objectives on level 7 (J10).</summary>
     public class LightsTests
     {
-        static void Open(string modeButton, int level)
-        {
-            Game.Run("click " + modeButton);
-            Game.RunUntilLevel(level);
-            Game.Run("frames 5");
-        }
-
-        static GridState State() { return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
-
         // a click of the mouse on the grid at this world point
         static void ClickAt(Vector3 world)
         {
@@ -27,7 +18,7 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
-            Open("TrafficLights", 6);
+            Game.Open("TrafficLights", 6);
             Assert.Equal(4, Object.FindObjectsOfType<TrafficLightButton>().Length);
 
             Game.Run("click Grid/TrafficLight(Clone)", "click Grid/TrafficLight(Clone)/Config", "click EditorA/More",
@@ -35,12 +26,12 @@ namespace Game.Tests
             TrafficLightButton light = Game.Find<TrafficLightButton>("Grid/A");
             Assert.All(light.attachedEdges, c => Assert.Equal(Color.red, c.GetComponent<Renderer>().material.color));
             Assert.Equal("48s", Game.Find<TextMesh>("EditorA/Time").text);
-            TrafficLightProperties saved = Assert.Single(State().TrafficLights);
+            TrafficLightProperties saved = Assert.Single(Game.State().TrafficLights);
             Assert.Equal("G" + new string('R', 15), saved.stateString);
             Assert.Equal(light.transform.position.x, saved.position.x);
 
-            Open("Environment", 7);
-            Open("TrafficLights", 6);
+            Game.Open("Environment", 7);
+            Game.Open("TrafficLights", 6);
             Assert.Single(Object.FindObjectsOfType<TrafficLightButton>(), b => b.IsTrafficLightActive() && b.properties.stateString == saved.stateString);
         }
 
@@ -49,12 +40,12 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
-            Open("Environment", 7);
+            Game.Open("Environment", 7);
 
             Game.Run("click ShopButton");
             ClickAt(new Vector3(10, 10, 0));
             Game.Run("frames 2", "click Grid/Shop/Rotate");
-            BuildingProperties shop = Assert.Single(State().Buildings);
+            BuildingProperties shop = Assert.Single(Game.State().Buildings);
             Assert.Equal(new[] { 10f, 10f, 1, 1 }, new[] { shop.position.x, shop.position.y, shop.prefabIndex, shop.rotationCount });
             Assert.Equal(Game.Find("Grid/Shop").transform.rotation, Game.Find("Grid/Shop/___COLLIDER").transform.rotation);
 
@@ -64,7 +55,7 @@ namespace Game.Tests
             Vector3[] marked = { new Vector3(3, 0.8f, 1), new Vector3(23, 0.8f, 2) };
             foreach (Vector3 objective in marked) ClickAt(objective);
             ClickAt(new Vector3(-23, 0.8f, 0));
-            Assert.Equal(marked, State().PlayerObjectives);
+            Assert.Equal(marked, Game.State().PlayerObjectives);
             Assert.DoesNotContain(Object.FindObjectsOfType<PlayerObjectiveButton>(), b => b.transform.position.x == -23);
         }
     }

@@ -7,15 +7,6 @@ namespace Game.Tests
     /// <summary>Lane paths on level 3 (J7) and crossing connections on level 4 (J8).</summary>
     public class PathsTests
     {
-        static void Open(string modeButton, int level)
-        {
-            Game.Run("click " + modeButton);
-            Game.RunUntilLevel(level);
-            Game.Run("frames 5");
-        }
-
-        static GridState State() { return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
-
         static EditorEdge[] Edges(string part) { return Object.FindObjectsOfType<EditorEdge>().Where(e => e.name.StartsWith(part + "-E")).ToArray(); }
 
         static CrossingEdge[] Enabled() { return Object.FindObjectsOfType<CrossingEdge>().Where(e => e.IsEdgeEnabled()).ToArray(); }
@@ -25,7 +16,7 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
-            Open("EditPaths", 3);
+            Game.Open("EditPaths", 3);
 
             // the left half of the horizontal street (cells 37..57, x -23..-3): two car lanes, two sidewalks
             EditorEdge[] lanes = Edges("SP37.37.20.6");
@@ -34,7 +25,7 @@ namespace Game.Tests
 
             Game.Run("click SP37.37.20.6-E0", "click SpeedUp");
             Assert.Equal("85", Game.Find<TextMesh>("MaxSpeed").text);
-            EdgeProperties saved = Assert.Single(State().Edges);
+            EdgeProperties saved = Assert.Single(Game.State().Edges);
             Assert.True(saved.IsSameOf(lanes.First(e => e.properties.cars).properties));
             Assert.Equal(85f, saved.maxSpeed);
         }
@@ -44,7 +35,7 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Game.Run("click Street", Game.HorizontalStreet, "frames 30");
-            Open("EditPaths", 3);
+            Game.Open("EditPaths", 3);
             EditorEdge lane = Object.FindObjectsOfType<EditorEdge>().First(e => e.properties.cars);
             Vector3 start = lane.properties.start, goal = lane.properties.goal;
             Renderer line = Game.Find<Renderer>("Grid/" + lane.properties.streetPartID + "_1/ContLine0_1");
@@ -53,7 +44,7 @@ namespace Game.Tests
             Game.Run("click " + lane.name, "click SwitchDirection");
             Assert.Equal(new[] { goal, start }, new[] { lane.properties.start, lane.properties.goal });
             Assert.True(lane.properties.reverseDirection);
-            Assert.True(Assert.Single(State().Edges).reverseDirection);
+            Assert.True(Assert.Single(Game.State().Edges).reverseDirection);
             Assert.True(line.enabled);
         }
 
@@ -62,10 +53,10 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
-            Open("EditPaths", 3);
+            Game.Open("EditPaths", 3);
             Game.Run("click SP37.37.20.6-E1", "hold left ctrl", "click SP63.37.20.6-E1", "click SP57.13.6.24-E1",
                 "click SP57.43.6.25-E1", "release left ctrl", "click SwitchDirection");
-            Open("EditCrossings", 4);
+            Game.Open("EditCrossings", 4);
 
             CrossingEdge[] connections = Object.FindObjectsOfType<CrossingEdge>();
             Assert.Equal(12, Enabled().Length);
@@ -77,7 +68,7 @@ namespace Game.Tests
             Vector3 screen = Camera.main.WorldToScreenPoint(sign.transform.position);
             Game.Run("mouse " + screen.x + " " + screen.y, "hold Mouse0", "release Mouse0");
             Assert.Equal(2, sign.properties.priority);
-            Assert.Equal(2, State().CrossingEdges.Single(p => p.IsSameOf(sign.properties)).priority);
+            Assert.Equal(2, Game.State().CrossingEdges.Single(p => p.IsSameOf(sign.properties)).priority);
         }
 
         [Fact]
@@ -85,11 +76,11 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Game.Run("click CountryRoad", "drag 402 384 622 384", "drag 402 406 622 406", "click Street", Game.VerticalStreet, "frames 30");
-            Open("EditPaths", 3);
+            Game.Open("EditPaths", 3);
             // the lower carriageways drive the other way: each side has an entrance and an exit
             Game.Run("click SP38.38.19.4-E0", "hold left ctrl", "click SP38.38.19.4-E1", "click SP63.38.19.4-E0",
                 "click SP63.38.19.4-E1", "release left ctrl", "click SwitchDirection");
-            Open("EditCrossings", 4);
+            Game.Open("EditCrossings", 4);
 
             CrossingEdge[] kept = Enabled();
             Assert.Equal(6, kept.Select(c => c.properties.startNode).Distinct().Count());

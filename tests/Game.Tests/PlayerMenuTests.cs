@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using Host;
 using UnityEngine;
-using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -11,16 +9,6 @@ namespace Game.Tests
     /// <summary>The player main menu on level 10 (J19): language, name, Play, the map by id and key, the next map.</summary>
     public class PlayerMenuTests
     {
-        static bool Drawn(string kind, string text) { return Gui.Drawn.Any(i => i.Kind == kind && i.Text == text); }
-
-        static bool Shown(string toolTip) { return Game.Find(toolTip).GetComponentsInChildren<Renderer>().All(r => r.enabled); }
-
-        /// <summary>Points this run's proxy.txt at a back end that outlives the run (as one server serves the editor and the players).</summary>
-        static void UseServer(Admintools.Server server)
-        {
-            File.WriteAllText(Path.Combine(Application.dataPath, "proxy.txt"), "ip=127.0.0.1\nport=" + server.Port + "\n");
-        }
-
         [Fact]
         public void LanguageNameAndPlayPickTheFirstMapWhoseKeyTheServerRefuses()
         {
@@ -28,7 +16,7 @@ namespace Game.Tests
             Game.StartServer();
             Game.RunUntilLevel(10);
             Game.Run("frames 2");
-            Assert.True(Drawn("Button", "English"));
+            Assert.True(Game.Drawn("Button", "English"));
             Game.Run("button Deutsch", "frames 1", "type Anna", "button Spielen", "frames 1");
             Assert.Equal("DE", PlayerPrefs.GetString("Language"));
             Assert.Equal("Anna", PlayerPrefs.GetString("Nickname"));
@@ -38,11 +26,11 @@ namespace Game.Tests
             Assert.Equal(37.5f, PlayerPrefs.GetFloat("TimeLimit"));
             Assert.Equal("T1", PlayerPrefs.GetString("QuestionToAsk"));
             // the stand-in has no such map with that key: the error for 3 s, then the menu again
-            Assert.True(Drawn("Label", "Verbindungsproblem !!!"));
+            Assert.True(Game.Drawn("Label", "Verbindungsproblem !!!"));
             Game.Run("frames 145");
-            Assert.True(Drawn("Label", "Verbindungsproblem !!!"));
+            Assert.True(Game.Drawn("Label", "Verbindungsproblem !!!"));
             Game.Run("frames 10");
-            Assert.True(Drawn("Button", "Spielen"));
+            Assert.True(Game.Drawn("Button", "Spielen"));
             Assert.Equal(10, Application.loadedLevel);
 
             // the next run (a German build) keeps the language and fills the name in again
@@ -50,7 +38,7 @@ namespace Game.Tests
             UnityEngine.Object.FindObjectOfType<EditorLoader>().translateToGerman = true;
             Game.RunUntilLevel(10);
             Game.Run("frames 30");
-            Assert.True(Drawn("TextField", "Anna"));
+            Assert.True(Game.Drawn("TextField", "Anna"));
             Assert.Equal("Anna", Game.Find<TextBox>("NameBox").GetText());
             Assert.Equal("Karten-ID", Game.Find<TextMesh>("MapIdLabel").text);
         }
@@ -63,25 +51,25 @@ namespace Game.Tests
             try
             {
                 Game.Start();
-                UseServer(server);
+                Game.UseServer(server);
                 Game.RunUntilLevel(1);
                 Game.Run("frames 10", "click Street", Game.HorizontalStreet, Game.VerticalStreet, "click SaveToServer", "frames 10",
                     "click MapNameBox", "type town", "click SaveMap", "frames 2", "click EditPaths", "frames 5", "click DrawStreets", "frames 5");
                 string id = Game.Find<TextBox>("MapIdDisplay").GetText(), key = Game.Find<TextBox>("MapKeyDisplay").GetText();
 
                 Game.Start(playerMode: true);
-                UseServer(server);
+                Game.UseServer(server);
                 Game.RunUntilLevel(10);
                 string[] clearKey = Enumerable.Repeat("key backspace", 5).ToArray();
                 Game.Run("button English", "click MapIdBox", "key backspace", "key backspace", "type " + id);
                 Game.Run(new[] { "click MapKeyBox" }.Concat(clearKey).Concat(new[] { "type " + (int.Parse(key) + 1) % 100000, "click LoadMapById" }).ToArray());
-                Assert.True(Shown("MapLoadError"));
+                Assert.True(Game.Shown("MapLoadError"));
                 Assert.Equal(10, Application.loadedLevel);
 
                 Game.Run(new[] { "click MapKeyBox" }.Concat(clearKey).Concat(new[] { "type " + key, "click LoadMapById" }).ToArray());
                 Game.RunUntilLevel(11);
                 Game.Run("frames 5");
-                Assert.Equal(5, UnityEngine.Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().RouteElements.Count);
+                Assert.Equal(5, Game.State().RouteElements.Count);
                 Assert.Single(Game.GridChildren("CR"));
                 Assert.Equal(28, UnityEngine.Object.FindObjectOfType<CompiledGraph>().GetEdgeCount());
                 Assert.Equal(id, PlayerPrefs.GetString("LastMapID"));
@@ -134,9 +122,9 @@ namespace Game.Tests
             Assert.Equal("D1", PlayerPrefs.GetString("QuestionToAsk"));
             Assert.Equal(0, PlayerPrefs.GetInt("AutoLoadNextMap"));
             // the fixed key is refused: the error, then the menu again
-            Assert.True(Drawn("Label", "Connection problem !!!"));
+            Assert.True(Game.Drawn("Label", "Connection problem !!!"));
             Game.Run("frames 160");
-            Assert.True(Drawn("Button", "Play"));
+            Assert.True(Game.Drawn("Button", "Play"));
         }
     }
 }

@@ -34,8 +34,6 @@ namespace Game.Tests
         /// <summary>The events of the ride but the moves and looks that the telemetry reports every half second.</summary>
         static string[] Events() { return EventReporter.GetEventCache().Where(e => e.data != "M" && e.data != "K").Select(e => e.owner + e.data).ToArray(); }
 
-        const string SwipeUp = "swipe 512 200 512 400", SwipeDown = "swipe 512 400 512 200";
-
         [Fact]
         public void TheBikeSpeedsUpUnderASwipeOrUpSteersUnderTiltBrakesAndSignals()
         {
@@ -48,13 +46,13 @@ namespace Game.Tests
             Game.Run("hold Brake", "frames 30", "release Brake");
             Assert.Equal(0, bike.currentSpeed);
 
-            Game.Run(SwipeUp, "frames 40");
+            Game.Run(Game.SwipeUp, "frames 40");
             Assert.Equal(20, bike.currentSpeed);
             Vector3 riding = bike.transform.position;
             Game.Run("tilt 0.3", "frames 25", "tilt 0");
             Assert.InRange(bike.transform.eulerAngles.y, 95, 110);
             Assert.True(bike.transform.position.x > riding.x + 2 && bike.transform.position.z < riding.z);
-            Game.Run(SwipeDown, "frames 40");
+            Game.Run(Game.SwipeDown, "frames 40");
             Assert.Equal(0, bike.currentSpeed);
 
             // a tap on the right hand-signal icon, in front of the bike's camera
@@ -76,7 +74,7 @@ namespace Game.Tests
             Assert.Equal(new Vector3(3, 0, -1.8f), Game.Find("ObjectiveMarker(Clone)").transform.position);
             Assert.Equal(new Vector3(3, 0, -1.8f), graph.GetNodePosition(arrow.currentObjectiveNode));
 
-            Game.Run(SwipeUp, "frames 160");
+            Game.Run(Game.SwipeUp, "frames 160");
             Assert.Equal(new Vector3(23, 0, -1.8f), Game.Find("ObjectiveMarker(Clone)").transform.position);
             Assert.Equal(new Vector3(23, 0, -1.8f), graph.GetNodePosition(arrow.currentObjectiveNode));
             Assert.Contains("ObjectiveCompleted: ZIELPUNKT", Shown());
@@ -95,7 +93,7 @@ namespace Game.Tests
             Assert.Contains("MustMoveWarning: WEITERFAHREN", Shown());
             Assert.Equal(new[] { "SMM", "PU" }, Events());
 
-            Game.Run(SwipeUp, "frames 325", SwipeDown, "frames 40");
+            Game.Run(Game.SwipeUp, "frames 325", Game.SwipeDown, "frames 40");
             Assert.Contains("LevelComplete: GESCHAFFT", Shown());
             Assert.Equal(new[] { "SMM", "PU", "PO", "PO", "SLC" }, Events().Where(e => e != "PC").ToArray());
             Assert.Equal(1, PlayerPrefs.GetInt("AutoLoadNextMap"));
@@ -117,7 +115,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "PT", "SOD" }, Events().Distinct().ToArray());
 
             // a quarter further round and off the road
-            Game.Run("tilt 0.5", "frames 100", "tilt 0", SwipeUp, "frames 250");
+            Game.Run("tilt 0.5", "frames 100", "tilt 0", Game.SwipeUp, "frames 250");
             Assert.Equal(-1, bike.currentEdge);
             Assert.Contains("OutOfAreaWarning: AUF STRAßE [2", Shown());
             Assert.Contains("SOA", Events());
@@ -144,7 +142,7 @@ namespace Game.Tests
         {
             TrafficVehicle bike = Ride(server: true);
             // a little to the right, onto the sidewalk, and along it where a pedestrian walks
-            Game.Run(SwipeUp, "frames 100", "tilt 0.5", "frames 25", "tilt 0", "frames 20", "tilt -0.5", "frames 25", "tilt 0", "frames 100");
+            Game.Run(Game.SwipeUp, "frames 100", "tilt 0.5", "frames 25", "tilt 0", "frames 20", "tilt -0.5", "frames 25", "tilt 0", "frames 100");
             Assert.True(Object.FindObjectOfType<CompiledGraph>().OnlyPedestrians(bike.currentEdge));
             Assert.Contains("PW", Events());
             Assert.Contains("PAP", Events());
@@ -154,9 +152,8 @@ namespace Game.Tests
         public void RunningARedLightWarnsStopAndReportsSSAndD()
         {
             // a light that stays red at the entrance of the crossing ahead
-            Ride(true, () => Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().TrafficLights.Add(
-                new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = "R" }));
-            Game.Run(SwipeUp, "frames 85");
+            Ride(true, () => Game.AddLightAtTheCrossing("R"));
+            Game.Run(Game.SwipeUp, "frames 85");
             Assert.Contains("StopWarning: STOPP", Shown());
             Assert.Contains("SSS", Events());
             Game.Run("frames 30");

@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -6,13 +5,6 @@ namespace Game.Tests
 {
     public class ServerTests
     {
-        static GridState State() { return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
-
-        static bool Shown(string toolTip)
-        {
-            return Game.Find(toolTip).GetComponentsInChildren<Renderer>().All(r => r.enabled);
-        }
-
         [Fact]
         public void MapSavedOnTheServerIsListedKeyedAndLoadsBack()
         {
@@ -21,7 +13,7 @@ namespace Game.Tests
                 "click MapNameBox", "type town");
             Assert.Equal("town", Game.Find<TextBox>("MapNameBox").GetText());
             Game.Run("click SaveMap", "frames 2");
-            Assert.True(Shown("SaveSuccess"));
+            Assert.True(Game.Shown("SaveSuccess"));
             Assert.Equal(new[] { "town" }, DataLogic.GetMapsForCurrentUser(false));
 
             Game.Run("click EditPaths", "frames 5", "click DrawStreets", "frames 5");
@@ -32,12 +24,12 @@ namespace Game.Tests
 
             Game.Run("click Street", "drag 300 450 300 550", "click SaveToServer", "frames 10", "click ServerMapList/town", "click SaveMap", "frames 2");
             Assert.Equal(new[] { "town" }, DataLogic.GetMapsForCurrentUser(false));
-            int saved = State().RouteElements.Count;
+            int saved = Game.State().RouteElements.Count;
             Assert.Equal(6, saved);
 
             Game.Run("click NewFile", "frames 10", "click Menu", "frames 10", "click Load a map", "frames 2", "click ServerLoadList/town", "click LoadMap", "frames 2");
-            Assert.True(Shown("LoadSuccess"));
-            Assert.Equal(saved, State().RouteElements.Count);
+            Assert.True(Game.Shown("LoadSuccess"));
+            Assert.Equal(saved, Game.State().RouteElements.Count);
             Assert.Single(Game.GridChildren("CR"));
         }
 
@@ -46,10 +38,10 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Assert.Null(Game.Find("ServerSaveDialog"));
-            Assert.True(Shown("SaveServerError"));
+            Assert.True(Game.Shown("SaveServerError"));
 
             Game.Run("click Menu", "frames 10", "click Load a map", "frames 2");
-            Assert.True(Shown("LoadServerError"));
+            Assert.True(Game.Shown("LoadServerError"));
             Assert.Null(Game.Find("LoadDialog"));
         }
     }

@@ -8,21 +8,19 @@ namespace Game.Tests
 {
     public class StreetTests
     {
-        static GridState State() { return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState(); }
-
         [Fact]
         public void TwoStreetsDrawnAcrossMakeACrossingWithItsFillersInTheMapState()
         {
             Game.StartEditor();
             Game.Run("click CountryRoad", Game.HorizontalStreet, Game.VerticalStreet, "frames 3");
 
-            Crossing crossing = State().RouteElements.OfType<Crossing>().Single();
+            Crossing crossing = Game.State().RouteElements.OfType<Crossing>().Single();
             Assert.Equal(new[] { 58, 38, 4, 4 }, crossing.Bounds);
             Assert.Equal(new[] { "CR58.38.4.4" }, Game.GridChildren("CR"));
-            Assert.Equal(4, State().CrossingFillers.Count);
-            Assert.All(State().CrossingFillers, f => Assert.Equal(9, f.StreetID));
+            Assert.Equal(4, Game.State().CrossingFillers.Count);
+            Assert.All(Game.State().CrossingFillers, f => Assert.Equal(9, f.StreetID));
             // each street is split at the crossing into two parts that end at it
-            StreetPart[] parts = State().RouteElements.OfType<StreetPart>().ToArray();
+            StreetPart[] parts = Game.State().RouteElements.OfType<StreetPart>().ToArray();
             Assert.Equal(4, parts.Length);
             Assert.All(parts, p => Assert.True(p.Upper == crossing || p.Lower == crossing));
             Assert.Contains(parts, p => p.Bounds[0] + p.Bounds[2] == 58);
@@ -39,7 +37,7 @@ namespace Game.Tests
             Game.Run("mouse 500 394", "mouse 660 394");
             Assert.Equal(Color.red, cursor.color);
             Game.Run("release Mouse0", "frames 2");
-            Assert.Single(State().RouteElements);
+            Assert.Single(Game.State().RouteElements);
         }
 
         [Fact]
@@ -48,7 +46,7 @@ namespace Game.Tests
             Game.StartEditor();
             Game.Run("click Street", Game.HorizontalStreet, "drag 300 450 300 550", "frames 2");
             Game.Run("click DeleteMode", "drag 280 430 320 560", "frames 2");
-            StreetPart left = State().RouteElements.OfType<StreetPart>().Single();
+            StreetPart left = Game.State().RouteElements.OfType<StreetPart>().Single();
             Assert.Equal(new[] { 37, 37, 46, 6 }, left.Bounds);
             Assert.Empty(Game.GridChildren("SP18"));
         }
@@ -61,11 +59,11 @@ namespace Game.Tests
             string[] cross = Game.GridChildren("");
 
             Game.Run("click Undo", "frames 2");
-            Assert.Single(State().RouteElements);
+            Assert.Single(Game.State().RouteElements);
             Assert.Empty(Game.GridChildren("CR"));
 
             Game.Run("click Redo", "frames 2");
-            Assert.Equal(5, State().RouteElements.Count);
+            Assert.Equal(5, Game.State().RouteElements.Count);
             Assert.Equal(cross, Game.GridChildren(""));
         }
 
@@ -79,10 +77,10 @@ namespace Game.Tests
             Assert.True(File.Exists(Path.Combine(Application.dataPath, "town.xml")));
 
             Game.Run("click NewFile", "frames 5", "click LoadFile", "frames 2", "button X", "frames 2");
-            Assert.Empty(State().RouteElements);
+            Assert.Empty(Game.State().RouteElements);
 
             Game.Run("click LoadFile", "frames 2", "button " + Path.Combine(Application.dataPath, "town.xml"), "button Select", "frames 2");
-            Assert.Equal(5, State().RouteElements.Count);
+            Assert.Equal(5, Game.State().RouteElements.Count);
             Assert.Equal(cross, Game.GridChildren(""));
         }
     }

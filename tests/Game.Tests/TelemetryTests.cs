@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -21,13 +19,6 @@ namespace Game.Tests
             server = null;
         }
 
-        static void UseServer()
-        {
-            File.WriteAllText(Path.Combine(Application.dataPath, "proxy.txt"), "ip=127.0.0.1\nport=" + server.Port + "\n");
-        }
-
-        const string SwipeUp = "swipe 512 200 512 400", SwipeDown = "swipe 512 400 512 200";
-
         /// <summary>
         /// The cross of two streets with three objectives on the eastbound lane (the crossing's entrance, its exit and the
         /// lane's end), saved on the server from the editor; with a light, one that stays red at that entrance.
@@ -37,12 +28,11 @@ namespace Game.Tests
             Game.Start();
             server = new Admintools.Server();
             server.Start(0);
-            UseServer();
+            Game.UseServer(server);
             Game.RunUntilLevel(1);
             Game.Run("frames 10", "click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
-            GridState map = Object.FindObjectOfType<GridStateRepository>().getCurrentGridState();
-            map.PlayerObjectives.AddRange(new[] { new Vector3(-3, 0.8f, 1), new Vector3(3, 0.8f, 2), new Vector3(23, 0.8f, 3) });
-            if (redLight) map.TrafficLights.Add(new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = "R" });
+            Game.State().PlayerObjectives.AddRange(new[] { new Vector3(-3, 0.8f, 1), new Vector3(3, 0.8f, 2), new Vector3(23, 0.8f, 3) });
+            if (redLight) Game.AddLightAtTheCrossing("R");
             Game.Run("click SaveToServer", "frames 10", "click MapNameBox", "type cross", "click SaveMap", "frames 2");
         }
 
@@ -54,7 +44,7 @@ namespace Game.Tests
         {
             string id = DataLogic.SceneID.ToString(), key = DataLogic.GetCurrentMapKey().ToString();
             Game.Start(playerMode: true);
-            UseServer();
+            Game.UseServer(server);
             Game.RunUntilLevel(10);
             if (question != null) PlayerPrefs.SetString("QuestionToAsk", question);
             Game.Run("frames 2", "button " + language, "click MapIdBox", "key backspace", "key backspace", "type " + id, "click MapKeyBox");
@@ -78,7 +68,7 @@ namespace Game.Tests
         {
             SavedCross(redLight: true);
             PlayOnLevel11("English");
-            Game.Run("frames 20", SwipeUp, "frames 100", "key escape");
+            Game.Run("frames 20", Game.SwipeUp, "frames 100", "key escape");
             Game.RunUntilLevel(10, 5);
 
             // the session: of the user the computer was registered as (under GUID), on the map
@@ -103,7 +93,7 @@ namespace Game.Tests
             Game.Run("click Game");
             Game.RunUntilLevel(8);
             // the bike sets off after 8 s (a situation is scored from the 8th second on), past the red light to the goal
-            Game.Run("frames 400", SwipeUp, "frames 325", SwipeDown, "frames 40");
+            Game.Run("frames 400", Game.SwipeUp, "frames 325", Game.SwipeDown, "frames 40");
             Assert.Contains("LevelComplete: GESCHAFFT", Host.Session.Show());
 
             // the situations along the player's path: the lit crossing's entrance (N1) among them
@@ -120,25 +110,23 @@ namespace Game.Tests
             Assert.Contains("S LC", Events(DataLogic.GetEvents((int)Field(session, "Id"))));
         }
 
-        static bool Drawn(string kind, string text) { return Gui.Drawn.Any(i => i.Kind == kind && i.Text == text); }
-
         [Fact]
         public void TheQuestionOfTheMapPausesTheGameInTheMenusLanguageAndItsAnswerIsPostedATutorialShowsItsHints()
         {
             SavedCross(redLight: false);
             PlayOnLevel11("Deutsch", "C1");
             Game.Run("frames 95");
-            Assert.False(Drawn("Button", "Keine Ahnung"));
+            Assert.False(Game.Drawn("Button", "Keine Ahnung"));
             Game.Run("frames 10");
             Assert.Equal(0, Time.timeScale);
-            Assert.True(Drawn("Label", "Du willst links abbiegen. Ein Auto kommt dir entgegen. Was tust du?"));
+            Assert.True(Game.Drawn("Label", "Du willst links abbiegen. Ein Auto kommt dir entgegen. Was tust du?"));
             foreach (string answer in new[] { "Vor ihm abbiegen", "Auf der linken Spur anhalten", "Auf den Gehweg fahren",
                 "Das entgegenkommende Auto vorbeilassen und dann abbiegen", "Keine Ahnung" })
-                Assert.True(Drawn("Button", answer), answer);
+                Assert.True(Game.Drawn("Button", answer), answer);
 
             Game.Run("button Das entgegenkommende Auto vorbeilassen und dann abbiegen", "frames 1");
             Assert.Equal(1, Time.timeScale);
-            Assert.False(Drawn("Button", "Keine Ahnung"));
+            Assert.False(Game.Drawn("Button", "Keine Ahnung"));
             object answered = Assert.Single(Stored("answers"));
             Assert.Equal("C1", Field(answered, "Situation"));
             Assert.Equal(1, Field(answered, "Value"));
@@ -194,8 +182,7 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
-            Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().TrafficLights.Add(
-                new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = "R" });
+            Game.AddLightAtTheCrossing("R");
             Game.Run("click Game");
             Game.RunUntilLevel(8);
             Game.Run("frames 2", "key l");

@@ -8,7 +8,7 @@ namespace Game.Tests
     {
         static string[] Signs()
         {
-            return Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().TrafficSigns
+            return Game.State().TrafficSigns
                 .Select(s => s.SignName + " " + s.FacingDirection + " " + s.Position).ToArray();
         }
 

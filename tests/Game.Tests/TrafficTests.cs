@@ -14,9 +14,7 @@ namespace Game.Tests
         {
             Game.StartEditor();
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
-            // where TrafficLightsBuilder puts a light: the start node of the crossing connections of that lane
-            Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().TrafficLights.Add(
-                new TrafficLightProperties { position = new Vector3(-3, 0.8f, -1), stateString = states });
+            Game.AddLightAtTheCrossing(states);
             Game.Run("click Play");
             Game.RunUntilLevel(5);
             Game.Run("frames 2");
@@ -168,7 +166,7 @@ namespace Game.Tests
                 "click Menu", "frames 10", "click Tutorials", "frames 2", "click TutorialMapList/tutorial1", "click PlayTutorial");
             Game.RunUntilLevel(11);
             Game.Run("frames 5");
-            Assert.Equal(5, Object.FindObjectOfType<GridStateRepository>().getCurrentGridState().RouteElements.Count);
+            Assert.Equal(5, Game.State().RouteElements.Count);
             Assert.Equal(28, Object.FindObjectOfType<CompiledGraph>().GetEdgeCount());
             Assert.All(Object.FindObjectOfType<ConnectionState>().renderers, r => Assert.False(r.enabled));
         }
