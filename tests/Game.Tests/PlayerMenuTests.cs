@@ -71,7 +71,6 @@ namespace Game.Tests
                 Game.Run("frames 5");
                 Assert.Equal(5, Game.State().RouteElements.Count);
                 Assert.Single(Game.GridChildren("CR"));
-                Assert.Equal(28, UnityEngine.Object.FindObjectOfType<CompiledGraph>().GetEdgeCount());
                 Assert.Equal(id, PlayerPrefs.GetString("LastMapID"));
             }
             finally

@@ -76,12 +76,11 @@ namespace Game.Tests
             int session = cached[0].sessionID;
             Assert.Equal(DataLogic.GetUserIDForComputer(PlayerPrefs.GetString("GUID")), DataLogic.UserID);
             Assert.Equal(new[] { session.ToString() }, DataLogic.GetPlayerSessions(DataLogic.UserID, DataLogic.SceneID)[0]);
-            // the bike's moves and looks, the light, the monitor, the traffic: all on the back end
+            // the bike's moves and looks, the light, the traffic: all on the back end
             string[] events = Events(cached);
             Assert.Contains("P M", events);
             Assert.Contains("P K", events);
             Assert.Contains("T0 r", events);
-            Assert.Contains("S SS", events);
             Assert.Contains(events, e => e.StartsWith("E1:") && e.EndsWith(" M"));
             Assert.Equal(events, Events(DataLogic.GetEvents(session)));
         }

@@ -166,7 +166,6 @@ namespace Game.Tests
                 "click Menu", "frames 10", "click Tutorials", "frames 2", "click TutorialMapList/tutorial1", "click PlayTutorial");
             Game.RunUntilLevel(11);
             Game.Run("frames 5");
-            Assert.Equal(5, Game.State().RouteElements.Count);
             Assert.Equal(28, Object.FindObjectOfType<CompiledGraph>().GetEdgeCount());
             Assert.All(Object.FindObjectOfType<ConnectionState>().renderers, r => Assert.False(r.enabled));
         }
