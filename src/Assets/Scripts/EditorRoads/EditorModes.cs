@@ -1,8 +1,8 @@
 namespace Assets.Scripts.EditorRoads
 {
     /// <summary>
-    /// The editor modes a map is loaded for, as the EditorMode pref holds them
-    /// (EditorModeManager's constants; mode 0 is handled before them).
+    /// The values GridStateRepository.load compares the EditorMode pref (EditorModeManager's constants) with: DrawStreets = 1
+    /// is ADD_TRAFFIC_SIGNS, DrawTrafficSigns EDIT_PATHS, EvaluateMap EDIT_CROSSINGS, PlayGame PLAY, PlayerGame EDIT_TRAFFIC_LIGHTS.
     /// </summary>
     public enum EditorModes
     {
