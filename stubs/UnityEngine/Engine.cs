@@ -58,14 +58,13 @@ namespace UnityEngine.StandIn
 
         public static bool Loading { get { return loadingDepth > 0; } }
 
-        /// <summary>Loads a level now: every scene object not kept by DontDestroyOnLoad goes, then the builder makes the level.</summary>
+        /// <summary>Loads a level now: every scene object goes, then the builder makes the level.</summary>
         public static void LoadLevel(int level)
         {
             pendingLevel = -1;
-            foreach (GameObject go in SceneObjects().Where(g => g.transform.parentInternal == null && !g.dontDestroy).ToList())
+            foreach (GameObject go in SceneObjects().Where(g => g.transform.parentInternal == null).ToList())
                 DestroyNow(go);
             Application.loadedLevel = level;
-            Time.LevelLoaded();
             BeginLoad();
             try
             {
@@ -236,11 +235,7 @@ namespace UnityEngine.StandIn
                     {
                         if (!mb.awoken) Awaken(mb); else Enable(mb);
                     }
-                    else
-                    {
-                        Disable(mb);
-                        Scheduler.StopCoroutines(mb, null, null);
-                    }
+                    else Disable(mb);
                 }
             }
         }
@@ -321,13 +316,11 @@ namespace UnityEngine.StandIn
             {
                 ForEachStarted("FixedUpdate");
                 Physics.Step();
-                Scheduler.RunCoroutines(true);
             }
             MouseEvents.Process();
             RunStarts();
             ForEachStarted("Update");
             Scheduler.RunInvokes();
-            Scheduler.RunCoroutines(false);
             ForEachStarted("LateUpdate");
             Gui.BeginPass();
             foreach (MonoBehaviour mb in Behaviours())
@@ -355,9 +348,7 @@ namespace UnityEngine.StandIn
             {
                 if (mb.started || !mb.awoken || !mb.enabled || mb.destroyed || !mb.gameObject.activeInHierarchy) continue;
                 mb.started = true;
-                object r = Messages.CallIfPresent(mb, "Start");
-                System.Collections.IEnumerator routine = r as System.Collections.IEnumerator;
-                if (routine != null) Scheduler.StartCoroutine(mb, routine, "Start");
+                Messages.CallIfPresent(mb, "Start");
             }
         }
 
