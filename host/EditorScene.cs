@@ -157,7 +157,6 @@ namespace Host
         static GameObject HudBar(string name, Transform hud, HUDAnchor anchor)
         {
             GameObject bar = Make.Obj(name, hud);
-            bar.layer = Make.HudLayer;
             HUDElementLock elementLock = bar.AddComponent<HUDElementLock>();
             elementLock.anchor = anchor;
             elementLock.priority = 2;

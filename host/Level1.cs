@@ -100,7 +100,6 @@ namespace Host
         static void MainMenu(Transform hud)
         {
             GameObject root = Make.Obj("MainMenuRoot", hud, 0, 20, 3);
-            root.layer = Make.HudLayer;
             PositionSwitcher slide = root.AddComponent<PositionSwitcher>();
             slide.switchOnTranslationDelta = new Vector2(0, -20);
             slide.listenToMouseEvents = false;
@@ -162,7 +161,6 @@ namespace Host
         static ScrollPane List(string name, Transform parent, List<string> data, List<string> values)
         {
             GameObject go = Make.Obj(name, parent, 0, 0, -0.2f);
-            go.layer = Make.HudLayer;
             Make.Obj("data", go.transform);
             ScrollPane pane = go.AddComponent<ScrollPane>();
             pane.upButton = Make.Button(name + "Up", go.transform, 2, 1, "Up", Make.Msg(go, "ScrollUp")).transform;

@@ -106,7 +106,6 @@ namespace Host
         {
             string letter = EditorNames[i].ToString();
             GameObject go = Make.Obj("Editor" + letter, bar, 0, 0.3f + 0.6f * i, 0);
-            go.layer = Make.HudLayer;
             go.AddComponent<MeshFilter>();
             go.AddComponent<MeshRenderer>().sharedMaterial = Make.Material("Editor" + letter, Color.white);
             TrafficLightEditor editor = go.AddComponent<TrafficLightEditor>();

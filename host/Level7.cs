@@ -57,7 +57,6 @@ namespace Host
                 Make.On(button, MouseActionType.MouseClicked, Make.Msg(button, "SetCurrentBuilding"));
 
                 GameObject model = Make.Obj(name, display.transform);
-                model.layer = Make.HudLayer;
                 model.AddComponent<MeshFilter>();
                 model.AddComponent<MeshRenderer>().sharedMaterial = Make.Material(name, Color.white);
                 VisibilitySwitcher shown = model.AddComponent<VisibilitySwitcher>();

@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Keeps the player's objectives on the environment level: a button stands on each lane node
-/// that the game's graph leads into (a lane's goal, a lane's start at a crossing), and the marked ones are the objectives, numbered in the order they were marked
-/// (1 = start, the last one the goal).
+/// that the game's graph leads into (a lane's goal, a lane's start at a crossing), and the marked
+/// ones are the objectives, numbered in the order they were marked (1 = start, the last one the goal).
 /// </summary>
 public class PlayerObjectivesBuilder : MonoBehaviour
 {
