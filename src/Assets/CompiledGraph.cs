@@ -392,6 +392,12 @@ public class CompiledGraph : MonoBehaviour {
 	public void SplitEdge(int edgeIndex){
 		int unsplitedGoalNode =  GetGoalNode(edgeIndex);
 		int unsplitedStartNode = GetStartNode(edgeIndex);
+		bool bicycles = AllowsVehicleType(edgeIndex, VehicleType.Bicycle), blocked = IsEdgeBlocked(edgeIndex), rightParking = IsRightParking(edgeIndex);
+		bool cars = AllowsVehicleType(edgeIndex, VehicleType.Car), closed = IsEdgeClosed(edgeIndex), largeVehicles = AllowsVehicleType(edgeIndex, VehicleType.LargeVehicle);
+		bool pedestrians = AllowsVehicleType(edgeIndex, VehicleType.Pedestrians), trams = AllowsVehicleType(edgeIndex, VehicleType.Tram);
+		string intersectionGroup = GetIntersectionGroup(edgeIndex);
+		float maxSpeed = GetMaxSpeed(edgeIndex), width = GetEdgeWidth(edgeIndex);
+		int priority = GetPriority(edgeIndex);
 		DeleteEdge(edgeIndex, false);
 
 		int newNodeIndex = AddNewNode();
@@ -401,21 +407,21 @@ public class CompiledGraph : MonoBehaviour {
 
 		int e1 = e_length.Length - 1, e2 = e_length.Length - 2;
 
-		e_bicycles[e1] = e_bicycles[e2] = AllowsVehicleType(edgeIndex, VehicleType.Bicycle);
-		e_blocked[e1] = e_blocked[e2] = IsEdgeBlocked(edgeIndex);
-		e_rightParking[e1] = e_rightParking[e2] = IsRightParking(edgeIndex);
-		e_cars[e1] = e_cars[e2] = AllowsVehicleType(edgeIndex, VehicleType.Car);
-		e_closed[e1] = e_closed[e2] = IsEdgeClosed(edgeIndex);
-		e_intersectionGroup[e1] = e_intersectionGroup[e2] = GetIntersectionGroup(edgeIndex);
-		e_largeVehicles[e1] = e_largeVehicles[e2] = AllowsVehicleType(edgeIndex, VehicleType.LargeVehicle);
+		e_bicycles[e1] = e_bicycles[e2] = bicycles;
+		e_blocked[e1] = e_blocked[e2] = blocked;
+		e_rightParking[e1] = e_rightParking[e2] = rightParking;
+		e_cars[e1] = e_cars[e2] = cars;
+		e_closed[e1] = e_closed[e2] = closed;
+		e_intersectionGroup[e1] = e_intersectionGroup[e2] = intersectionGroup;
+		e_largeVehicles[e1] = e_largeVehicles[e2] = largeVehicles;
 		e_length[e1] = Vector3.Distance(GetStartNodePosition(e1),GetGoalNodePosition(e1));
 		e_length[e2] = Vector3.Distance(GetStartNodePosition(e2),GetGoalNodePosition(e2));
-		e_maxSpeed[e1] = e_maxSpeed[e2] = GetMaxSpeed(edgeIndex);
-		e_pedestrians[e1] = e_pedestrians[e2] = AllowsVehicleType(edgeIndex, VehicleType.Pedestrians);
-		e_priority[e1] = e_priority[e2] = GetPriority(edgeIndex);
-		e_trams[e1] = e_trams[e2] = AllowsVehicleType(edgeIndex, VehicleType.Tram);
+		e_maxSpeed[e1] = e_maxSpeed[e2] = maxSpeed;
+		e_pedestrians[e1] = e_pedestrians[e2] = pedestrians;
+		e_priority[e1] = e_priority[e2] = priority;
+		e_trams[e1] = e_trams[e2] = trams;
 		e_direction[e1]=e_direction[e2] = DirectionLabel.none;
-		e_width[e1] = e_width[e2] = GetEdgeWidth(edgeIndex);
+		e_width[e1] = e_width[e2] = width;
 	}
 
 	public void SplitEdge(Edge original, Node prefab, Vector3 position){
