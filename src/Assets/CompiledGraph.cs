@@ -111,6 +111,7 @@ public class CompiledGraph : MonoBehaviour {
 		e_goal = e_goalExt;
 		e_length = e_lengthExt;
 		e_carsOnEdge = e_carsOnEdgeExt;
+		RebuildGeneratedLists();
 	}
 
 	void ExtendNodes(){
@@ -261,6 +262,7 @@ public class CompiledGraph : MonoBehaviour {
 		e_start = e_startExt;
 		e_goal = e_goalExt;
 		e_length = e_lengthExt;
+		RebuildGeneratedLists();
 	}
 
 	public bool NodesConnected(int n1, int n2){
@@ -385,6 +387,7 @@ public class CompiledGraph : MonoBehaviour {
 		}
 		e_start[newEdgeIndex] = startNode;
 		e_goal[newEdgeIndex] = goalNode;
+		RebuildGeneratedLists();
 
 		return newEdgeIndex;
 	}
