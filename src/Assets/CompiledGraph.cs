@@ -91,7 +91,7 @@ public class CompiledGraph : MonoBehaviour {
 			e_startExt[i] = e_start[i];
 			e_goalExt[i] = e_goal[i];
 			e_lengthExt[i] = e_length[i];
-			e_carsOnEdgeExt[i] = e_carsOnEdge[i];
+			e_carsOnEdgeExt[i] = e_carsOnEdge != null ? e_carsOnEdge[i] : null;
 		}
 
 		e_priority = e_priorityExt;
