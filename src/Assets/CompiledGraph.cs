@@ -519,7 +519,7 @@ public class CompiledGraph : MonoBehaviour {
 
 	public float GetDensity(int edgeIndex){
 		int density = 0;
-		if(e_carsOnEdge[edgeIndex] == null){
+		if(e_carsOnEdge == null || e_carsOnEdge[edgeIndex] == null){
 			return 0;
 		}
 
