@@ -804,10 +804,12 @@ public class CompiledGraph : MonoBehaviour {
 		int steps = 0;
 
 		while(steps++ < stepLimit && GetOutgoingEdges(g1).Count == 1 
+		   && !string.IsNullOrEmpty(e_intersectionGroup[GetOutgoingEdges(g1)[0]]) 
 		   && e_intersectionGroup[GetOutgoingEdges(g1)[0]].Equals(e_intersectionGroup[e1])){
 			g1 = e_goal[GetOutgoingEdges(g1)[0]];
 		}
 		while(steps++ < stepLimit && GetOutgoingEdges(g2).Count == 1 
+		   && !string.IsNullOrEmpty(e_intersectionGroup[GetOutgoingEdges(g2)[0]]) 
 		   && e_intersectionGroup[GetOutgoingEdges(g2)[0]].Equals(e_intersectionGroup[e2])){
 			g2 = e_goal[GetOutgoingEdges(g2)[0]];
 		}
