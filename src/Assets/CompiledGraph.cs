@@ -288,6 +288,7 @@ public class CompiledGraph : MonoBehaviour {
 		}
 		
 		n_position[n_position.Length - 1] = newNodePos;
+		e_length[e_length.Length - 1] = Vector3.Distance(n_position[nodeIndex], newNodePos);
 	}
 
 	public int AddNewNode(){
