@@ -1134,6 +1134,9 @@ public class CompiledGraph : MonoBehaviour {
 		TrafficVehicle mostAdvanced = null;
 		float mostAdvancedDist = 0;
 		foreach(TrafficVehicle tv in vehiclesOnEdge){
+			if(tv == null){
+				continue;
+			}
 			float distToGoal = tv.GetDistanceToGoal();
 			if(mostAdvanced == null
 			   || distToGoal < mostAdvancedDist){
