@@ -139,6 +139,72 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EdgesAddedDeletedSplitOrExtendedAfterTheListsWereReadShowInThemWithTheirSettings()
+        {
+            Game.Start();
+            CompiledGraph graph = new GameObject("Graph").AddComponent<CompiledGraph>();
+            graph.edgePrefab = Host.Make.Prefab("Edge");
+            graph.edgePrefab.AddComponent<Edge>();
+            for (int i = 0; i < 4; i++) graph.AddNewNode();
+            int road = graph.ConnectNodes(0, 1);
+            Assert.Equal(new[] { road }, graph.GetOutgoingEdges(0));
+            int other = graph.ConnectNodes(0, 2);
+            Assert.Equal(new[] { road, other }, graph.GetOutgoingEdges(0));
+            Assert.Equal(new[] { other }, graph.GetIncomingEdges(2));
+            // the edge after the deleted one takes its index
+            graph.DeleteEdge(road, false);
+            Assert.Equal(new[] { 0 }, graph.GetOutgoingEdges(0));
+            Assert.Empty(graph.GetIncomingEdges(1));
+
+            // the halves of a split edge get its settings, not those of the edge that took its index
+            int walk = graph.ConnectNodes(2, 3);
+            graph.SetMaxSpeed(0, 50);
+            graph.SetAllowsVehicleType(0, VehicleType.Car, true);
+            graph.SetMaxSpeed(walk, 5);
+            graph.SetAllowsVehicleType(walk, VehicleType.Pedestrians, true);
+            graph.SplitEdge(0);
+            int[] halves = { graph.GetEdgeCount() - 2, graph.GetEdgeCount() - 1 };
+            Assert.All(halves, e => Assert.Equal(new object[] { 50f, true, false }, new object[] { graph.GetMaxSpeed(e), graph.AllowsVehicleType(e, VehicleType.Car), graph.AllowsVehicleType(e, VehicleType.Pedestrians) }));
+
+            // a node extended from the scene's node object: the new edge is as long as it stands once the new node is moved
+            Node prefab = new GameObject("Node").AddComponent<Node>();
+            prefab.transform.position = new Vector3(100, 0, 100);
+            graph.ExtendNode(3, prefab);
+            int extension = graph.GetEdgeCount() - 1, added = graph.GetNodeCount() - 1;
+            Assert.Equal(Vector3.Distance(graph.GetNodePosition(3), graph.GetNodePosition(added)), graph.GetEdgeLength(extension), 3);
+        }
+
+        [Fact]
+        public void AGraphAsASceneHoldsItAndItsWatchListsAndFirstVehiclesKeepToWhatStands()
+        {
+            Game.Start();
+            CompiledGraph graph = new GameObject("Graph").AddComponent<CompiledGraph>();
+            for (int i = 0; i < 6; i++) graph.AddNewNode();
+            for (int i = 1; i < 6; i++) graph.SetNodePosition(i, new Vector3(i * 10, 0, 0));
+            // two paths of one intersection from one entrance to two exits, the lanes after them with no group
+            int left = graph.ConnectNodes(0, 1), right = graph.ConnectNodes(0, 4);
+            graph.ConnectNodes(1, 3);
+            graph.ConnectNodes(4, 5);
+            graph.SetIntersectionGroup(left, "X");
+            graph.SetIntersectionGroup(right, "X");
+            Assert.Empty(graph.GetWatchListEdges(left));
+
+            // the vehicle nearest the goal is the first on the edge, a destroyed one left in the list is not
+            TrafficVehicle far = new GameObject("Far").AddComponent<TrafficVehicle>(), near = new GameObject("Near").AddComponent<TrafficVehicle>();
+            far.transform.position = new Vector3(10, 0, 0);
+            near.transform.position = new Vector3(1, 0, 0);
+            graph.GetCarsList(left).AddRange(new[] { far, near });
+            Object.DestroyImmediate(near.gameObject);
+            Assert.Same(far, graph.GetFirstOnEdge(left));
+
+            // a copy of the graph, as a loaded scene holds it (its car lists are not kept): no cars yet, and it takes new edges
+            CompiledGraph copy = Object.Instantiate(graph.gameObject).GetComponent<CompiledGraph>();
+            Assert.Equal(0f, copy.GetDensity(left));
+            Assert.Equal(4, copy.ConnectNodes(5, 0));
+            Assert.Equal(new[] { 4 }, copy.GetIncomingEdges(0));
+        }
+
+        [Fact]
         public void WithoutAServerLevel11WarnsAndGoesBackToThePlayerMenu()
         {
             Game.StartEditor();
