@@ -36,7 +36,7 @@ public class TrafficLightsBuilder : MonoBehaviour
                 }
             }
 
-            previus = previus.FindPrevius(editorEdges);
+            previus = previus != null ? previus.FindPrevius(editorEdges) : null;
             if (previus != null && !string.IsNullOrEmpty(previus.properties.intersectionGroup))
             {
                 if (previus.properties.intersectionGroup.StartsWith("CZ"))
