@@ -134,7 +134,7 @@ public class TrafficLightsBuilder : MonoBehaviour
                 bool pedestrians = false;
                 if (edge.properties.pedestrians)
                 {
-                    crossingEdge = edge.FindNext(allEdges);
+                    crossingEdge = edge.FindNext(allEdges) != null ? edge.FindNext(allEdges) : edge;
                     while(crossingEdge != null && crossingEdge.FindNext(allEdges) != null && 
                         !string.IsNullOrEmpty(crossingEdge.FindNext(allEdges).properties.intersectionGroup))
                     {
