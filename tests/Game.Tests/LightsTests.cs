@@ -36,6 +36,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALightStandsAtAConnectionWithNoLaneBeforeItAndAtTheEndOfAZebraThatLeadsNowhere()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Game.Open("TrafficLights", 6);
+            // away from the map: a connection that no lane leads into, and a sidewalk that ends in a zebra with no way on
+            CrossingEdge connection = new GameObject("Connection").AddComponent<CrossingEdge>();
+            connection.properties.startNode = new Vector3(80, 70, 0);
+            EditorEdge sidewalk = new GameObject("Sidewalk").AddComponent<EditorEdge>(), zebra = new GameObject("Zebra").AddComponent<EditorEdge>();
+            sidewalk.properties.pedestrians = zebra.properties.pedestrians = true;
+            sidewalk.properties.start = new Vector3(90, 80, 0);
+            sidewalk.properties.goal = zebra.properties.start = new Vector3(85, 80, 0);
+            zebra.properties.goal = new Vector3(80, 80, 0);
+            zebra.properties.intersectionGroup = "ZE80.80.4.4";
+
+            Game.Find("Grid").SendMessage("BuildCrossingTrafficLights");
+            Game.Find("Grid").SendMessage("BuildZebraTrafficLights");
+            TrafficLightButton[] lights = Object.FindObjectsOfType<TrafficLightButton>();
+            Assert.Equal(new Vector3(80, 70, 0), Assert.Single(lights, b => b.attachedEdges.Contains(connection)).properties.position);
+            Assert.Equal(new Vector3(80, 80, -1), Assert.Single(lights, b => b.attachedEditorEdges.Contains(zebra)).properties.position);
+        }
+
+        [Fact]
         public void APlacedAndTurnedBuildingAndObjectivesInOrderReachTheState()
         {
             Game.StartEditor();
