@@ -547,7 +547,7 @@ public class CrossingBuilder : MonoBehaviour
             return;
         }
 
-        connections.Sort((a, b) => (Vector3.Distance(a.start.properties.goal, a.goal.properties.start) < Vector3.Distance(b.start.properties.goal, b.goal.properties.start)) ? -1 : 1);
+        connections.Sort((a, b) => Vector3.Distance(a.start.properties.goal, a.goal.properties.start).CompareTo(Vector3.Distance(b.start.properties.goal, b.goal.properties.start)));
 
         List<CrossingConnection> forwardStorage = new List<CrossingConnection>();
         List<CrossingConnection> rightStorage = new List<CrossingConnection>();
