@@ -185,6 +185,8 @@ public class TransitionEditor : MonoBehaviour
                 }
 
                 Vector3 newMarkScale = mark.transform.localScale;
+                newMarkScale.x = originalScale;
+                mark.transform.localScale = newMarkScale;
                 switch (connectedButton.properties.stateString[i])
                 {
                     case 'R':
