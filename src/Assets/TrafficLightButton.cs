@@ -112,13 +112,17 @@ public class TrafficLightButton : MonoBehaviour {
 				return;
 			}
 			foreach (CrossingEdge ce in attachedEdges) {
-				ce.hilightColor = editor.GetColorOfName (name);
-				ce.trafficSignSelected = true;
+				if (ce != null) {
+					ce.hilightColor = editor.GetColorOfName (name);
+					ce.trafficSignSelected = true;
+				}
 			}
 		} else {
 			manager.ClearPosition (name);
 			foreach (CrossingEdge ce in attachedEdges) {
-				ce.trafficSignSelected = false;
+				if (ce != null) {
+					ce.trafficSignSelected = false;
+				}
 			}
 		}
 	}
