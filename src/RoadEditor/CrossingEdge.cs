@@ -75,6 +75,10 @@ using System.Linq;
                     if (Input.GetMouseButtonUp(0)) //left mouse button
                     {
                         if (properties.priority == 10) {
+                            if (editorManager != null)
+                            {
+                                editorManager.SaveUndoState();
+                            }
                             properties.priority = 1;
                             OnPropertiesChange();
                         } else {
@@ -83,6 +87,10 @@ using System.Linq;
                     }
                     else if (Input.GetMouseButtonDown(1)) //right mouse button
                     {
+                        if (editorManager != null)
+                        {
+                            editorManager.SaveUndoState();
+                        }
                         if (properties.priority == 10) {
                             properties.priority = 1;
                         } else {
