@@ -357,12 +357,16 @@ public class EdgeEditorManager : MonoBehaviour {
             {
                 if (!evol.Contains(curr))
                     evol.Add(curr);
+                else
+                    break;
             }
             curr = e;
             while ((curr =FindPrev(curr)) != null)
             {
                 if (!evol.Contains(curr))
                     evol.Add(curr);
+                else
+                    break;
             }
         }
         selection = evol;
@@ -372,16 +376,20 @@ public class EdgeEditorManager : MonoBehaviour {
 
     private void ExpandDeselctionThroughZebraCrossings(EditorEdge target)
     {
+        List<EditorEdge> passed = new List<EditorEdge>();
         EditorEdge curr = target;
-        while ((curr = FindNext(curr)) != null)
+        while ((curr = FindNext(curr)) != null && !passed.Contains(curr))
         {
+            passed.Add(curr);
             if (selection.Contains(curr))
                 selection.Remove(curr);
         }
 
+        passed.Clear();
         curr = target;
-        while ((curr = FindPrev(curr)) != null)
+        while ((curr = FindPrev(curr)) != null && !passed.Contains(curr))
         {
+            passed.Add(curr);
             if (selection.Contains(curr))
                 selection.Remove(curr);
         }
