@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +48,24 @@ namespace Game.Tests
             Assert.True(lane.properties.reverseDirection);
             Assert.True(Assert.Single(Game.State().Edges).reverseDirection);
             Assert.True(line.enabled);
+        }
+
+        [Fact]
+        public void AZebraCrossingOnTheFirstTileOrBesideAnotherGetsAGroupOfItsOwn()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, "frames 30");
+            Game.Open("EditPaths", 3);
+            StreetPart part = Game.State().RouteElements.OfType<StreetPart>().Single();
+            GameObject[] tiles = StreetManagerUtil.GetStreetTiles(part, Game.Find("Grid").transform).ToArray();
+            GameObject[] zebras = { tiles[0], tiles[3], tiles[4] };
+            Game.State().ZebraCrossings.AddRange(zebras.Select(t => t.transform.position));
+
+            // the graph builder takes every second group of tiles, from the second one on, as a zebra crossing
+            List<List<GameObject>> groups = (List<List<GameObject>>)typeof(InitialGraphBuilder).GetMethod("GetPartTilesGroups", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Game.Find<InitialGraphBuilder>("Grid"), new object[] { part });
+            Assert.Equal(zebras, groups.Where((g, i) => i % 2 == 1).Select(g => Assert.Single(g)));
+            Assert.Equal(tiles.Except(zebras), groups.Where((g, i) => i % 2 == 0).SelectMany(g => g));
         }
 
         [Fact]

@@ -286,7 +286,7 @@ public class InitialGraphBuilder : MonoBehaviour
 		{
 			Transform streetTile = streetTileGO.transform;
 			var zebraCrossing = HasZebraCrossing(streetTile);
-			if (zebraCrossing && result[result.Count - 1].Count > 0)
+			if (zebraCrossing)
 			{
 				result.Add(new List<GameObject>());
 			}
