@@ -121,9 +121,9 @@ using UnityEngine;
 
         private CrossingEdge[] GetAllEdges()
         {
-            if (allEdges == null || (allEdges.Length > 0 && allEdges[0] == null))
+            if (allEdges == null || allEdges.Length == 0 || allEdges[0] == null)
             {
-                allEdges = FindObjectsOfType<CrossingEdge>();
+                allEdges = GetComponentsInChildren<CrossingEdge>(true);
             }
             return allEdges;
         }

@@ -92,6 +92,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheFiltersReachConnectionsBuiltAfterThemAndBringBackTheHiddenOnes()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Game.Open("EditCrossings", 4);
+            CrossingBuilder builder = Game.Find<CrossingBuilder>("Grid");
+            // the connections rebuilt as undo does, a frame apart: a filter used in between has none to filter
+            builder.ClearScene();
+            Game.Run("frames 1", "click FilterRight");
+            builder.RestoreState();
+            Game.Run("click FilterLeft");
+            CrossingEdge[] all = builder.GetComponentsInChildren<CrossingEdge>(true);
+            Assert.Contains(all, c => c.properties.signalingDirection != DirectionLabel.Forward);
+            Assert.All(Object.FindObjectsOfType<CrossingEdge>(), c => Assert.Equal(DirectionLabel.Forward, c.properties.signalingDirection));
+
+            // a connection goes while the turns are hidden: the filters still show the hidden ones again
+            Object.Destroy(all[0].gameObject);
+            Game.Run("frames 1", "click FilterLeft", "click FilterRight");
+            Assert.Equal(all.Length - 1, Object.FindObjectsOfType<CrossingEdge>().Length);
+        }
+
+        [Fact]
         public void OfTheConnectionsBetweenTwoDividedRoadsOnlyTheNonCrossingOnesStay()
         {
             Game.StartEditor();
