@@ -39,6 +39,7 @@ namespace Game.Tests
             Game.Run("click Street", Game.HorizontalStreet, "frames 30");
             Game.Open("EditPaths", 3);
             EditorEdge lane = Object.FindObjectsOfType<EditorEdge>().First(e => e.properties.cars);
+            string name = lane.name;
             Vector3 start = lane.properties.start, goal = lane.properties.goal;
             Renderer line = Game.Find<Renderer>("Grid/" + lane.properties.streetPartID + "_1/ContLine0_1");
             Assert.False(line.enabled);
@@ -48,6 +49,10 @@ namespace Game.Tests
             Assert.True(lane.properties.reverseDirection);
             Assert.True(Assert.Single(Game.State().Edges).reverseDirection);
             Assert.True(line.enabled);
+
+            // undo rebuilds the tiles and the lanes, both one way again: a lane switched again still shows the line
+            Game.Run("click Undo", "frames 2", "click " + name, "click SwitchDirection");
+            Assert.True(Game.Find<Renderer>("Grid/" + lane.properties.streetPartID + "_1/ContLine0_1").enabled);
         }
 
         [Fact]

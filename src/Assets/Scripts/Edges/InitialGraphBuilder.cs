@@ -59,6 +59,7 @@ public class InitialGraphBuilder : MonoBehaviour
 	{
 		BuildGraph();
 		CopyPropertiesFromState();
+		BuildAdjacentRelations();
 		EdgeEditorManager manager = GetComponent<EdgeEditorManager>();
 		manager.ClearSelection();
 	}
