@@ -193,9 +193,9 @@ public class StreetPart: RouteElement {
 				}
 				if (endsWithSidewalk) {
 					if (Direction == Direction.Left) {
-						resultBounds [1] += delta;
-					} else if (Direction == Direction.Right) {
 						resultBounds [3] -= delta;
+					} else if (Direction == Direction.Right) {
+						resultBounds [1] += delta;
 					} else if (Direction == Direction.Up) {
 						resultBounds [0] += delta;
 					} else if (Direction == Direction.Down) {

@@ -29,6 +29,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ReducedBoundsOfAStreetWithSidewalksOnBothSidesLoseAFillerOnEachSide()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 3");
+            int d = Object.FindObjectOfType<StreetManager>().fillerStreetSize;
+            foreach (StreetPart p in Game.State().RouteElements.OfType<StreetPart>())
+            {
+                int[] b = p.Bounds;
+                Assert.Equal(p.horizontal() ? new[] { b[0], b[1] + d, b[2], b[3] - d } : new[] { b[0] + d, b[1], b[2] - d, b[3] }, p.ReducedBounds);
+            }
+        }
+
+        [Fact]
         public void StreetIsNotDrawnWhereItWouldOverlapAnother()
         {
             Game.StartEditor();
