@@ -107,7 +107,7 @@ public class StreetPart: RouteElement {
 		while (aktU < underlayingStreets.Count) { //wenn mehr Buildobjects exisitieren als jetzt gebraucht werden --> Objekt soll entfernt werden
 			GameObject go = underlayingStreets [underlayingStreets.Count - 1];
 			underlayingStreets.Remove(go);
-			originalScale.RemoveAt (underlayingStreets.Count - 1);
+			originalScale.RemoveAt (underlayingStreets.Count);
 			Destroy (go);
 		}
 
