@@ -164,7 +164,7 @@ public class StreetPart: RouteElement {
 
 	private void AddToUnderlayingList(GameObject g, int position) {
 		this.underlayingStreets.Insert(position, g);
-		this.originalScale.Add (g.transform.localScale.x);
+		this.originalScale.Insert (position, g.transform.localScale.x);
 	}
 
 	/**
