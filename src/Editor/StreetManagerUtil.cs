@@ -76,8 +76,9 @@ public class StreetManagerUtil {
 			int test;
 			// check whether child belongs to this part
 			if (nameParts.Length == 2 && nameParts [0].Equals (parentPart.UniqueName) && int.TryParse (nameParts [1], out test)) {
-				// insert child at correct position in parts list (by number in name, simply alternative to parsing)
-				parts.Insert (Mathf.Min (parts.Count, test), child.gameObject);
+				// insert child at correct position in parts list (before the first with a higher number in its name)
+				int index = parts.FindIndex (p => int.Parse (p.name.Split ("_".ToCharArray ()) [1]) > test);
+				parts.Insert (index < 0 ? parts.Count : index, child.gameObject);
 			}
 		}
 
