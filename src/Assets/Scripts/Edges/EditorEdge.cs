@@ -227,7 +227,8 @@ public class EditorEdge : MonoBehaviour
 
 		GetComponent<Renderer>().material.mainTextureScale = texScale;
 		GetComponent<Renderer>().material.color = color;
-		texture.Rotate(0, 0, Vector2.Angle(texture.up, Vector3.up));
+		float upright = Vector2.Angle(texture.up, Vector3.up);
+		texture.Rotate(0, 0, texture.up.x < 0 ? -upright : upright);
 	}
 
 	public void AddToContainedNodes(Transform node)
