@@ -107,7 +107,7 @@ public class StreetPart: RouteElement {
 		while (aktU < underlayingStreets.Count) { //wenn mehr Buildobjects exisitieren als jetzt gebraucht werden --> Objekt soll entfernt werden
 			GameObject go = underlayingStreets [underlayingStreets.Count - 1];
 			underlayingStreets.Remove(go);
-			originalScale.RemoveAt (underlayingStreets.Count - 1);
+			originalScale.RemoveAt (underlayingStreets.Count);
 			Destroy (go);
 		}
 
@@ -164,7 +164,7 @@ public class StreetPart: RouteElement {
 
 	private void AddToUnderlayingList(GameObject g, int position) {
 		this.underlayingStreets.Insert(position, g);
-		this.originalScale.Add (g.transform.localScale.x);
+		this.originalScale.Insert (position, g.transform.localScale.x);
 	}
 
 	/**
@@ -193,9 +193,9 @@ public class StreetPart: RouteElement {
 				}
 				if (endsWithSidewalk) {
 					if (Direction == Direction.Left) {
-						resultBounds [1] += delta;
-					} else if (Direction == Direction.Right) {
 						resultBounds [3] -= delta;
+					} else if (Direction == Direction.Right) {
+						resultBounds [1] += delta;
 					} else if (Direction == Direction.Up) {
 						resultBounds [0] += delta;
 					} else if (Direction == Direction.Down) {

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +39,7 @@ namespace Game.Tests
             Game.Run("click Street", Game.HorizontalStreet, "frames 30");
             Game.Open("EditPaths", 3);
             EditorEdge lane = Object.FindObjectsOfType<EditorEdge>().First(e => e.properties.cars);
+            string name = lane.name;
             Vector3 start = lane.properties.start, goal = lane.properties.goal;
             Renderer line = Game.Find<Renderer>("Grid/" + lane.properties.streetPartID + "_1/ContLine0_1");
             Assert.False(line.enabled);
@@ -46,6 +49,28 @@ namespace Game.Tests
             Assert.True(lane.properties.reverseDirection);
             Assert.True(Assert.Single(Game.State().Edges).reverseDirection);
             Assert.True(line.enabled);
+
+            // undo rebuilds the tiles and the lanes, both one way again: a lane switched again still shows the line
+            Game.Run("click Undo", "frames 2", "click " + name, "click SwitchDirection");
+            Assert.True(Game.Find<Renderer>("Grid/" + lane.properties.streetPartID + "_1/ContLine0_1").enabled);
+        }
+
+        [Fact]
+        public void AZebraCrossingOnTheFirstTileOrBesideAnotherGetsAGroupOfItsOwn()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, "frames 30");
+            Game.Open("EditPaths", 3);
+            StreetPart part = Game.State().RouteElements.OfType<StreetPart>().Single();
+            GameObject[] tiles = StreetManagerUtil.GetStreetTiles(part, Game.Find("Grid").transform).ToArray();
+            GameObject[] zebras = { tiles[0], tiles[3], tiles[4] };
+            Game.State().ZebraCrossings.AddRange(zebras.Select(t => t.transform.position));
+
+            // the graph builder takes every second group of tiles, from the second one on, as a zebra crossing
+            List<List<GameObject>> groups = (List<List<GameObject>>)typeof(InitialGraphBuilder).GetMethod("GetPartTilesGroups", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Game.Find<InitialGraphBuilder>("Grid"), new object[] { part });
+            Assert.Equal(zebras, groups.Where((g, i) => i % 2 == 1).Select(g => Assert.Single(g)));
+            Assert.Equal(tiles.Except(zebras), groups.Where((g, i) => i % 2 == 0).SelectMany(g => g));
         }
 
         [Fact]
@@ -69,6 +94,28 @@ namespace Game.Tests
             Game.Run("mouse " + screen.x + " " + screen.y, "hold Mouse0", "release Mouse0");
             Assert.Equal(2, sign.properties.priority);
             Assert.Equal(2, Game.State().CrossingEdges.Single(p => p.IsSameOf(sign.properties)).priority);
+        }
+
+        [Fact]
+        public void TheFiltersReachConnectionsBuiltAfterThemAndBringBackTheHiddenOnes()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Game.Open("EditCrossings", 4);
+            CrossingBuilder builder = Game.Find<CrossingBuilder>("Grid");
+            // the connections rebuilt as undo does, a frame apart: a filter used in between has none to filter
+            builder.ClearScene();
+            Game.Run("frames 1", "click FilterRight");
+            builder.RestoreState();
+            Game.Run("click FilterLeft");
+            CrossingEdge[] all = builder.GetComponentsInChildren<CrossingEdge>(true);
+            Assert.Contains(all, c => c.properties.signalingDirection != DirectionLabel.Forward);
+            Assert.All(Object.FindObjectsOfType<CrossingEdge>(), c => Assert.Equal(DirectionLabel.Forward, c.properties.signalingDirection));
+
+            // a connection goes while the turns are hidden: the filters still show the hidden ones again
+            Object.Destroy(all[0].gameObject);
+            Game.Run("frames 1", "click FilterLeft", "click FilterRight");
+            Assert.Equal(all.Length - 1, Object.FindObjectsOfType<CrossingEdge>().Length);
         }
 
         [Fact]

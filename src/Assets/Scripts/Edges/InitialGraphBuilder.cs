@@ -59,6 +59,7 @@ public class InitialGraphBuilder : MonoBehaviour
 	{
 		BuildGraph();
 		CopyPropertiesFromState();
+		BuildAdjacentRelations();
 		EdgeEditorManager manager = GetComponent<EdgeEditorManager>();
 		manager.ClearSelection();
 	}
@@ -286,7 +287,7 @@ public class InitialGraphBuilder : MonoBehaviour
 		{
 			Transform streetTile = streetTileGO.transform;
 			var zebraCrossing = HasZebraCrossing(streetTile);
-			if (zebraCrossing && result[result.Count - 1].Count > 0)
+			if (zebraCrossing)
 			{
 				result.Add(new List<GameObject>());
 			}
