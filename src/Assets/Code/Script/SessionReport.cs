@@ -146,7 +146,7 @@ internal class SessionReport
         TrafficLightStateEntry current = light.states[0];
         foreach (TrafficLightStateEntry state in light.states)
         {
-            if (state.time >= time)
+            if (state.time > time)
             {
                 break;
             }
@@ -297,11 +297,12 @@ internal class TrajectoryPart
     /// <param name="after">the following part</param>
     public void CombineWithAfter(TrajectoryPart after)
     {
+        int length = GetLength();
         endT = after.endT;
         endX = after.endX;
         endZ = after.endZ;
-        bikeRot = (bikeRot * GetLength() + after.bikeRot * after.GetLength()) / (GetLength() + after.GetLength());
-        camRot = (camRot * GetLength() + after.camRot * after.GetLength()) / (GetLength() + after.GetLength());
+        bikeRot = (bikeRot * length + after.bikeRot * after.GetLength()) / (length + after.GetLength());
+        camRot = (camRot * length + after.camRot * after.GetLength()) / (length + after.GetLength());
     }
 
     /// <summary>
@@ -310,11 +311,12 @@ internal class TrajectoryPart
     /// <param name="before">the preceding part</param>
     public void CombineWithBefore(TrajectoryPart before)
     {
+        int length = GetLength();
         startT = before.startT;
         startX = before.startX;
         startZ = before.startZ;
-        bikeRot = (bikeRot * GetLength() + before.bikeRot * before.GetLength()) / (GetLength() + before.GetLength());
-        camRot = (camRot * GetLength() + before.camRot * before.GetLength()) / (GetLength() + before.GetLength());
+        bikeRot = (bikeRot * length + before.bikeRot * before.GetLength()) / (length + before.GetLength());
+        camRot = (camRot * length + before.camRot * before.GetLength()) / (length + before.GetLength());
     }
 
     /// <summary>
