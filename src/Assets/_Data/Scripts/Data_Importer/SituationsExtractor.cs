@@ -69,7 +69,7 @@ public class SituationsExtractor : MonoBehaviour
             Debug.DrawLine(graph.GetStartNodePosition(edgeID) + Vector3.up, graph.GetGoalNodePosition(edgeID) + Vector3.up, Color.cyan, 1000f);
         }
 
-        for (int i = startEdge; i < graph.GetEdgeCount(); i++)
+        for (int i = 0; i < graph.GetEdgeCount(); i++)
         {
             string intersectionGroup = graph.GetIntersectionGroup(i);
             if (!string.IsNullOrEmpty(intersectionGroup) && !intersectionGroups.Contains(intersectionGroup))
@@ -1827,7 +1827,7 @@ public class SituationsExtractor : MonoBehaviour
                     // Check that there is one car to the right
                     foreach (int edgeCar1 in entrances)
                     {
-                        if (edgePlayer != edgeCar1 && !graph.AllowsVehicleType(edgePlayer, VehicleType.Pedestrians)) // Check edge belongs to situation, and it is not a pedestrian one
+                        if (edgePlayer != edgeCar1 && !graph.AllowsVehicleType(edgeCar1, VehicleType.Pedestrians)) // Check edge belongs to situation, and it is not a pedestrian one
                         {
                             Vector3 carVector1 = graph.GetEdgeVector(edgeCar1);
                             bool appliesToL4_1 = false;
@@ -3030,57 +3030,57 @@ public class SituationsExtractor : MonoBehaviour
                         carLimits.AddRange(GetEntranceAndExitTimes(path.pathEdges, report.vehiclesMovements, name, report));
                     }
                 }
+            }
 
-                foreach (Vector4 playerData in playerLimits)
+            foreach (Vector4 playerData in playerLimits)
+            {
+                int pStart = (int)playerData.x;
+                int pEnter = (int)playerData.y;
+                int pStop = (int)playerData.z;
+                int startEdge = graph.GetIncomingEdges(graph.GetStartNode((int)playerData.w))[0];
+
+                bool is_nearby = false;
+                bool is_left = true;
+
+                foreach (Vector4 carData in carLimits)
                 {
-                    int pStart = (int)playerData.x;
-                    int pEnter = (int)playerData.y;
-                    int pStop = (int)playerData.z;
-                    int startEdge = graph.GetIncomingEdges(graph.GetStartNode((int)playerData.w))[0];
+                    int cStart = (int)carData.x;
+                    int cEnter = (int)carData.y;
+                    int cStop = (int)carData.z;
 
-                    bool is_nearby = false;
-                    bool is_left = true;
-
-                    foreach (Vector4 carData in carLimits)
+                    if (pStart != -1 && cStart != -1 && Mathf.Abs(pStart - cStart) <= 4)
                     {
-                        int cStart = (int)carData.x;
-                        int cEnter = (int)carData.y;
-                        int cStop = (int)carData.z;
+                        is_nearby = true;
 
-                        if (pStart != -1 && cStart != -1 && Mathf.Abs(pStart - cStart) <= 4)
+                        int min = Mathf.Min(pStart, cStart);
+                        int max = Mathf.Max(pStop, cStop);
+
+                        foreach (BasicEventEntry eventEntry in report.otherEvents)
                         {
-                            is_nearby = true;
-
-                            int min = Mathf.Min(pStart, cStart);
-                            int max = Mathf.Max(pStop, cStop);
-
-                            foreach (BasicEventEntry eventEntry in report.otherEvents)
+                            if (eventEntry.eventData.Equals("U") || eventEntry.eventData.Equals("MM"))
                             {
-                                if (eventEntry.eventData.Equals("U") || eventEntry.eventData.Equals("MM"))
-                                {
-                                    bool isInside = eventEntry.time >= min && eventEntry.time <= max;
-                                    bool isClose = Vector3.Distance(eventEntry.position, graph.GetGoalNodePosition(startEdge)) < 3;
-                                    if (isInside || isClose)
-                                        is_left = false;
-                                }
+                                bool isInside = eventEntry.time >= min && eventEntry.time <= max;
+                                bool isClose = Vector3.Distance(eventEntry.position, graph.GetGoalNodePosition(startEdge)) < 3;
+                                if (isInside || isClose)
+                                    is_left = false;
                             }
-
-
                         }
-                    }
 
-                    if (is_nearby)
+
+                    }
+                }
+
+                if (is_nearby)
+                {
+                    float k = 1;
+                    if (!is_left)
                     {
-                        float k = 1;
-                        if (!is_left)
-                        {
-                            k = 0;
-                        }
-
-                        Vector2 p = new Vector2(pEnter, k);
-                        points.Add(p);
-
+                        k = 0;
                     }
+
+                    Vector2 p = new Vector2(pEnter, k);
+                    points.Add(p);
+
                 }
             }
         }
@@ -3463,14 +3463,14 @@ public class SituationsExtractor : MonoBehaviour
                 }
             }
 
-            bool is_nearby = false;
-            bool is_right_turn = true;
-
             // Now we have all the car journeys in the right order
             foreach (Vector4 playerData in playerLimits)
             {
                 int pEnter = (int)playerData.y;
                 int pStart = (int)playerData.x;
+
+                bool is_nearby = false;
+                bool is_right_turn = true;
 
                 foreach (Vector4 seenCarData in seenCarLimits)
                 {
@@ -4421,14 +4421,14 @@ public class SituationsExtractor : MonoBehaviour
                 }
             }
 
-            bool is_nearby = false;
-            bool is_left = true;
-
             // Now we have all the car journeys in the right order
             foreach (Vector4 playerData in playerLimits)
             {
                 int pStart = (int)playerData.y;
                 int pStop = (int)playerData.x;
+
+                bool is_nearby = false;
+                bool is_left = true;
 
                 foreach (Vector4 carData in carLimits)
                 {
@@ -4507,14 +4507,14 @@ public class SituationsExtractor : MonoBehaviour
                 }
             }
 
-            bool is_nearby = false;
-            bool is_left = true;
-
             // Now we have all the car journeys in the right order
             foreach (Vector4 playerData in playerLimits)
             {
                 int pStart = (int)playerData.y;
                 int pStop = (int)playerData.x;
+
+                bool is_nearby = false;
+                bool is_left = true;
 
                 foreach (Vector4 carData in carLimits)
                 {
@@ -4593,14 +4593,14 @@ public class SituationsExtractor : MonoBehaviour
                 }
             }
 
-            bool is_nearby = false;
-            bool is_left = true;
-
             // Now we have all the car journeys in the right order
             foreach (Vector4 playerData in playerLimits)
             {
                 int pStart = (int)playerData.y;
                 int pStop = (int)playerData.x;
+
+                bool is_nearby = false;
+                bool is_left = true;
 
                 foreach (Vector4 carData in carLimits)
                 {
