@@ -459,16 +459,18 @@ public class EventsCache : MonoBehaviour
                                 current.transform.Rotate(0,rot,0);
                                 if (current.name.Equals ("P")) { // the player second position is the head
                                         int[] lookIndices = this.FindSurroundingEvents (current.name, time, EventReporter.LOOK);
-                                        from = this.events [lookIndices [0]];
-                                        to = this.events [lookIndices [1]];
-                                        delta = (time - from.time) / (to.time - from.time);
-                                        rot = (delta < 0.5f
-                                                ? from.rotation
-                                                : to.rotation);       
+                                        if (lookIndices [0] != -1 && lookIndices [1] != -1) {
+                                                from = this.events [lookIndices [0]];
+                                                to = this.events [lookIndices [1]];
+                                                delta = (time - from.time) / (to.time - from.time);
+                                                rot = (delta < 0.5f
+                                                        ? from.rotation
+                                                        : to.rotation);       
                                  
-                                        Transform child = current.transform.FindChild ("Look");
-                child.rotation = Quaternion.Euler (0, 0, 0); 
-                                        child.Rotate(0,rot,0);
+                                                Transform child = current.transform.FindChild ("Look");
+                                                child.rotation = Quaternion.Euler (0, 0, 0); 
+                                                child.Rotate(0,rot,0);
+                                        }
                                 }
                         }             
                 }
