@@ -75,5 +75,17 @@ public class DataVisualizer : MonoBehaviour {
 				
 			}
 		}
+		//close the last path
+		if(vecs.Count >0){
+			GameObject lineObj = new GameObject ();
+			renderer = lineObj.AddComponent<LineRenderer> ();
+			renderer.SetColors(color , color );
+			renderer.SetWidth (0.1f, 0.1f);
+			renderer.SetVertexCount (vecs.Count);
+			renderer.sharedMaterial = lineMat;
+			for(int k=0; k<vecs.Count;k++){
+				renderer.SetPosition(k, vecs[k]);
+			}
+		}
 	}
 }
