@@ -194,22 +194,10 @@ namespace Admintools
         }
 
         /// <summary>
-        /// Reads name=value pairs (URL-decoded) into args. "map_data" is special: the scripts post
-        /// the map XML as it is, not escaped, as the last field, so its value is the raw rest of the
-        /// text after "map_data=".
+        /// Reads name=value pairs (URL-decoded) into args.
         /// </summary>
         public static void ParseForm(string text, Dictionary<string, string> args)
         {
-            const string RAW = "map_data=";
-            string rawValue = null;
-            int raw = text.StartsWith(RAW) ? 0 : text.IndexOf("&" + RAW);
-            if (raw >= 0)
-            {
-                int start = text[raw] == '&' ? raw + 1 : raw;
-                rawValue = text.Substring(start + RAW.Length);
-                text = text.Substring(0, raw);
-            }
-
             foreach (string pair in text.Split('&'))
             {
                 if (pair.Length == 0)
@@ -219,8 +207,6 @@ namespace Admintools
                 string value = eq < 0 ? string.Empty : Decode(pair.Substring(eq + 1));
                 args[name] = value;
             }
-            if (rawValue != null)
-                args["map_data"] = rawValue;
         }
 
         private static string Decode(string s)

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Serialization;
 
 public class DataLogic {
@@ -199,9 +200,9 @@ public class DataLogic {
 			aEvt.eventID = int.Parse(parts[0]);
 			aEvt.sessID = int.Parse(parts[1]);
 			aEvt.owner = parts[2];
-			aEvt.posX = float.Parse(parts[3]);
-			aEvt.posZ = float.Parse(parts[4]);
-			aEvt.rotation = float.Parse(parts[5]);
+			aEvt.posX = float.Parse(parts[3], CultureInfo.InvariantCulture);
+			aEvt.posZ = float.Parse(parts[4], CultureInfo.InvariantCulture);
+			aEvt.rotation = float.Parse(parts[5], CultureInfo.InvariantCulture);
 			aEvt.time = int.Parse(parts[6]);
 			aEvt.eventData = parts[7];
 			aEvt.userID = int.Parse(parts[8]);
@@ -219,11 +220,11 @@ public class DataLogic {
         {
             string[] parts = evStr.Split(";".ToCharArray());
             GameEvent evt = default(GameEvent);
-            evt.time = float.Parse(parts[0]);
+            evt.time = float.Parse(parts[0], CultureInfo.InvariantCulture);
             evt.owner = parts[1];
-            evt.posX = float.Parse(parts[2]);
-            evt.posZ = float.Parse(parts[3]);
-            evt.rotation = float.Parse(parts[4]);
+            evt.posX = float.Parse(parts[2], CultureInfo.InvariantCulture);
+            evt.posZ = float.Parse(parts[3], CultureInfo.InvariantCulture);
+            evt.rotation = float.Parse(parts[4], CultureInfo.InvariantCulture);
             evt.data = parts[5];
             list.Add(evt);
         }
@@ -261,7 +262,7 @@ public class DataLogic {
         	float diff = 0.5f;
         	if (!string.IsNullOrEmpty(diffs[i]))
         	{
-                diff = float.Parse(diffs[i]);
+                diff = float.Parse(diffs[i], CultureInfo.InvariantCulture);
 	        }
             sitDiff.Add(sit[i], diff);
         }
@@ -272,7 +273,7 @@ public class DataLogic {
     {
 		string result = DataAccess.GetData("get_player_score.php", "player_id="+playerID);
 		if(string.IsNullOrEmpty(result)) return 0.5f;
-		return float.Parse(result);
+		return float.Parse(result, CultureInfo.InvariantCulture);
     }
 
     public static Dictionary<int,int> GetPlayCount(int playerID)
@@ -317,7 +318,7 @@ public class DataLogic {
 		if(userID == -1)
 			return -1;
 
-		return DataAccess.PostData("add_map.php", string.Format("user_id={0}&map_name={1}&map_data={2}", userID,Uri.EscapeDataString(mapName), mapData));
+		return DataAccess.PostData("add_map.php", string.Format("user_id={0}&map_name={1}&map_data={2}", userID,Uri.EscapeDataString(mapName), System.Net.WebUtility.UrlEncode(mapData)));
 	}
 
 	public static int UpdateMap(int userID, string mapName, string mapData)
@@ -325,7 +326,7 @@ public class DataLogic {
 		if(userID == -1)
 			return -1;
 
-		return DataAccess.PostData("update_map.php", string.Format("user_id={0}&map_name={1}&map_data={2}", userID,Uri.EscapeDataString(mapName), mapData));
+		return DataAccess.PostData("update_map.php", string.Format("user_id={0}&map_name={1}&map_data={2}", userID,Uri.EscapeDataString(mapName), System.Net.WebUtility.UrlEncode(mapData)));
 	}
     
     public static string LoadMapForCurrentUser(string mapName, bool toPlay)
@@ -431,7 +432,7 @@ public class DataLogic {
 
 	public static string[] GetMapsForUser(int userID, bool getShared)
 	{
-		if(UserID == -1)
+		if(userID == -1)
 			return null;
 
         string res = DataAccess.GetData("get_maps.php", "user_id=" + userID+"&show_shared="+(getShared?1:0) + "&override=" + OVERRIDE_CODE);
@@ -442,7 +443,7 @@ public class DataLogic {
                                          int d1, int d2,  int f2, int g1, int k1, int k2, int l1, int l2, int l3, int l4, 
                                          int m1, int n1)
     {
-        if (userID == -1) return -1;       
+        if (UserID == -1) return -1;       
 		
 		
         return DataAccess.PostData("update_map_situations.php", string.Format("dump={0}&map_id={1}&a1={2}&a2={3}&b1={4}&b2={5}&b3={6}&c1={7}&c2={8}&c3={9}&d1={10}&d2={11}&f2={12}&g1={13}&k1={14}&k2={15}&l1={16}&l2={17}&l3={18}&l4={19}&m1={20}&n1={21}", 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -117,10 +118,10 @@ public class DataAccess : MonoBehaviour {
 	public void RegisterEvent(GameEvent evt) {
 		eventCache[SESS] += evt.sessionID + DATA_DELIM_STRING;
 		eventCache[OWNER] += (string.IsNullOrEmpty(evt.owner) ? "UNKNOWN" : evt.owner) + DATA_DELIM_STRING;
-		eventCache[POSX] += evt.posX.ToString("###.00") + DATA_DELIM_STRING;
-		eventCache[POSZ] += evt.posZ.ToString("###.00") + DATA_DELIM_STRING;
-		eventCache[ROT] += evt.rotation.ToString("###.0") + DATA_DELIM_STRING;
-		eventCache[TIME] += (evt.time * 2).ToString("###.0") + DATA_DELIM_STRING;
+		eventCache[POSX] += evt.posX.ToString("###.00", CultureInfo.InvariantCulture) + DATA_DELIM_STRING;
+		eventCache[POSZ] += evt.posZ.ToString("###.00", CultureInfo.InvariantCulture) + DATA_DELIM_STRING;
+		eventCache[ROT] += evt.rotation.ToString("###.0", CultureInfo.InvariantCulture) + DATA_DELIM_STRING;
+		eventCache[TIME] += (evt.time * 2).ToString("###.0", CultureInfo.InvariantCulture) + DATA_DELIM_STRING;
 		eventCache[DATA] += (!string.IsNullOrEmpty(evt.data) ? evt.data : "NULL") + DATA_DELIM_STRING;
 	}
 
@@ -160,8 +161,8 @@ public class DataAccess : MonoBehaviour {
 			string sessionID = sessions[0];
 			string pageName = "report_event.php";
 			string variables = string.Format("session_id={0}&owner={1}&pos_x={2}&pos_z={3}&rot={4}&time={5}&data={6}", 
-			                                 sessionID, eventCache[OWNER], eventCache[POSX], eventCache[POSZ], 
-			                                 eventCache[ROT], eventCache[TIME], eventCache[DATA]);
+			                                 sessionID, WebUtility.UrlEncode(eventCache[OWNER]), eventCache[POSX], eventCache[POSZ], 
+			                                 eventCache[ROT], eventCache[TIME], WebUtility.UrlEncode(eventCache[DATA]));
 
 			try	{
 				int actuallySent = 0;
