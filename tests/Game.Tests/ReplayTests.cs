@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -66,7 +67,7 @@ namespace Game.Tests
         [Fact]
         public void ARecordedSessionReplaysItsActorsLightsAndMarkersAndTakesARating()
         {
-            int[] ids = ViewEvents(Ride(), new string[0]);
+            int[] ids = ViewEvents(Ride(), new string[0], Ride().Where(e => !e.EndsWith(" K")).ToArray());
             Game.Run("click PlayersList/1:noname[Ihre Sitzungen]", "frames 2");
             Pick(ids[0]);
             Assert.Equal("1/12", Time());
@@ -87,7 +88,32 @@ namespace Game.Tests
             Assert.Equal("1/1", Time());
             Assert.Null(Game.Find("P"));
             Assert.Empty(Object.FindObjectsOfType<EventMarker>());
+
+            // a session with the player's moves but no looks: the player still moves
+            Pick(ids[2]);
+            Assert.Equal(new Vector3(-18, 0.25f, -1.5f), At("P"));
             Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ASessionRecordedAndReplayedWhereACommaIsTheDecimalSeparatorKeepsItsPositions()
+        {
+            string[] ride = Ride();
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                int[] ids = ViewEvents(ride);
+                Game.Run("click PlayersList/1:noname[Ihre Sitzungen]", "frames 2");
+                Pick(ids[0]);
+                Assert.Equal(new Vector3(-18, 0.25f, -1.5f), At("P"));
+                Game.Run("click [5]: Spieler musste stoppen, ist trotzdem nicht gestoppt");
+                Assert.Equal(new Vector3(1.5f, 0.25f, -5), At("C1:0"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
