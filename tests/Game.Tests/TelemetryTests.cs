@@ -194,5 +194,23 @@ namespace Game.Tests
             Assert.Equal(3, turns.Length);
             Assert.DoesNotContain(lit, turns);
         }
+
+        [Fact]
+        public void SituationsExtractedFromAStartEdgePastACrossingsEdgesStillCoverThatCrossing()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", "drag 300 384 720 384", "drag 400 250 400 520", "drag 620 250 620 520", "frames 5", "click Game");
+            Game.RunUntilLevel(8);
+            Game.Run("frames 2", "key l");
+            CompiledGraph graph = Object.FindObjectOfType<CompiledGraph>();
+            SituationsExtractor extractor = Object.FindObjectOfType<SituationsExtractor>();
+            string[] all = extractor.allSituations.Select(s => s.situationName + " " + s.playersPaths[0].nodeID).ToArray();
+            // the two crossings' edges one after the other: start at the second crossing's first edge
+            string[] groups = Enumerable.Range(0, graph.GetEdgeCount()).Select(e => graph.GetIntersectionGroup(e)).ToArray();
+            string[] crossings = groups.Where(g => !string.IsNullOrEmpty(g)).Distinct().ToArray();
+            Assert.Equal(2, crossings.Length);
+            extractor.ExtractSituations(System.Array.IndexOf(groups, crossings[1]), null);
+            Assert.Equal(all, extractor.allSituations.Select(s => s.situationName + " " + s.playersPaths[0].nodeID).ToArray());
+        }
     }
 }
