@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -193,6 +194,37 @@ namespace Game.Tests
             int[] turns = found.Where(s => s.situationName == "K1").Select(s => s.playersPaths[0].nodeID).ToArray();
             Assert.Equal(3, turns.Length);
             Assert.DoesNotContain(lit, turns);
+        }
+
+        /// <summary>The moves "seconds actor x z" of a session, as the game's event cache holds them.</summary>
+        static List<GameEvent> Moves(int session, params string[] moves)
+        {
+            return moves.Select(m => m.Split(' ')).Select(m => new GameEvent
+            {
+                sessionID = session, time = int.Parse(m[0]), owner = m[1], data = "M",
+                posX = float.Parse(m[2], CultureInfo.InvariantCulture), posZ = float.Parse(m[3], CultureInfo.InvariantCulture)
+            }).ToList();
+        }
+
+        [Fact]
+        public void EachPassOfTheLeftTurnBeforeACrossingCarIsScoredOnItsOwn()
+        {
+            SavedCross(redLight: false);
+            Game.Run("click Game");
+            Game.RunUntilLevel(8);
+            Game.Run("frames 2", "key l");
+            int session = Object.FindObjectOfType<SessionManager>().GetSessionID();
+            // the player turns left from the southbound lane into the eastbound one twice: at 10 s before the eastbound car
+            // C1:0 has crossed (failed), at 33 s after C1:1 has (passed)
+            List<GameEvent> events = Moves(session,
+                "7 P -0.7 10", "8 P -0.7 5", "9 P -0.7 3", "10 P -0.15 0.65", "11 P 8 -1.8",
+                "7 C1:0 -15 -1.8", "8 C1:0 -5 -1.8", "9 C1:0 -4 -1.8", "12 C1:0 0 -1.8", "14 C1:0 8 -1.8",
+                "27 P -0.7 10", "28 P -0.7 5", "29 P -0.7 3", "33 P -0.15 0.65", "34 P 8 -1.8",
+                "27 C1:1 -15 -1.8", "28 C1:1 -5 -1.8", "29 C1:1 0 -1.8", "30 C1:1 8 -1.8");
+            Object.FindObjectOfType<SituationsExtractor>().AnalyzeEventsRealtime(events.OrderBy(e => e.time).ToList(), session, DataLogic.SceneID);
+
+            string[] scores = ((string)Field(Assert.Single(Stored("sessions")), "Evaluations")).Split(';');
+            Assert.Equal("1/2", scores[System.Array.IndexOf(Admintools.Backend.Situations, "C1")]);
         }
 
         [Fact]
