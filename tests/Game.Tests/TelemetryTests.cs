@@ -24,7 +24,7 @@ namespace Game.Tests
         /// The cross of two streets with three objectives on the eastbound lane (the crossing's entrance, its exit and the
         /// lane's end), saved on the server from the editor; with a light, one that stays red at that entrance.
         /// </summary>
-        static void SavedCross(bool redLight)
+        static void SavedCross(bool redLight, bool twoWay = false)
         {
             Game.Start();
             server = new Admintools.Server();
@@ -32,6 +32,14 @@ namespace Game.Tests
             Game.UseServer(server);
             Game.RunUntilLevel(1);
             Game.Run("frames 10", "click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
+            if (twoWay)
+            {
+                // the second lane of each street switched: westbound and southbound
+                Game.Open("EditPaths", 3);
+                Game.Run("click SP37.37.20.6-E1", "hold left ctrl", "click SP63.37.20.6-E1", "click SP57.13.6.24-E1",
+                    "click SP57.43.6.25-E1", "release left ctrl", "click SwitchDirection");
+                Game.Open("DrawStreets", 1);
+            }
             Game.State().PlayerObjectives.AddRange(new[] { new Vector3(-3, 0.8f, 1), new Vector3(3, 0.8f, 2), new Vector3(23, 0.8f, 3) });
             if (redLight) Game.AddLightAtTheCrossing("R");
             Game.Run("click SaveToServer", "frames 10", "click MapNameBox", "type cross", "click SaveMap", "frames 2");
@@ -196,12 +204,12 @@ namespace Game.Tests
             Assert.DoesNotContain(lit, turns);
         }
 
-        /// <summary>The moves "seconds actor x z" of a session, as the game's event cache holds them.</summary>
+        /// <summary>The events "seconds actor x z [data]" (moves without data) of a session, as the game's event cache holds them.</summary>
         static List<GameEvent> Moves(int session, params string[] moves)
         {
             return moves.Select(m => m.Split(' ')).Select(m => new GameEvent
             {
-                sessionID = session, time = int.Parse(m[0]), owner = m[1], data = "M",
+                sessionID = session, time = int.Parse(m[0]), owner = m[1], data = m.Length > 4 ? m[4] : "M",
                 posX = float.Parse(m[2], CultureInfo.InvariantCulture), posZ = float.Parse(m[3], CultureInfo.InvariantCulture)
             }).ToList();
         }
@@ -225,6 +233,27 @@ namespace Game.Tests
 
             string[] scores = ((string)Field(Assert.Single(Stored("sessions")), "Evaluations")).Split(';');
             Assert.Equal("1/2", scores[System.Array.IndexOf(Admintools.Backend.Situations, "C1")]);
+        }
+
+        [Fact]
+        public void ALeftTurnBeforeOncomingLeftTurnersIsScoredOnceAgainstAllOfThem()
+        {
+            SavedCross(redLight: false, twoWay: true);
+            Game.Run("click Game");
+            Game.RunUntilLevel(8);
+            Game.Run("frames 2", "key l");
+            int session = Object.FindObjectOfType<SessionManager>().GetSessionID();
+            // the player turns left from the eastbound lane at 11 s, while the westbound C1:0 (till 12 s) and C1:1 (till 18 s)
+            // turn left too; the monitor's "MM" at 16 s, while C1:1 turns: failed
+            List<GameEvent> events = Moves(session,
+                "9 P -10 -1.8", "10 P -5 -1.8", "11 P -1.7 -1.25", "13 P 0.7 10",
+                "9 C1:0 10 -0.2", "10 C1:0 5 -0.2", "11 C1:0 1.7 -0.75", "12 C1:0 -0.7 -10",
+                "11 C1:1 10 -0.2", "12 C1:1 5 -0.2", "16 C1:1 1.7 -0.75", "18 C1:1 -0.7 -10",
+                "16 S 0.7 15 MM");
+            Object.FindObjectOfType<SituationsExtractor>().AnalyzeEventsRealtime(events.OrderBy(e => e.time).ToList(), session, DataLogic.SceneID);
+
+            string[] scores = ((string)Field(Assert.Single(Stored("sessions")), "Evaluations")).Split(';');
+            Assert.Equal("0/1", scores[System.Array.IndexOf(Admintools.Backend.Situations, "A2")]);
         }
 
         [Fact]
