@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -23,7 +24,7 @@ namespace Game.Tests
         /// The cross of two streets with three objectives on the eastbound lane (the crossing's entrance, its exit and the
         /// lane's end), saved on the server from the editor; with a light, one that stays red at that entrance.
         /// </summary>
-        static void SavedCross(bool redLight)
+        static void SavedCross(bool redLight, bool twoWay = false)
         {
             Game.Start();
             server = new Admintools.Server();
@@ -31,6 +32,14 @@ namespace Game.Tests
             Game.UseServer(server);
             Game.RunUntilLevel(1);
             Game.Run("frames 10", "click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 5");
+            if (twoWay)
+            {
+                // the second lane of each street switched: westbound and southbound
+                Game.Open("EditPaths", 3);
+                Game.Run("click SP37.37.20.6-E1", "hold left ctrl", "click SP63.37.20.6-E1", "click SP57.13.6.24-E1",
+                    "click SP57.43.6.25-E1", "release left ctrl", "click SwitchDirection");
+                Game.Open("DrawStreets", 1);
+            }
             Game.State().PlayerObjectives.AddRange(new[] { new Vector3(-3, 0.8f, 1), new Vector3(3, 0.8f, 2), new Vector3(23, 0.8f, 3) });
             if (redLight) Game.AddLightAtTheCrossing("R");
             Game.Run("click SaveToServer", "frames 10", "click MapNameBox", "type cross", "click SaveMap", "frames 2");
@@ -193,6 +202,76 @@ namespace Game.Tests
             int[] turns = found.Where(s => s.situationName == "K1").Select(s => s.playersPaths[0].nodeID).ToArray();
             Assert.Equal(3, turns.Length);
             Assert.DoesNotContain(lit, turns);
+        }
+
+        /// <summary>The events "seconds actor x z [data]" (moves without data) of a session, as the game's event cache holds them.</summary>
+        static List<GameEvent> Moves(int session, params string[] moves)
+        {
+            return moves.Select(m => m.Split(' ')).Select(m => new GameEvent
+            {
+                sessionID = session, time = int.Parse(m[0]), owner = m[1], data = m.Length > 4 ? m[4] : "M",
+                posX = float.Parse(m[2], CultureInfo.InvariantCulture), posZ = float.Parse(m[3], CultureInfo.InvariantCulture)
+            }).ToList();
+        }
+
+        [Fact]
+        public void EachPassOfTheLeftTurnBeforeACrossingCarIsScoredOnItsOwn()
+        {
+            SavedCross(redLight: false);
+            Game.Run("click Game");
+            Game.RunUntilLevel(8);
+            Game.Run("frames 2", "key l");
+            int session = Object.FindObjectOfType<SessionManager>().GetSessionID();
+            // the player turns left from the southbound lane into the eastbound one twice: at 10 s before the eastbound car
+            // C1:0 has crossed (failed), at 33 s after C1:1 has (passed)
+            List<GameEvent> events = Moves(session,
+                "7 P -0.7 10", "8 P -0.7 5", "9 P -0.7 3", "10 P -0.15 0.65", "11 P 8 -1.8",
+                "7 C1:0 -15 -1.8", "8 C1:0 -5 -1.8", "9 C1:0 -4 -1.8", "12 C1:0 0 -1.8", "14 C1:0 8 -1.8",
+                "27 P -0.7 10", "28 P -0.7 5", "29 P -0.7 3", "33 P -0.15 0.65", "34 P 8 -1.8",
+                "27 C1:1 -15 -1.8", "28 C1:1 -5 -1.8", "29 C1:1 0 -1.8", "30 C1:1 8 -1.8");
+            Object.FindObjectOfType<SituationsExtractor>().AnalyzeEventsRealtime(events.OrderBy(e => e.time).ToList(), session, DataLogic.SceneID);
+
+            string[] scores = ((string)Field(Assert.Single(Stored("sessions")), "Evaluations")).Split(';');
+            Assert.Equal("1/2", scores[System.Array.IndexOf(Admintools.Backend.Situations, "C1")]);
+        }
+
+        [Fact]
+        public void ALeftTurnBeforeOncomingLeftTurnersIsScoredOnceAgainstAllOfThem()
+        {
+            SavedCross(redLight: false, twoWay: true);
+            Game.Run("click Game");
+            Game.RunUntilLevel(8);
+            Game.Run("frames 2", "key l");
+            int session = Object.FindObjectOfType<SessionManager>().GetSessionID();
+            // the player turns left from the eastbound lane at 11 s, while the westbound C1:0 (till 12 s) and C1:1 (till 18 s)
+            // turn left too; the monitor's "MM" at 16 s, while C1:1 turns: failed
+            List<GameEvent> events = Moves(session,
+                "9 P -10 -1.8", "10 P -5 -1.8", "11 P -1.7 -1.25", "13 P 0.7 10",
+                "9 C1:0 10 -0.2", "10 C1:0 5 -0.2", "11 C1:0 1.7 -0.75", "12 C1:0 -0.7 -10",
+                "11 C1:1 10 -0.2", "12 C1:1 5 -0.2", "16 C1:1 1.7 -0.75", "18 C1:1 -0.7 -10",
+                "16 S 0.7 15 MM");
+            Object.FindObjectOfType<SituationsExtractor>().AnalyzeEventsRealtime(events.OrderBy(e => e.time).ToList(), session, DataLogic.SceneID);
+
+            string[] scores = ((string)Field(Assert.Single(Stored("sessions")), "Evaluations")).Split(';');
+            Assert.Equal("0/1", scores[System.Array.IndexOf(Admintools.Backend.Situations, "A2")]);
+        }
+
+        [Fact]
+        public void SituationsExtractedFromAStartEdgePastACrossingsEdgesStillCoverThatCrossing()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", "drag 300 384 720 384", "drag 400 250 400 520", "drag 620 250 620 520", "frames 5", "click Game");
+            Game.RunUntilLevel(8);
+            Game.Run("frames 2", "key l");
+            CompiledGraph graph = Object.FindObjectOfType<CompiledGraph>();
+            SituationsExtractor extractor = Object.FindObjectOfType<SituationsExtractor>();
+            string[] all = extractor.allSituations.Select(s => s.situationName + " " + s.playersPaths[0].nodeID).ToArray();
+            // the two crossings' edges one after the other: start at the second crossing's first edge
+            string[] groups = Enumerable.Range(0, graph.GetEdgeCount()).Select(e => graph.GetIntersectionGroup(e)).ToArray();
+            string[] crossings = groups.Where(g => !string.IsNullOrEmpty(g)).Distinct().ToArray();
+            Assert.Equal(2, crossings.Length);
+            extractor.ExtractSituations(System.Array.IndexOf(groups, crossings[1]), null);
+            Assert.Equal(all, extractor.allSituations.Select(s => s.situationName + " " + s.playersPaths[0].nodeID).ToArray());
         }
     }
 }
