@@ -15,6 +15,8 @@ namespace Game.Tests
             string[] streets = Game.GridChildren("SP");
             Vector3 camera = Camera.main.transform.position;
             Assert.NotEmpty(streets);
+            Game.Run("click SaveFile", "frames 2", "type /town", "button Select", "frames 2");
+            Assert.EndsWith(".town", Game.State().AreaName);
 
             Game.Run("click EditPaths", "frames 5");
 
@@ -23,6 +25,7 @@ namespace Game.Tests
             Assert.Single(Game.GridChildren("CR"));
             Assert.Equal(camera.x, Camera.main.transform.position.x, 3);
             Assert.Equal(camera.y, Camera.main.transform.position.y, 3);
+            Assert.EndsWith(".town", Game.State().AreaName);  // the map's own name, not the temporary map's
 
             Game.Run("click NewFile", "frames 5");
             Assert.Equal(1, Application.loadedLevel);

@@ -232,7 +232,7 @@ public class GridStateRepository : MonoBehaviour
             UnityEngine.Object.FindObjectOfType<EditorModeManager>().SetMapName(name);
 
 
-            if (!name.Equals("_TEMP_MAP.rms"))
+            if (MapKey(path) == null)
             {
                 EditorModeManager editorModeManager = UnityEngine.Object.FindObjectOfType<EditorModeManager>();
                 editorModeManager.areaName = editorModeManager.GetPlayerName() + "." + name;
