@@ -79,7 +79,10 @@ namespace Game.Tests
             Game.Run("click NewFile", "frames 5", "click LoadFile", "frames 2", "button X", "frames 2");
             Assert.Empty(Game.State().RouteElements);
 
-            Game.Run("click LoadFile", "frames 2", "button " + Path.Combine(Application.dataPath, "town.xml"), "button Select", "frames 2");
+            // a file in the data folder itself: the browser offers no way up out of the data folder
+            Game.Run("click LoadFile", "frames 2", "button " + Path.Combine(Application.dataPath, "town.xml"), "button Up one level");
+            Assert.Empty(Engine.Errors);
+            Game.Run("button Select", "frames 2");
             Assert.Equal(5, Game.State().RouteElements.Count);
             Assert.Equal(cross, Game.GridChildren(""));
         }

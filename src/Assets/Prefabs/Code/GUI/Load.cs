@@ -71,7 +71,8 @@ public class Load : MonoBehaviour {
 		}
 		
 		
-		if (location != "/") {
+		// not in the data folder itself ("/", or a file "/name.xml" in it)
+		if (location.LastIndexOf('/') > 0) {
 			if (GUI.Button(new Rect(45, 20, 375, 20), "Up one level")) {
 				directoryInfo = directoryInfo.Parent;
 				location = directoryInfo.FullName.Replace("\\", "/").Split(new string[]{Application.dataPath}, StringSplitOptions.None)[1] + "/";
