@@ -58,5 +58,23 @@ namespace Game.Tests
             Assert.Equal(marked, Game.State().PlayerObjectives);
             Assert.DoesNotContain(Object.FindObjectsOfType<PlayerObjectiveButton>(), b => b.transform.position.x == -23);
         }
+
+        [Fact]
+        public void ALogoBroughtBackByUndoKeepsItsStoredRotation()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Game.Open("Environment", 7);
+            // the host's palette has no logo: the shop's model is named as one (a logo placed anew takes three turns)
+            Object.FindObjectOfType<BuildingAdder>().prefabs[1].name = "Logo";
+            Game.Run("click ShopButton");
+            ClickAt(new Vector3(10, 10, 0));
+            Game.Run("frames 2");
+            Assert.Equal(3, Assert.Single(Game.State().Buildings).rotationCount);
+
+            Game.Run("click Grid/Logo/Rotate", "frames 2", "click Undo", "frames 2");
+            Assert.Equal(3, Assert.Single(Game.State().Buildings).rotationCount);
+            Assert.True(Game.Find("Redo").GetComponent<Collider>().enabled);
+        }
     }
 }

@@ -22,6 +22,9 @@ public class Building : MonoBehaviour {
 	public bool isTree;
 	public bool isCar;
 	
+	// set for a building restored from the map: it already stands at its stored rotation
+	public bool restored;
+	
 	bool deleted = false;
 	EditorModeManager editorManager;
 	
@@ -30,13 +33,13 @@ public class Building : MonoBehaviour {
 		InitializeReferences();
 		editorManager = FindObjectOfType<EditorModeManager>();
 		
-		// we apply standard rotations to certain assets
+		// we apply standard rotations to certain assets, when they are placed
 		string name = this.name.Split("(".ToCharArray())[0];
 		this.name = name;
 		if (name.Equals("Tram") || name.Equals("Sign1") || name.Equals("Sign2") || name.Equals("Sign3")
 			|| name.Equals("Sign4") || name.Equals("ParkingSpace")) {
 			
-		} else if (name.Equals("Logo")) {
+		} else if (name.Equals("Logo") && !restored) {
 			Rotate();
 			Rotate();
 			Rotate();

@@ -131,6 +131,7 @@ public class BuildingAdder : MonoBehaviour {
 		} else {
 			props.position = source.position;
 			props.prefabIndex = source.prefabIndex;
+			script.restored = true;
 			
 			building.transform.localPosition = new Vector3(source.position.x, source.position.y, 1);
 			
