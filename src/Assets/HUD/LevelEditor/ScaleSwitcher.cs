@@ -20,11 +20,11 @@ public class ScaleSwitcher : HUDBinaryStateSwitcher
 			// the problem is that we don't check that in LateUpdate() so we do it here
 			// to get the desired state if the widget is switched on for whatever reason
 			sourceScale = originalScale;
-			targetScale = Vector3.Scale(originalScale, switchOnScaleFactor);	
+			targetScale = Vector3.Scale(originalScale, new Vector3(switchOnScaleFactor.x, switchOnScaleFactor.y, 1.0f));	
 		}
 		else
 		{
-			sourceScale = Vector3.Scale(originalScale, switchOnScaleFactor);
+			sourceScale = Vector3.Scale(originalScale, new Vector3(switchOnScaleFactor.x, switchOnScaleFactor.y, 1.0f));
 			targetScale = originalScale;	
 		}
 	}
