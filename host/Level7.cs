@@ -62,7 +62,7 @@ namespace Host
                 VisibilitySwitcher shown = model.AddComponent<VisibilitySwitcher>();
                 shown.listenToMouseEvents = false;
                 shown.switchGroup = "BuildingDisplay";
-                shown.speed = 5; // a fade in 10 frames of 0.02 s (at 20, each step overshoots 0 and it never ends)
+                shown.speed = 5; // a fade in 10 frames of 0.02 s
                 model.AddComponent<Rotator>();
             }
             Make.Button("Objectives", palette.transform, 0.5f, 3f - 0.5f * Buildings.Length, "Goals", Make.Msg(objectives, "SwitchOn"));

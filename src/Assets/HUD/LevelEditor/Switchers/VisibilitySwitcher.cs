@@ -28,7 +28,7 @@ public class VisibilitySwitcher : HUDBinaryStateSwitcher
         {
             float deltaAlpha  = targetAlpha - GetComponent<Renderer>().material.color.a;
 
-            if(Mathf.Abs(deltaAlpha) <= 0.01f)
+            if(Mathf.Abs(deltaAlpha) <= Mathf.Max(0.01f, speed * Time.deltaTime))
             {
                 if (targetAlpha == 0.0f)
                 {
