@@ -23,6 +23,8 @@ public class SceneKey : MonoBehaviour
         }
         catch
         {
+            sceneID = -1;
+            UpdateDisplay();
         }
     }
 
