@@ -98,7 +98,13 @@ public class Save : MonoBehaviour
         {
             fileSelection = new FileInfo(Application.dataPath + location);
         }
-        catch { return true; }
+        catch
+        {
+            // a location that no path can be: nothing is saved
+            closed = true;
+            errorMessage.ShowToolTip();
+            return true;
+        }
         #endregion
 
         #region Get Directory
