@@ -48,6 +48,11 @@ namespace Game.Tests
             BuildingProperties shop = Assert.Single(Game.State().Buildings);
             Assert.Equal(new[] { 10f, 10f, 1, 1 }, new[] { shop.position.x, shop.position.y, shop.prefabIndex, shop.rotationCount });
             Assert.Equal(Game.Find("Grid/Shop").transform.rotation, Game.Find("Grid/Shop/___COLLIDER").transform.rotation);
+            // dragged, later on: the map keeps where it was left
+            Vector3 from = Camera.main.WorldToScreenPoint(new Vector3(10, 10, 0)), to = Camera.main.WorldToScreenPoint(new Vector3(20, 15, 0));
+            Game.Run("frames 20", "drag " + from.x + " " + from.y + " " + to.x + " " + to.y, "frames 2");
+            shop = Assert.Single(Game.State().Buildings);
+            Assert.Equal(new[] { 20.5f, 14.5f }, new[] { shop.position.x, shop.position.y });
 
             // back to marking objectives: the first marked is the start (1), the next one the goal (2); the lane's start at
             // the map's edge, which nothing leads into, has no button

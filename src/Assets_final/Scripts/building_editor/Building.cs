@@ -90,7 +90,8 @@ public class Building : MonoBehaviour {
 	Vector3 lastPos = new Vector3(0, 0, 10);
 	// Update is called once per frame
 	void Update () {
-		if (updateCount > 10) return;
+		// once settled, only a move (a drag) is written to the map
+		if (updateCount > 10 && lastPos == transform.position) return;
 		
 		updateCount++;
 		
