@@ -71,6 +71,11 @@ namespace Game.Tests
             BuildingProperties shop = Assert.Single(Game.State().Buildings);
             Assert.Equal(new[] { 10f, 10f, 1, 1 }, new[] { shop.position.x, shop.position.y, shop.prefabIndex, shop.rotationCount });
             Assert.Equal(Game.Find("Grid/Shop").transform.rotation, Game.Find("Grid/Shop/___COLLIDER").transform.rotation);
+            // dragged, later on: the map keeps where it was left
+            Vector3 from = Camera.main.WorldToScreenPoint(new Vector3(10, 10, 0)), to = Camera.main.WorldToScreenPoint(new Vector3(20, 15, 0));
+            Game.Run("frames 20", "drag " + from.x + " " + from.y + " " + to.x + " " + to.y, "frames 2");
+            shop = Assert.Single(Game.State().Buildings);
+            Assert.Equal(new[] { 20.5f, 14.5f }, new[] { shop.position.x, shop.position.y });
 
             // back to marking objectives: the first marked is the start (1), the next one the goal (2); the lane's start at
             // the map's edge, which nothing leads into, has no button
@@ -80,6 +85,24 @@ namespace Game.Tests
             ClickAt(new Vector3(-23, 0.8f, 0));
             Assert.Equal(marked, Game.State().PlayerObjectives);
             Assert.DoesNotContain(Object.FindObjectsOfType<PlayerObjectiveButton>(), b => b.transform.position.x == -23);
+        }
+
+        [Fact]
+        public void ALogoBroughtBackByUndoKeepsItsStoredRotation()
+        {
+            Game.StartEditor();
+            Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30");
+            Game.Open("Environment", 7);
+            // the host's palette has no logo: the shop's model is named as one (a logo placed anew takes three turns)
+            Object.FindObjectOfType<BuildingAdder>().prefabs[1].name = "Logo";
+            Game.Run("click ShopButton");
+            ClickAt(new Vector3(10, 10, 0));
+            Game.Run("frames 2");
+            Assert.Equal(3, Assert.Single(Game.State().Buildings).rotationCount);
+
+            Game.Run("click Grid/Logo/Rotate", "frames 2", "click Undo", "frames 2");
+            Assert.Equal(3, Assert.Single(Game.State().Buildings).rotationCount);
+            Assert.True(Game.Find("Redo").GetComponent<Collider>().enabled);
         }
     }
 }
