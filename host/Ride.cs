@@ -106,9 +106,9 @@ namespace Host
         /// <summary>The warnings, notifications, timer and marks that PlayerMonitor shows, each with its text.</summary>
         static void Monitor(PlayerMonitor monitor, Transform bar)
         {
-            monitor.errorSound = new AudioClip { name = "Error" };
-            monitor.correctSound = new AudioClip { name = "Correct" };
-            monitor.leveCompleteSound = new AudioClip { name = "LevelComplete" };
+            monitor.errorSound = AudioClip.Create("Error", 44100, 1, 44100, false);
+            monitor.correctSound = AudioClip.Create("Correct", 44100, 1, 44100, false);
+            monitor.leveCompleteSound = AudioClip.Create("LevelComplete", 44100, 1, 44100, false);
             monitor.stopWarning = Make.Text("StopWarning", bar, "STOPP", 0, -1).gameObject;
             Light light = Make.Obj("WarningLight", monitor.stopWarning.transform, 0, 0.4f, 0).AddComponent<Light>();
             light.color = Color.red;

@@ -106,7 +106,7 @@ namespace Host
             box.size = new Vector3(0.6f, 1.6f, 1.8f);
             BikingController controller = bike.AddComponent<BikingController>();
             controller.bikeSound = bike.AddComponent<AudioSource>();
-            controller.bikeSound.clip = new AudioClip { name = "BikeSound" };
+            controller.bikeSound.clip = AudioClip.Create("BikeSound", 44100, 1, 44100, false);
             bike.AddComponent<PlayerMonitor>();
 
             GameObject camera = Make.Obj("BikeCamera", bike.transform, 0, 1.5f, 0.2f);
@@ -265,7 +265,7 @@ namespace Host
             Rider("Body", walker.transform);
             PedestrianAnimator animator = walker.AddComponent<PedestrianAnimator>();
             animator.useMecanim = true;
-            animator.hitSound = new AudioClip { name = "Hit" };
+            animator.hitSound = AudioClip.Create("Hit", 44100, 1, 44100, false);
             walker.AddComponent<ClothesSwitcher>().texturesFolder = "Pedestrian";
             return walker;
         }

@@ -221,7 +221,11 @@ namespace UnityEngine
         public bool IsPlaying(string name) { return playing == name; }
     }
 
-    public class AudioClip : Object { }
+    public class AudioClip : Object
+    {
+        AudioClip() { }
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip { name = name }; }
+    }
 
     public sealed class AudioSource : Behaviour
     {
