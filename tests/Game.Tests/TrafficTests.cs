@@ -44,6 +44,9 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find("TL-3_-1").GetComponent<TrafficLightSystem>());
 
             Game.Run("frames 20");
+            // Play has no player: none of its vehicles is taken for one, and looking for it fails nothing
+            Assert.Null(GlobalSceneManager.GetPlayerVehicle());
+            Assert.Empty(Engine.Errors);
             Dictionary<TrafficVehicle, Vector3> seen = Vehicles().ToDictionary(v => v, v => v.transform.position);
             Assert.NotEmpty(seen);
             Game.Run("frames 10");

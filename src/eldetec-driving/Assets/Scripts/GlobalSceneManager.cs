@@ -36,7 +36,8 @@ public class GlobalSceneManager : MonoBehaviour {
 
     void Awake()
     {
-        player = FindObjectOfType<TrafficVehicle>();
+        GameObject playerObject = GameObject.FindGameObjectWithTag(PLAYER_TAG);
+        player = playerObject != null ? playerObject.GetComponentInChildren<TrafficVehicle>() : null;
         GameObject trafficManager = GameObject.FindGameObjectWithTag(TRAFFIC_MANAGER_TAG);
         graph = trafficManager.GetComponent<CompiledGraph>();
         carList = trafficManager.GetComponent<GlobalCarList>();
@@ -46,7 +47,10 @@ public class GlobalSceneManager : MonoBehaviour {
     void Update()
     {
         if (player == null)
-            player = GameObject.FindGameObjectWithTag(PLAYER_TAG).GetComponentInChildren<TrafficVehicle>();
+        {
+            GameObject playerObject = GameObject.FindGameObjectWithTag(PLAYER_TAG);
+            player = playerObject != null ? playerObject.GetComponentInChildren<TrafficVehicle>() : null;
+        }
         if (graph == null || carList == null)
         {
             GameObject trafficManager = GameObject.FindGameObjectWithTag(TRAFFIC_MANAGER_TAG);
