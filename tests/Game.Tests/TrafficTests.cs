@@ -122,6 +122,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APedestrianWithoutMecanimThatIsHitFadesAway()
+        {
+            PlayCrossWithLight("G");
+            GameObject prefab = Object.FindObjectOfType<TrafficGenerator>().vehiclesPrefabs.Find(p => p.name == "Pedestrian1");
+            GameObject walker = Object.Instantiate(prefab);
+            PedestrianAnimator animator = walker.GetComponent<PedestrianAnimator>();
+            animator.useMecanim = false;
+            walker.AddComponent<Animation>();
+            animator.idle = new AnimationClip { name = "Idle" };
+            animator.walking = new AnimationClip { name = "Walking" };
+            Game.Run("frames 2");
+
+            animator.SetHitAngle(90, walker.transform.position + Vector3.forward);
+            Game.Run("frames 100");
+            Assert.False(walker.GetComponent<Collider>().enabled);
+            FramesUntil(() => walker == null, 500);
+        }
+
+        [Fact]
         public void OutgoingEdgesOfAVehicleTypeAreTheOpenOnesThatAllowIt()
         {
             Game.Start();

@@ -107,7 +107,10 @@ public class PedestrianAnimator : MonoBehaviour
     public void SetHitAngle(float angle, Vector3 playerPosition)
     {
         playerPos = playerPosition;
-        anim.SetFloat("PlayerHitAngle", angle);
+        if (useMecanim)
+        {
+            anim.SetFloat("PlayerHitAngle", angle);
+        }
         if (!IsInvoking("SlowDestroy"))
         {
             AudioSource.PlayClipAtPoint(hitSound, transform.position, 0.5f);
@@ -117,7 +120,10 @@ public class PedestrianAnimator : MonoBehaviour
 
     void ResetHitAngle()
     {
-        anim.SetFloat("PlayerHitAngle", 0);
+        if (useMecanim)
+        {
+            anim.SetFloat("PlayerHitAngle", 0);
+        }
 
     }
 
