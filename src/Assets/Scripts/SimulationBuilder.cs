@@ -279,6 +279,9 @@ public class SimulationBuilder : MonoBehaviour {
 				}
 			}
 
+			if (nearestNodeIndex == -1) {
+				continue;
+			}
 			Vector3 pos = graph.GetNodePosition (nearestNodeIndex);
 			Vector3 translateVector = Vector3.zero;
 
@@ -324,6 +327,7 @@ public class SimulationBuilder : MonoBehaviour {
 
 		//Acrescenta colliders temporários aos CRs com problema em seu collider
 		bool booly = false;
+		List<Collider> addedColliders = new List<Collider> ();
 		for(int i = 0; i < transform.childCount; i++) {
 			var child = transform.GetChild(i);
 			if (child.GetComponent<Collider>() == null && child.name.StartsWith("CR")) {
@@ -331,6 +335,7 @@ public class SimulationBuilder : MonoBehaviour {
 				Vector3 newSize = coll.size;
 				newSize.z = 1f;
 				coll.size = newSize;
+				addedColliders.Add (coll);
 				booly = true;
 			}
 		}
@@ -360,7 +365,7 @@ public class SimulationBuilder : MonoBehaviour {
 		if (booly) {
 			for (int i = 0; i < transform.childCount; i++) {
 				var child = transform.GetChild (i);
-				if (child.name.StartsWith ("CR")) {
+				if (child.name.StartsWith ("CR") && addedColliders.Contains (child.GetComponent<Collider> ())) {
 					Destroy (child.GetComponent<Collider> ());
 				}
 			}
