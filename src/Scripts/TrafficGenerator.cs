@@ -143,6 +143,7 @@ public class TrafficGenerator : MonoBehaviour {
 		if (Time.timeScale == 0) {
 			return;
 		}
+		ActivateNextVehicle();
 		if (playerBicycle != null && generateWhenPlayerStops==false && playerBicycle.currentSpeed<2) {
 			return;
 		}
@@ -273,7 +274,8 @@ public class TrafficGenerator : MonoBehaviour {
 						int edge = graph.GetOutgoingEdges(generateAt)[0];
 						float eta = -1;
 						if (playerBicycle != null) {
-							eta = EstimateArrivalTime(playerBicycle.currentEdge, playerBicycle.GetDistanceToGoal(), playerBicycle.maxSpeed, playersCrossing);
+							float playerElapsed = playerBicycle.currentEdge == -1 ? 0 : graph.GetEdgeLength(playerBicycle.currentEdge) - playerBicycle.GetDistanceToGoal();
+							eta = EstimateArrivalTime(playerBicycle.currentEdge, playerElapsed, playerBicycle.maxSpeed, playersCrossing);
 						}
 						float etaForThis = EstimateArrivalTime(edge, 0, v.maxSpeed, playersCrossing);
 						if (eta == -1 || etaForThis == -1) { //nothing we can do here
@@ -344,7 +346,7 @@ public class TrafficGenerator : MonoBehaviour {
 				next = index;
 			}
 		}
-		if (next != -1) {
+		if (next != -1 && next <= Time.time) {
 			TrafficVehicle dueToActivate = null;
 			if (activationQueue.TryGetValue(next, out dueToActivate)) {
 				ActivateVehicle(dueToActivate);
