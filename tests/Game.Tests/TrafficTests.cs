@@ -141,6 +141,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACarsWheelsTurnByTheWayItGoesEarlyAndLate()
+        {
+            PlayCrossWithLight("G");
+            // a tenth of a radian a metre (5.7 degrees): the default turn is too small to measure
+            IEnumerable<WheelAnimator> prefabs = Object.FindObjectOfType<TrafficGenerator>().vehiclesPrefabs.Select(p => p.GetComponent<WheelAnimator>()).Where(w => w != null);
+            foreach (WheelAnimator wheels in Object.FindObjectsOfType<WheelAnimator>().Concat(prefabs)) wheels.animationSpeed = 1;
+            Assert.InRange(WheelTurnPerMetre(), 5.2f, 6.3f);
+            Game.Run("frames 500");
+            Assert.InRange(WheelTurnPerMetre(), 5.2f, 6.3f);
+        }
+
+        /// <summary>The degrees that the back wheel of a car going at speed turns in a frame, by the metres the car goes.</summary>
+        static float WheelTurnPerMetre()
+        {
+            WheelAnimator car = null;
+            FramesUntil(() => (car = Object.FindObjectsOfType<WheelAnimator>().FirstOrDefault(w => w.GetComponent<TrafficVehicle>().currentSpeed > 20)) != null, 200);
+            Transform wheel = car.transform.Find("backL");
+            Vector3 turned = wheel.forward;
+            Vector3 was = car.transform.position;
+            Engine.Frame();
+            return Vector3.Angle(turned, wheel.forward) / Vector3.Distance(was, car.transform.position);
+        }
+
+        [Fact]
         public void OutgoingEdgesOfAVehicleTypeAreTheOpenOnesThatAllowIt()
         {
             Game.Start();

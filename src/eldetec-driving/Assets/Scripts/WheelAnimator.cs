@@ -28,7 +28,7 @@ public class WheelAnimator : MonoBehaviour {
         foreach (var wheel in this.wheels)
         {
             wheel.RotateAroundLocal(Vector3.right, 
-                (Time.time * animationSpeed) * 0.1f * (this.transform.position - this.lastPos).magnitude);
+                animationSpeed * 0.1f * (this.transform.position - this.lastPos).magnitude);
         }
         this.lastPos = this.transform.position;
 
