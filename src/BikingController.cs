@@ -66,8 +66,10 @@ public class BikingController : MonoBehaviour {
     
     UpdateSpeed();
 
-    if (bike.currentSpeed > 0)
-      bikeSound.Play();
+    if (bike.currentSpeed > 0) {
+      if (!bikeSound.isPlaying)
+        bikeSound.Play();
+    }
     else
       bikeSound.Pause();
     

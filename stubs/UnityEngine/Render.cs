@@ -232,8 +232,14 @@ namespace UnityEngine
         [SerializeField] AudioClip m_Clip;
         public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
 
-        public void Play() { }
-        public void Pause() { }
+        bool paused;
+        float start, position;
+        public bool isPlaying { get; private set; }
+        // the playback position: Play starts the clip from its beginning, or goes on where Pause left it
+        public float time { get { return isPlaying ? Time.time - start : position; } }
+
+        public void Play() { start = Time.time - (paused ? position : 0); paused = false; isPlaying = true; }
+        public void Pause() { if (isPlaying) { position = time; paused = true; } isPlaying = false; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }

@@ -48,6 +48,8 @@ namespace Game.Tests
 
             Game.Run(Game.SwipeUp, "frames 40");
             Assert.Equal(20, bike.currentSpeed);
+            // the bike's sound goes on while it rides
+            Assert.True(bike.GetComponent<BikingController>().bikeSound.time > 0.5f);
             Vector3 riding = bike.transform.position;
             Game.Run("tilt 0.3", "frames 25", "tilt 0");
             Assert.InRange(bike.transform.eulerAngles.y, 95, 110);
