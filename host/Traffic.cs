@@ -84,7 +84,7 @@ namespace Host
         }
 
         /// <summary>
-        /// The player's bike on levels 8 and 11, tagged "Player": its TrafficVehicle (the player's), the
+        /// The player's bike on levels 8 and 11, tagged "Player" and on the vehicle layer: its TrafficVehicle (the player's), the
         /// Rigidbody that BikingController moves, its body collider (what the objective markers and the traffic's
         /// detectors meet), the bike's sound, BikingController and PlayerMonitor, and the first-person camera with
         /// MouseLook, BicycleCamera and the rider's arms (the Animator that shows steering, braking and hand signals).
@@ -94,6 +94,7 @@ namespace Host
         {
             GameObject bike = new GameObject("Player");
             bike.tag = GlobalSceneManager.PLAYER_TAG;
+            bike.layer = VehicleLayer;
             // of the default type (Car): the player rides on the car lanes, and picks the next of their edges
             TrafficVehicle vehicle = bike.AddComponent<TrafficVehicle>();
             vehicle.isPlayer = true;
