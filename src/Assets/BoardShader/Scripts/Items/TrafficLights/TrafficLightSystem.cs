@@ -71,7 +71,7 @@ public class TrafficLightSystem : MonoBehaviour
 
         //initial event
         char letter = stateString[0];
-        string ledStateChar = letter == 'R' ? "r" : (letter == 'G' ? "g" : "y");
+        string ledStateChar = letter == 'R' ? "r" : (letter == 'G' ? "g" : (letter == 'O' ? "o" : "y"));
         EventReporter.ReportEvent(EventReporter.GetTrafficLightActorName(this), transform.position.x, transform.position.z, 0.0f, ledStateChar);
 
 
@@ -197,7 +197,7 @@ public class TrafficLightSystem : MonoBehaviour
         {
             char letter = stateString[currentTick];
 
-            string ledStateChar = letter == 'R' ? "r" : (letter == 'G' ? "g" : "y");
+            string ledStateChar = letter == 'R' ? "r" : (letter == 'G' ? "g" : (letter == 'O' ? "o" : "y"));
 
             EventReporter.ReportEvent(EventReporter.GetTrafficLightActorName(this), transform.position.x, transform.position.z, 0.0f, ledStateChar);
         }
