@@ -316,7 +316,7 @@ public class PlayerMonitor : MonoBehaviour
                 }
             }
 
-            if (!IsInvoking("HideGoodJobNitification"))
+            if (!IsInvoking("HideGoodJobNotification"))
             {
                 Invoke("HideGoodJobNotification", 2.5f);
             }
@@ -722,7 +722,7 @@ public class PlayerMonitor : MonoBehaviour
                     transform.rotation.eulerAngles.y,
                     "GT");
             }
-            if (!IsInvoking("HideGoodJobNitification"))
+            if (!IsInvoking("HideGoodJobNotification"))
             {
                 Invoke("HideGoodJobNotification", 2.5f);
             }
