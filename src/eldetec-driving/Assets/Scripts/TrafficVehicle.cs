@@ -196,7 +196,7 @@ public class TrafficVehicle : MonoBehaviour
         if (cross < 0) newAngle *= -1;
 
         transform.rotation = Quaternion.Lerp(transform.rotation,
-            Quaternion.Euler(transform.rotation.x, newAngle, transform.rotation.z), Time.fixedDeltaTime * 6f);
+            Quaternion.Euler(transform.eulerAngles.x, newAngle, transform.eulerAngles.z), Time.fixedDeltaTime * 6f);
 
         rb.velocity = Vector3.zero;
         rb.angularVelocity = Vector3.zero;
@@ -640,7 +640,7 @@ public class TrafficVehicle : MonoBehaviour
             this.currentEdgeAngle = Vector3.Angle(Vector3.forward, currentEdgeVector);
             var cross = Vector3.Cross(Vector3.forward, currentEdgeVector).y;
             if (cross < 0) currentEdgeAngle *= -1;
-            this.currentEdgeIsVertical = Mathf.RoundToInt(this.currentEdgeAngle) != 90;
+            this.currentEdgeIsVertical = Mathf.Abs(Mathf.RoundToInt(this.currentEdgeAngle)) != 90;
 
             List<int> possibleExits = this.graph.GetOutgoingOfType(typeOfVehicle, this.nextNode);
             if (possibleExits.Count > 0)
