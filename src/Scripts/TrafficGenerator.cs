@@ -288,6 +288,10 @@ public class TrafficGenerator : MonoBehaviour {
 							else {
 								float delta = eta-etaForThis;
 								float activationTime = Time.time + delta;
+								while (activationQueue.ContainsKey(activationTime)) { //another one is due at that time: a frame later
+									activationTime += Time.deltaTime;
+								}
+								v.gameObject.SetActive(false); //a new one comes active from its prefab
 								activationQueue.Add(activationTime, v);
 								ActivateNextVehicle();
 							}

@@ -13,7 +13,7 @@ namespace Game.Tests
         /// lane's end), switched to Game: the bike stands halfway up to the start. With a server, the map is saved there
         /// first, so that the ride has a session and its events are kept.
         /// </summary>
-        static TrafficVehicle Ride(bool server = false, System.Action beforeGame = null)
+        internal static TrafficVehicle Ride(bool server = false, System.Action beforeGame = null)
         {
             Game.StartEditor(server);
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30", "click Environment", "frames 20",

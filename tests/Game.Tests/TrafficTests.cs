@@ -165,6 +165,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InTheGameAVehicleThatWouldReachThePlayersCrossingFirstWaitsUntilItsTime()
+        {
+            // a slow bike, so that a car from the vertical street would be at the crossing long before it; the map has no
+            // buildings to hide the street's entrance, so the generator makes vehicles in sight
+            TrafficVehicle bike = RideTests.Ride();
+            bike.maxSpeed = 3;
+            TrafficGenerator generator = Object.FindObjectOfType<TrafficGenerator>();
+            generator.generateOnVisibleNodes = true;
+            var queue = (Dictionary<float, TrafficVehicle>)typeof(TrafficGenerator).GetField("activationQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(generator);
+            Game.Run(Game.SwipeUp);
+            FramesUntil(() => queue.Count > 1, 300);
+            List<KeyValuePair<float, TrafficVehicle>> queued = queue.OrderBy(q => q.Key).ToList();
+            Assert.True(queued[0].Key > Time.time + 0.5f);
+            Assert.All(queued, q => Assert.False(q.Value.gameObject.activeSelf));
+
+            // each starts at its time
+            FramesUntil(() => queued[0].Value.gameObject.activeSelf, 100);
+            Assert.InRange(Time.time, queued[0].Key, queued[0].Key + 0.05f);
+            Assert.False(queued[1].Value.gameObject.activeSelf);
+            FramesUntil(() => queued[1].Value.gameObject.activeSelf, 100);
+            Assert.InRange(Time.time, queued[1].Key, queued[1].Key + 0.05f);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void OutgoingEdgesOfAVehicleTypeAreTheOpenOnesThatAllowIt()
         {
             Game.Start();
