@@ -125,6 +125,7 @@ namespace Game.Tests
         public void APedestrianWithoutMecanimThatIsHitFadesAway()
         {
             PlayCrossWithLight("G");
+            // a pedestrian as the generator's, animated without Mecanim: its Animation plays the idle and walking clips
             GameObject prefab = Object.FindObjectOfType<TrafficGenerator>().vehiclesPrefabs.Find(p => p.name == "Pedestrian1");
             GameObject walker = Object.Instantiate(prefab);
             PedestrianAnimator animator = walker.GetComponent<PedestrianAnimator>();
