@@ -84,7 +84,7 @@ namespace Host
         }
 
         /// <summary>
-        /// The player's bike on levels 8 and 11, tagged "Player": its TrafficVehicle (the player's), the
+        /// The player's bike on levels 8 and 11, tagged "Player" and on the vehicle layer: its TrafficVehicle (the player's), the
         /// Rigidbody that BikingController moves, its body collider (what the objective markers and the traffic's
         /// detectors meet), the bike's sound, BikingController and PlayerMonitor, and the first-person camera with
         /// MouseLook, BicycleCamera and the rider's arms (the Animator that shows steering, braking and hand signals).
@@ -94,6 +94,7 @@ namespace Host
         {
             GameObject bike = new GameObject("Player");
             bike.tag = GlobalSceneManager.PLAYER_TAG;
+            bike.layer = VehicleLayer;
             // of the default type (Car): the player rides on the car lanes, and picks the next of their edges
             TrafficVehicle vehicle = bike.AddComponent<TrafficVehicle>();
             vehicle.isPlayer = true;
@@ -106,7 +107,7 @@ namespace Host
             box.size = new Vector3(0.6f, 1.6f, 1.8f);
             BikingController controller = bike.AddComponent<BikingController>();
             controller.bikeSound = bike.AddComponent<AudioSource>();
-            controller.bikeSound.clip = new AudioClip { name = "BikeSound" };
+            controller.bikeSound.clip = AudioClip.Create("BikeSound", 44100, 1, 44100, false);
             bike.AddComponent<PlayerMonitor>();
 
             GameObject camera = Make.Obj("BikeCamera", bike.transform, 0, 1.5f, 0.2f);
@@ -265,7 +266,7 @@ namespace Host
             Rider("Body", walker.transform);
             PedestrianAnimator animator = walker.AddComponent<PedestrianAnimator>();
             animator.useMecanim = true;
-            animator.hitSound = new AudioClip { name = "Hit" };
+            animator.hitSound = AudioClip.Create("Hit", 44100, 1, 44100, false);
             walker.AddComponent<ClothesSwitcher>().texturesFolder = "Pedestrian";
             return walker;
         }

@@ -13,7 +13,7 @@ namespace Game.Tests
         /// lane's end), switched to Game: the bike stands halfway up to the start. With a server, the map is saved there
         /// first, so that the ride has a session and its events are kept.
         /// </summary>
-        static TrafficVehicle Ride(bool server = false, System.Action beforeGame = null)
+        internal static TrafficVehicle Ride(bool server = false, System.Action beforeGame = null)
         {
             Game.StartEditor(server);
             Game.Run("click Street", Game.HorizontalStreet, Game.VerticalStreet, "frames 30", "click Environment", "frames 20",
@@ -48,6 +48,8 @@ namespace Game.Tests
 
             Game.Run(Game.SwipeUp, "frames 40");
             Assert.Equal(20, bike.currentSpeed);
+            // the bike's sound goes on while it rides
+            Assert.True(bike.GetComponent<BikingController>().bikeSound.time > 0.5f);
             Vector3 riding = bike.transform.position;
             Game.Run("tilt 0.3", "frames 25", "tilt 0");
             Assert.InRange(bike.transform.eulerAngles.y, 95, 110);

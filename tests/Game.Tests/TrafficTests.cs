@@ -44,6 +44,9 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find("TL-3_-1").GetComponent<TrafficLightSystem>());
 
             Game.Run("frames 20");
+            // Play has no player: none of its vehicles is taken for one, and looking for it fails nothing
+            Assert.Null(GlobalSceneManager.GetPlayerVehicle());
+            Assert.Empty(Engine.Errors);
             Dictionary<TrafficVehicle, Vector3> seen = Vehicles().ToDictionary(v => v, v => v.transform.position);
             Assert.NotEmpty(seen);
             Game.Run("frames 10");
@@ -116,6 +119,75 @@ namespace Game.Tests
             Assert.Equal(5, most);
             Assert.Equal("(5)", Game.Find<TextMesh>("VehiclesCount").text);
             Assert.Contains(first, v => v.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void APedestrianWithoutMecanimThatIsHitFadesAway()
+        {
+            PlayCrossWithLight("G");
+            // a pedestrian as the generator's, animated without Mecanim: its Animation plays the idle and walking clips
+            GameObject prefab = Object.FindObjectOfType<TrafficGenerator>().vehiclesPrefabs.Find(p => p.name == "Pedestrian1");
+            GameObject walker = Object.Instantiate(prefab);
+            PedestrianAnimator animator = walker.GetComponent<PedestrianAnimator>();
+            animator.useMecanim = false;
+            walker.AddComponent<Animation>();
+            animator.idle = new AnimationClip { name = "Idle" };
+            animator.walking = new AnimationClip { name = "Walking" };
+            Game.Run("frames 2");
+
+            animator.SetHitAngle(90, walker.transform.position + Vector3.forward);
+            Game.Run("frames 100");
+            Assert.False(walker.GetComponent<Collider>().enabled);
+            FramesUntil(() => walker == null, 500);
+        }
+
+        [Fact]
+        public void ACarsWheelsTurnByTheWayItGoesEarlyAndLate()
+        {
+            PlayCrossWithLight("G");
+            // a tenth of a radian a metre (5.7 degrees): the default turn is too small to measure
+            IEnumerable<WheelAnimator> prefabs = Object.FindObjectOfType<TrafficGenerator>().vehiclesPrefabs.Select(p => p.GetComponent<WheelAnimator>()).Where(w => w != null);
+            foreach (WheelAnimator wheels in Object.FindObjectsOfType<WheelAnimator>().Concat(prefabs)) wheels.animationSpeed = 1;
+            Assert.InRange(WheelTurnPerMetre(), 5.2f, 6.3f);
+            Game.Run("frames 500");
+            Assert.InRange(WheelTurnPerMetre(), 5.2f, 6.3f);
+        }
+
+        /// <summary>The degrees that the back wheel of a car going at speed turns in a frame, by the metres the car goes.</summary>
+        static float WheelTurnPerMetre()
+        {
+            WheelAnimator car = null;
+            FramesUntil(() => (car = Object.FindObjectsOfType<WheelAnimator>().FirstOrDefault(w => w.GetComponent<TrafficVehicle>().currentSpeed > 20)) != null, 200);
+            Transform wheel = car.transform.Find("backL");
+            Vector3 turned = wheel.forward;
+            Vector3 was = car.transform.position;
+            Engine.Frame();
+            return Vector3.Angle(turned, wheel.forward) / Vector3.Distance(was, car.transform.position);
+        }
+
+        [Fact]
+        public void InTheGameAVehicleThatWouldReachThePlayersCrossingFirstWaitsUntilItsTime()
+        {
+            // a slow bike, so that a car from the vertical street would be at the crossing long before it; the map has no
+            // buildings to hide the street's entrance, so the generator makes vehicles in sight
+            TrafficVehicle bike = RideTests.Ride();
+            bike.maxSpeed = 3;
+            TrafficGenerator generator = Object.FindObjectOfType<TrafficGenerator>();
+            generator.generateOnVisibleNodes = true;
+            var queue = (Dictionary<float, TrafficVehicle>)typeof(TrafficGenerator).GetField("activationQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(generator);
+            Game.Run(Game.SwipeUp);
+            FramesUntil(() => queue.Count > 1, 300);
+            List<KeyValuePair<float, TrafficVehicle>> queued = queue.OrderBy(q => q.Key).ToList();
+            Assert.True(queued[0].Key > Time.time + 0.5f);
+            Assert.All(queued, q => Assert.False(q.Value.gameObject.activeSelf));
+
+            // each starts at its time
+            FramesUntil(() => queued[0].Value.gameObject.activeSelf, 100);
+            Assert.InRange(Time.time, queued[0].Key, queued[0].Key + 0.05f);
+            Assert.False(queued[1].Value.gameObject.activeSelf);
+            FramesUntil(() => queued[1].Value.gameObject.activeSelf, 100);
+            Assert.InRange(Time.time, queued[1].Key, queued[1].Key + 0.05f);
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]
