@@ -99,5 +99,21 @@ namespace Game.Tests
             Assert.True(Game.Find<TextureSwitcher>("Avenue").isOn);
             Assert.False(Game.Find<TextureSwitcher>("Street").isOn);
         }
+
+        [Fact]
+        public void ATouchClicksOnlyTheButtonItEndsOn()
+        {
+            Game.StartEditor();
+            Game.Run("touch 512 384", "frames 5");  // on the grid, no button there
+            Assert.Equal(1, Application.loadedLevel);
+            Assert.False(Engine.QuitRequested);
+            Assert.False(Game.Find<TextureSwitcher>("Avenue").isOn);
+
+            Vector3 avenue = HUDCamera.GetInstance().WorldToScreenPoint(Game.Find("Avenue").transform.position);
+            Game.Run("touch " + avenue.x + " " + avenue.y, "frames 2");
+            Assert.Equal("Avenue", Object.FindObjectOfType<Cursor>().CurrentStreet.streetObject.name);
+            Assert.True(Game.Find<TextureSwitcher>("Avenue").isOn);
+            Assert.Equal(1, Application.loadedLevel);
+        }
     }
 }

@@ -18,7 +18,15 @@ public class ActionListener : MonoBehaviour {
 
         foreach (Touch t in Input.touches) {
             if (t.phase == TouchPhase.Ended) {
-                SendMessages(MouseActionType.MouseClicked);
+                //only a touch that ends on this object's collider clicks it
+                foreach (Camera cam in Camera.allCameras) {
+                    RaycastHit hit;
+                    if (Physics.Raycast(cam.ScreenPointToRay(t.position), out hit, Mathf.Infinity, cam.cullingMask)
+                        && hit.collider.gameObject == gameObject) {
+                        SendMessages(MouseActionType.MouseClicked);
+                        break;
+                    }
+                }
             }
         }
 
