@@ -1,8 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -141,6 +143,35 @@ namespace Game.Tests
             Assert.Contains("DriveHint: FAHREN", Host.Session.Show());
             Assert.Equal(1, Time.timeScale);
             Assert.Equal(0, Object.FindObjectOfType<TrafficGenerator>().maxNonPedestrians);
+        }
+
+        [Fact]
+        public void TheQuestionsFileSavedWithQuotedFieldsAndWindowsLineEndsAsksTheSameQuestion()
+        {
+            // the questions as a spreadsheet program saves them: each field in quotes, lines ended by CR LF
+            string resources = Engine.ResourcesPath;
+            string copy = Path.Combine(Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(copy + file.Substring(resources.Length)));
+                File.Copy(file, copy + file.Substring(resources.Length));
+            }
+            string[] lines = File.ReadAllText(Path.Combine(resources, "QuestionsCSV.csv")).Split('\n');
+            File.WriteAllText(Path.Combine(copy, "QuestionsCSV.csv"),
+                string.Join("\r\n", lines.Select(l => string.Join(";", l.Split(';').Select(f => "\"" + f + "\"")))));
+            try
+            {
+                Engine.ResourcesPath = copy;
+                SavedCross(redLight: false);
+                PlayOnLevel11("English", "C1");
+                Game.Run("frames 105");
+                Assert.True(Game.Drawn("Label", "You want to turn left. A car comes towards you. What do you do?"));
+                Assert.True(Game.Drawn("Button", "Let the oncoming car pass, then turn"));
+            }
+            finally
+            {
+                Engine.ResourcesPath = resources;
+            }
         }
 
         [Fact]

@@ -13,7 +13,7 @@ public class DialogDictionary : MonoBehaviour {
         	string[] row = rawData[i].Split(new char[] { ";"[0] }, 8);
         	if(row.Length != 8) continue;
         	for(int j=0;j<8;j++){
-        		questions[i,j] = row[j].Replace('"','\0').Replace('\r','\0');
+        		questions[i,j] = row[j].Replace("\"", string.Empty).Replace("\r", string.Empty);
         	}
         }
 	}
