@@ -25,7 +25,9 @@ public class playerHUD : MonoBehaviour {
     UpdatePlayerControlState();
     UpdateObjectsVisibility();
     UpdateGUICamScale();
-    UpdateObjectsInfo();
+    if (currentState!=GameState.MainMenu){
+      UpdateObjectsInfo();
+    }
     if (currentState!=GameState.TestMap){
       UpdatePlayerInput();
     }
@@ -125,5 +127,6 @@ public class playerHUD : MonoBehaviour {
     int rnd = Random.Range(0,mainMenuCams.Length);
     mainMenuCams[rnd].enabled = true;
     activeMMCam = mainMenuCams[rnd];
+    currentState = GameState.MainMenu;
   }
 }
