@@ -42,7 +42,7 @@ public class HUDElement : MonoBehaviour {
   
   void SwitchRenderer(){
     //enable/disable renderer for blinking purpouse
-    SetRenderer(!rend.enabled);
+    SetRenderer(!GetComponentInChildren<Renderer>().enabled);
   }
   
   //deal with showing and hiding the HUD Element
@@ -135,6 +135,9 @@ public class HUDElement : MonoBehaviour {
     
     if (period==0){
       SetRenderer(state);
+      if (state && !visible)
+        transform.localScale = originalScale;
+      visible = state;
     }
     else if (visible!=state){
       //if state is different than current visibility
