@@ -13,7 +13,7 @@ public class HUDPivot : MonoBehaviour {
 
     void LateUpdate() {
 
-        if (transform.parent != HUDCamera.GetInstance().transform && !Application.isPlaying) {
+        if (transform.parent != HUDCamera.GetInstance().transform) {
             return;
         }
         
