@@ -14,10 +14,6 @@ public class NicknameUpdater : MonoBehaviour
 	private void SetSavedName()
 	{
 		//first try silently fails, unity console doesnt say much
-		if (alreadyTried)
-		{
-			return;
-		}
 		try
 		{
 			var name = PlayerPrefs.GetString("Nickname", null);
@@ -28,6 +24,10 @@ public class NicknameUpdater : MonoBehaviour
 		}
 		catch
 		{
+			if (alreadyTried)
+			{
+				throw;
+			}
 			alreadyTried = true;
 			Invoke("SetSavedName", 0.5f);
 		}
