@@ -15,7 +15,7 @@ public class FrameRateCalculator : MonoBehaviour {
 		if (deltaTime > 1.0f / updateRate)  {
 			fps = frameCount / deltaTime;
 			frameCount = 0;
-			deltaTime -= 1.0f / updateRate;
+			deltaTime = 0;
 			if(display != null){
 				display.text = "FPS: " + GetFrameRate();
 			}
