@@ -73,6 +73,7 @@ public class ActionListener : MonoBehaviour {
     }
 
     void OnMouseEnter() {
+        CancelInvoke("SendMouseExitMessages");
         SendMessages(MouseActionType.MouseEntered);
         this.mouseEnterTime = Time.time;
     }
