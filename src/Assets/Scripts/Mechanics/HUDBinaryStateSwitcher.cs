@@ -18,6 +18,7 @@ public abstract class HUDBinaryStateSwitcher : MonoBehaviour {
         this.isOn = PerformSwitchOn();
         if (this.isOn) {
             if (switchOffTimeout > 0) {
+                CancelInvoke("SwitchOff");
                 Invoke("SwitchOff", switchOffTimeout);
             }
             //switch off all others in the same group
