@@ -51,7 +51,7 @@ public class TextBox : MonoBehaviour
 		active = true;
 		GetComponent<Renderer>().material.color = activeColor;
 
-		UpdateVisualText(true);
+		UpdateVisualText(false);
 	}
 	
 	public void Deactivate()
@@ -59,7 +59,7 @@ public class TextBox : MonoBehaviour
 		active = false;
 		GetComponent<Renderer>().material.color = inactiveColor;
 
-		UpdateVisualText(true);
+		UpdateVisualText(false);
 	}
 	
 	private void Update()
@@ -158,7 +158,7 @@ public class TextBox : MonoBehaviour
 			if(userInput.Length > 0)
 				userInput = userInput.Substring(0, userInput.Length - 1);
 		}
-		else if(userInput.Length + 1 < maxLength)
+		else if(userInput.Length < maxLength)
 		{
 			userInput += c;
 		}
