@@ -5,6 +5,7 @@ public class ConnectionState : MonoBehaviour
     public Renderer[] renderers;
     private float errorTime;
     private bool currentState;
+    private string messageText;
 
     public TextMesh message;
 
@@ -12,6 +13,7 @@ public class ConnectionState : MonoBehaviour
     {
         SetRenderers(false);
         errorTime = 0.0f;
+        messageText = message.text;
     }
 
     void Update()
@@ -43,6 +45,7 @@ public class ConnectionState : MonoBehaviour
             if (currentState)
             {
                 SetRenderers(false);
+                message.text = messageText;
             }
 
             errorTime = 0.0f;
