@@ -315,8 +315,6 @@ public class TheoriticalQuestionDialog : MonoBehaviour {
 		if (Time.timeScale == 0) {
 			xpos = Screen.width * xPosFactor;
 			
-				int tmpFontSize = fontSize;
-				
 				if (Screen.width <= 640) {
 					fontSize = 15;
 				} else if (Screen.width <= 827) {
@@ -327,6 +325,7 @@ public class TheoriticalQuestionDialog : MonoBehaviour {
 					fontSize = 23;
 				}
 				
+				int tmpFontSize = fontSize;
 				
 				scaledWidth = width * (Screen.width / 1920f);
 				scaledHeight = height * (Screen.height / 1080f);	
