@@ -127,7 +127,7 @@ public class GridStateRepository : MonoBehaviour
 
     public void load(GridState toLoad)
     {
-        List<RouteElement> oldGridRouteElements = new List<RouteElement>();
+        List<RouteElement> loadedRouteElements = new List<RouteElement>();
         List<RouteElement> elements = toLoad.RouteElements;
         
         foreach (StreetPart streetPart in toLoad.CrossingFillers)
@@ -147,44 +147,44 @@ public class GridStateRepository : MonoBehaviour
 
                 if (copiedStreetPart.Lower != null)
                 {
-                    if (oldGridRouteElements.Contains(copiedStreetPart.Lower))
+                    if (loadedRouteElements.Contains(copiedStreetPart.Lower))
                     {
-                        Crossing crossing = oldGridRouteElements[oldGridRouteElements.IndexOf(copiedStreetPart.Lower)] as Crossing;
+                        Crossing crossing = loadedRouteElements[loadedRouteElements.IndexOf(copiedStreetPart.Lower)] as Crossing;
                         crossing.addStreetPart(copiedStreetPart, false);
                     }
                     else
                     {
                         Crossing newCrossing = copiedStreetPart.Lower.copy() as Crossing;
                         newCrossing.addStreetPart(copiedStreetPart, false);
-                        oldGridRouteElements.Add(newCrossing);
+                        loadedRouteElements.Add(newCrossing);
                     }
                 }
                 if (copiedStreetPart.Upper != null)
                 {
-                    if (oldGridRouteElements.Contains(copiedStreetPart.Upper))
+                    if (loadedRouteElements.Contains(copiedStreetPart.Upper))
                     {
-                        Crossing crossing = oldGridRouteElements[oldGridRouteElements.IndexOf(copiedStreetPart.Upper)] as Crossing;
+                        Crossing crossing = loadedRouteElements[loadedRouteElements.IndexOf(copiedStreetPart.Upper)] as Crossing;
                         crossing.addStreetPart(copiedStreetPart, true);
                     }
                     else
                     {
                         Crossing newCrossing = copiedStreetPart.Upper.copy() as Crossing;
                         newCrossing.addStreetPart(copiedStreetPart, true);
-                        oldGridRouteElements.Add(newCrossing);
+                        loadedRouteElements.Add(newCrossing);
                     }
                 }
                 
-                oldGridRouteElements.Add(copiedStreetPart);
+                loadedRouteElements.Add(copiedStreetPart);
 
 
             }
             else
             {
                 Crossing crossing = element as Crossing;
-                if (!oldGridRouteElements.Contains(crossing))
+                if (!loadedRouteElements.Contains(crossing))
                 {
                     Crossing crossingCopy = crossing.copy() as Crossing;
-                    oldGridRouteElements.Add(crossingCopy);
+                    loadedRouteElements.Add(crossingCopy);
                 }
             }
         }
@@ -200,14 +200,14 @@ public class GridStateRepository : MonoBehaviour
                 elements.Remove(streetPart);
             }
 
-            GameObject.Find("Grid").GetComponent<StreetManager>().RouteElements = oldGridRouteElements;
+            GameObject.Find("Grid").GetComponent<StreetManager>().RouteElements = loadedRouteElements;
             //update new Route elements
-            foreach (RouteElement element in oldGridRouteElements)
+            foreach (RouteElement element in loadedRouteElements)
                 element.update();
             // the fillers, drawn with them, stay the map's fillers and not route elements
             StreetManager streetManager = GameObject.Find("Grid").GetComponent<StreetManager>();
-            toLoad.CrossingFillers = oldGridRouteElements.OfType<StreetPart>().Where(p => p.StreetID == streetManager.fillerStreetID || p.StreetID == streetManager.cornerStreetID || p.StreetID == streetManager.externalCornerStreetID).ToList();
-            oldGridRouteElements.RemoveAll(e => toLoad.CrossingFillers.Contains(e as StreetPart));
+            toLoad.CrossingFillers = loadedRouteElements.OfType<StreetPart>().Where(p => p.StreetID == streetManager.fillerStreetID || p.StreetID == streetManager.cornerStreetID || p.StreetID == streetManager.externalCornerStreetID).ToList();
+            loadedRouteElements.RemoveAll(e => toLoad.CrossingFillers.Contains(e as StreetPart));
         }
      }
 
@@ -257,14 +257,14 @@ public class GridStateRepository : MonoBehaviour
         if (Application.loadedLevel == UnityEngine.Object.FindObjectOfType<EditorModeManager>().drawStreetsMapIndex)
         {
             //destroy current grid first
-            Transform grids = GameObject.Find("Grid").transform;
+            Transform grid = GameObject.Find("Grid").transform;
             int g = 0;
-            for (g = 0; g < grids.childCount; g++)
-                UnityEngine.Object.Destroy(grids.GetChild(g).gameObject);
+            for (g = 0; g < grid.childCount; g++)
+                UnityEngine.Object.Destroy(grid.GetChild(g).gameObject);
         }
 
-        string test = MapKey(path) != null ? PlayerPrefs.GetString(MapKey(path), String.Empty) : File.ReadAllText(path);
-        var reader = new StringReader(test);
+        string mapXml = MapKey(path) != null ? PlayerPrefs.GetString(MapKey(path), String.Empty) : File.ReadAllText(path);
+        var reader = new StringReader(mapXml);
         GridState gridState = serializer.Deserialize(reader) as GridState;
         this.index--;
         this.addGridState(gridState);
@@ -295,7 +295,7 @@ public class GridStateRepository : MonoBehaviour
     {
         load(path);
 
-        if (editorMode == 0)
+        if (editorMode == EditorModeManager.DRAW_STREETS)
         {
             DisableStreetColliders();
         }
