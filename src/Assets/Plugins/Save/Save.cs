@@ -41,7 +41,7 @@ public class Save : MonoBehaviour
             {
                 if (location.EndsWith(".xml"))
                 {
-                    if (location[(location.Length - 1) - 4] != (char)'/')
+                    if (location[(location.Length - 1) - 4] != '/')
                     {
                         GameObject.Find(GridStateRepository.GRID_STATE_REPOSITORY_NAME).GetComponent<GridStateRepository>().save(Application.dataPath + "/" + location);
                     }

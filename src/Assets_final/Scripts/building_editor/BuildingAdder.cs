@@ -97,9 +97,9 @@ public class BuildingAdder : MonoBehaviour {
 	void AddBuilding(float x, float y, BuildingProperties source) {
 		GameObject building;
 		if (source == null) {
-			building = Instantiate(prefabs[currentIndex]) as GameObject;
+			building = Instantiate(prefabs[currentIndex]);
 		} else {
-			building = Instantiate(prefabs[source.prefabIndex]) as GameObject;
+			building = Instantiate(prefabs[source.prefabIndex]);
 		}
 		
 		Vector3 pos = Vector3.zero;

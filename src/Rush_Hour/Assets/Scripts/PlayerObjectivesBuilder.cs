@@ -51,7 +51,7 @@ public class PlayerObjectivesBuilder : MonoBehaviour
         {
             return;
         }
-        GameObject go = (GameObject)Instantiate(objectiveButtonPrefab);
+        GameObject go = Instantiate(objectiveButtonPrefab);
         go.transform.parent = transform;
         go.transform.position = new Vector3(node.x, node.y, -1);
         PlayerObjectiveButton button = go.GetComponent<PlayerObjectiveButton>();

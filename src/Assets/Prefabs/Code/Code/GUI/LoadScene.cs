@@ -88,8 +88,6 @@ public class LoadScene : MonoBehaviour {
 
 	private GridState LoadMap(string mapData)
 	{
-		GridStateRepository gridStateRepository = FindObjectOfType<GridStateRepository>();
-		
 		XmlSerializer serializer = new XmlSerializer(typeof(GridState));
 		StringReader reader = new StringReader(mapData);
 		return serializer.Deserialize(reader) as GridState;
