@@ -128,9 +128,9 @@ public class DataLogic {
         //find id of scene
         string mapIDres = DataAccess.GetData("get_map_id.php", 
             "user_id=" + userID + "&map_name=" + Uri.EscapeDataString(mapName) + "&override="+OVERRIDE_CODE);
-        int temp = -1;
-        if (Int32.TryParse(mapIDres, out temp) && temp > 0)
-            sceneID = temp;  
+        int mapID = -1;
+        if (Int32.TryParse(mapIDres, out mapID) && mapID > 0)
+            sceneID = mapID;  
     }
     
 	public static int UpdateSessionEvaluation(int sessionID, int evaluation)
@@ -284,8 +284,8 @@ public class DataLogic {
         Dictionary<int, int> mapCount = new Dictionary<int, int>();
         for (int i = 0; i < playCount.Length; i++){
         	
-            string[] session = playCount[i].Split(";".ToCharArray());
-            mapCount.Add(int.Parse(session[0]), int.Parse(session[1]));
+            string[] parts = playCount[i].Split(";".ToCharArray());
+            mapCount.Add(int.Parse(parts[0]), int.Parse(parts[1]));
         }
         return mapCount;
     }
@@ -357,8 +357,7 @@ public class DataLogic {
     
     public static string DownloadMapData(int mapID)
     {
-        string mapData = DataAccess.GetData("download_map_data.php", "map_id=" + mapID);
-        return mapData;
+        return DataAccess.GetData("download_map_data.php", "map_id=" + mapID);
     }
 
     public static int StartSession(int userID, int mapID, int mapHash, long startTime)
