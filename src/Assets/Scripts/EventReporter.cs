@@ -172,8 +172,8 @@ public class EventReporter : MonoBehaviour
     public static void UpdateFPS (int frameCount)
     {
         if (Manager != null && Manager.IsReady ()) {
-            int eventID = DataLogic.UpdateAverageFPS (Manager.GetSessionID (), (int)(frameCount / Manager.GetPlayTime ()));
-            if (eventID == 0) {
+            int updatedCount = DataLogic.UpdateAverageFPS (Manager.GetSessionID (), (int)(frameCount / Manager.GetPlayTime ()));
+            if (updatedCount == 0) {
                 Debug.LogError ("FPS Not reported!");
             }
         }
