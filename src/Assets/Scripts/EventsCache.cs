@@ -116,7 +116,7 @@ public class EventsCache : MonoBehaviour
                                 GameObject prefab = this.FindPrefab (current.owner);
 
                                 if (prefab != null) {
-                                        GameObject actor = (GameObject)Instantiate (prefab);
+                                        GameObject actor = Instantiate (prefab);
                                         actor.name = current.owner;
                                         this.actors.Add (actor);
                                         this.SetActive (actor, false);
@@ -156,7 +156,7 @@ public class EventsCache : MonoBehaviour
                             ) {  
 
                                 if (!previous.data.Equals ("DUMMY")) {
-                                        GameObject step = (GameObject)Instantiate (playerStep);
+                                        GameObject step = Instantiate (playerStep);
                                         step.GetComponent<PlayerStep> ().cache = this;
                                         step.GetComponent<PlayerStep> ().stepTime = previous.time;
                                         LineRenderer line = step.GetComponent<LineRenderer> ();
@@ -214,7 +214,7 @@ public class EventsCache : MonoBehaviour
                         }
                         if (icon != null && current.time > 0) {
                                 string eventMeaning = EventDictionary.GetEventMeaning (current.data, current.time);
-                                GameObject marker = (GameObject)Instantiate (this.eventMarkerPrefab);
+                                GameObject marker = Instantiate (this.eventMarkerPrefab);
                                 marker.GetComponent<Renderer> ().material.mainTexture = icon;
                                 marker.GetComponentInChildren<TextMesh> ().text = eventMeaning;
                                 marker.transform.position = new Vector3 (current.posX, 0.2f, current.posZ);
@@ -249,7 +249,7 @@ public class EventsCache : MonoBehaviour
                                 GameObject prefab = this.FindPrefab (EventReporter.TRAFFIC_LIGHT);
 
                                 if (prefab != null) {
-                                        GameObject tLight = (GameObject)Instantiate (prefab);
+                                        GameObject tLight = Instantiate (prefab);
                                         tLight.name = current.owner;
                                         this.trafficLights.Add (tLight);
                                         tLight.GetComponent<Renderer> ().material.color = current.data.Equals (EventReporter.TL_RED) 
