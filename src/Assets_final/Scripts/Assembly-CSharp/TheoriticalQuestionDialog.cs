@@ -325,16 +325,14 @@ public class TheoriticalQuestionDialog : MonoBehaviour {
 					fontSize = 23;
 				}
 				
-				int tmpFontSize = fontSize;
-				
 				scaledWidth = width * (Screen.width / 1920f);
 				scaledHeight = height * (Screen.height / 1080f);	
 				
 				ypos = -Screen.height * 0.5f + scaledHeight;
 				
-				GUI.skin.label.fontSize = tmpFontSize;
-				GUI.skin.button.fontSize = tmpFontSize;
-				GUI.skin.textField.fontSize = tmpFontSize;
+				GUI.skin.label.fontSize = fontSize;
+				GUI.skin.button.fontSize = fontSize;
+				GUI.skin.textField.fontSize = fontSize;
 				
 				GUI.skin.label.font = arealFont;
 				GUI.skin.button.font = arealFont;
