@@ -33,22 +33,22 @@ public class VisibilitySwitcher : HUDBinaryStateSwitcher
                 if (targetAlpha == 0.0f)
                 {
                     GetComponent<Renderer>().enabled = false;
-                    Color color2 = GetComponent<Renderer>().material.color;
-                    color2.a = 0.0f;
-                    GetComponent<Renderer>().material.color = color2;
+                    Color hiddenColor = GetComponent<Renderer>().material.color;
+                    hiddenColor.a = 0.0f;
+                    GetComponent<Renderer>().material.color = hiddenColor;
                 }
                 else
                 {
-                    Color color3 = GetComponent<Renderer>().material.color;
-                    color3.a = targetAlpha;
-                    GetComponent<Renderer>().material.color = color3;
+                    Color shownColor = GetComponent<Renderer>().material.color;
+                    shownColor.a = targetAlpha;
+                    GetComponent<Renderer>().material.color = shownColor;
                 }
             }
             else
             {
-                Color color4 = GetComponent<Renderer>().material.color;
-                color4.a = color4.a + speed * Time.deltaTime * ((deltaAlpha > 0.0f) ? 1.0f : -1.0f);
-                GetComponent<Renderer>().material.color = color4;
+                Color fadingColor = GetComponent<Renderer>().material.color;
+                fadingColor.a = fadingColor.a + speed * Time.deltaTime * ((deltaAlpha > 0.0f) ? 1.0f : -1.0f);
+                GetComponent<Renderer>().material.color = fadingColor;
             }
             if(applyToChildren)
             {
