@@ -84,10 +84,10 @@ public class ScrollPane : MonoBehaviour {
         }
         //create data container
         for (int i = 0; i < positions.Length && index + i < data.Count; i++) {
-            GameObject o = (GameObject) Instantiate(elementPrefab);
-            o.transform.parent = dataContainer;
+            GameObject element = Instantiate(elementPrefab);
+            element.transform.parent = dataContainer;
 
-            TextLabel label = o.GetComponent<TextLabel>();
+            TextLabel label = element.GetComponent<TextLabel>();
             string text = data[index + i];
             if (maxDataLength > 0 && text.Length > maxDataLength) {
                 label.displayText = text.Substring(0, maxDataLength) + "...";
@@ -97,7 +97,7 @@ public class ScrollPane : MonoBehaviour {
                 label.displayText = text;
             }
 
-            o.transform.localPosition = new Vector3(0, positions[i], -0.1f);
+            element.transform.localPosition = new Vector3(0, positions[i], -0.1f);
         }
 
         //update listing controlls
