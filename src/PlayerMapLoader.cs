@@ -72,15 +72,15 @@ public class PlayerMapLoader : MonoBehaviour {
 			}
 
 			// Find the maps that were played the minCount amount.
-			List<int> co = new List<int> ();
+			List<int> leastPlayedMaps = new List<int> ();
 			foreach (int map in playCounts.Keys) {
 				if (playCounts [map] == minCount) {
-					co.Add (map);
+					leastPlayedMaps.Add (map);
 				}
 			}
 
 			List<string> situations = new List<string> ();
-			foreach (int map in co) {
+			foreach (int map in leastPlayedMaps) {
 				for (int i = 0; i < maps.Length; i++) {
 					if (map == maps[i]) {
 						situations.Add (names[i]);
@@ -146,7 +146,6 @@ public class PlayerMapLoader : MonoBehaviour {
 	}
 
 	private GridState LoadMap(string mapData) {
-		GridStateRepository repo = GameObject.FindObjectOfType<GridStateRepository>();
 		XmlSerializer deserializer = new XmlSerializer(typeof(GridState));
 		TextReader rdr = new StringReader(mapData);
 		XmlReaderSettings settings = new XmlReaderSettings();
