@@ -29,8 +29,8 @@ public class IRMainMenu : MonoBehaviour
     {
         this.playerName = PlayerPrefs.GetString ("Nickname", string.Empty);
         language = PlayerPrefs.GetString ("Language", string.Empty);
-        width *= ((float)Screen.width)/ 800.0f;
-        height *=  ((float)Screen.height)/ 600.0f;
+        width *= Screen.width / 800.0f;
+        height *=  Screen.height / 600.0f;
         this.ypos = -Screen.height * 0.5f + this.height;
         arealFont = Resources.Load<Font> ("AREAL");
 
