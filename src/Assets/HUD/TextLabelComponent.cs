@@ -24,18 +24,16 @@ public class TextLabel : MonoBehaviour
 	
 	public void Hide()
 	{
-		bool value = false;
-		GetComponent<Collider>().enabled = value;
+		GetComponent<Collider>().enabled = false;
 		
-		GetComponent<Renderer>().enabled = value;
+		GetComponent<Renderer>().enabled = false;
 	}
 	
 	public void Show()
 	{
-		bool value = true;
-		GetComponent<Collider>().enabled = value;
+		GetComponent<Collider>().enabled = true;
 
-		GetComponent<Renderer>().enabled = value;
+		GetComponent<Renderer>().enabled = true;
 	}
 	
 	public void Select()
