@@ -5,7 +5,6 @@ public class HUDText : HUDElement {
   
   // Update is called once per frame
   void Update () {
-    TextMesh txtMesh = GetComponentInChildren<TextMesh>();
-    txtMesh.text = text;
+    GetComponentInChildren<TextMesh>().text = text;
   }
 }

@@ -53,8 +53,7 @@ public class ToolTipBox : MonoBehaviour
 		{
 			Vector3 viewportPoint = HUDCamera.GetInstance().ScreenToViewportPoint(Input.mousePosition);
 			viewportPoint.z = 0.35f;
-			Vector3 posValue = HUDCamera.GetInstance().ViewportToWorldPoint(viewportPoint);
-			transform.position = posValue + new Vector3(offset.x, offset.y, 0);
+			transform.position = HUDCamera.GetInstance().ViewportToWorldPoint(viewportPoint) + new Vector3(offset.x, offset.y, 0);
 		}
 	}
 }
