@@ -1994,7 +1994,7 @@ public class SituationsExtractor : MonoBehaviour
         return situations;
     }
 
-    public void AnalyzeEventsRealtime(List<GameEvent> gameEvents, int sessionID, int blockID)
+    public void AnalyzeEventsRealtime(List<GameEvent> gameEvents, int sessionID, int mapID)
     {
         events = new List<AnalysisEvent>();
         foreach (GameEvent ev in gameEvents)
@@ -2010,23 +2010,23 @@ public class SituationsExtractor : MonoBehaviour
                 sessID = sessionID,
                 time = (int)ev.time,
                 userID = DataLogic.UserID,
-                mapID = blockID
+                mapID = mapID
             };
             events.Add(analysisEvent);
         }
 
-        foreach (AnalysisEvent analysisEvent1 in events)
+        foreach (AnalysisEvent analysisEvent in events)
         {
-            int closestNode1 = 0;
-            Vector3 analysisEventVec1 = new Vector3(analysisEvent1.posX, 0, analysisEvent1.posZ);
+            int closestNode = 0;
+            Vector3 analysisEventVec = new Vector3(analysisEvent.posX, 0, analysisEvent.posZ);
             for (int n = 1; n < graph.GetNodeCount(); n++)
             {
-                if (Vector3.Distance(graph.GetNodePosition(closestNode1), analysisEventVec1) > Vector3.Distance(graph.GetNodePosition(n), analysisEventVec1))
+                if (Vector3.Distance(graph.GetNodePosition(closestNode), analysisEventVec) > Vector3.Distance(graph.GetNodePosition(n), analysisEventVec))
                 {
-                    closestNode1 = n;
+                    closestNode = n;
                 }
             }
-            analysisEvent1.nodeID = closestNode1;
+            analysisEvent.nodeID = closestNode;
         }
 
         int sID = -1;
@@ -2369,12 +2369,12 @@ public class SituationsExtractor : MonoBehaviour
             f = File.Create(path);
             addHeader = true;
         }
-        StreamWriter s_w = new StreamWriter(f);
+        StreamWriter writer = new StreamWriter(f);
 
         if (addHeader)
         {
             string txt = "MapID,A1,A2,B1,B2,B3,C1,C2,C3,D1,D2,F2,G1,K1,K2,L1,L2,L3,L4,M1,N1";
-            s_w.WriteLine(txt);
+            writer.WriteLine(txt);
         }
 
         string text = DataLogic.SceneID + ",";
@@ -2399,17 +2399,17 @@ public class SituationsExtractor : MonoBehaviour
         text += CountSituations("M1") + ",";
         text += CountSituations("N1");
 
-        s_w.WriteLine(text);
-        s_w.Flush();
-        s_w.Close();
+        writer.WriteLine(text);
+        writer.Flush();
+        writer.Close();
         f.Close();
 
         foreach (SessionReport report in sessionReports)
         {
             Vector3 startPos, endPos;
             startPos = endPos = Vector3.zero;
-            float startRot = 0f;
-            float endRot = 0f;
+            float bikeRotSum = 0f;
+            float lookRotSum = 0f;
             int actualRotations = 0, actualLooks = 0;
             int startTime = 0, endTime = 0;
             bool found = false;
@@ -2418,56 +2418,51 @@ public class SituationsExtractor : MonoBehaviour
             // Export trajectories
             for (int i = 0; i < report.GetTotalSessionTime(); i++)
             {
-                BasicEventEntry backRotation = report.GetPlayerMovementAtTime(i);
+                BasicEventEntry movement = report.GetPlayerMovementAtTime(i);
 
                 BasicEventEntry look = report.GetPlayerLookAt(i);
                 if (look != null)
                 {
-                    endRot += look.rotation;
+                    lookRotSum += look.rotation;
                     actualLooks++;
                 }
 
-                if (backRotation != null)
+                if (movement != null)
                 {
-                    startRot += backRotation.rotation;
+                    bikeRotSum += movement.rotation;
                     actualRotations++;
 
                     if (actualRotations == 1 && i < report.GetTotalSessionTime() - 1)
                     {
-                        startPos = backRotation.position;
-                        endPos = backRotation.position;
+                        startPos = movement.position;
+                        endPos = movement.position;
                         startTime = i;
                     }
-                    else if (i == report.GetTotalSessionTime() - 1 || Vector3.Distance(backRotation.position, endPos) < .1f)
+                    else if (i == report.GetTotalSessionTime() - 1 || Vector3.Distance(movement.position, endPos) < .1f)
                     {
                         // We have reached a point where the player is not moving, end part
-                        float meanStartRot = startRot / actualRotations;
-                        float meanLookRot = endRot / actualLooks;
+                        float meanBikeRot = bikeRotSum / actualRotations;
+                        float meanLookRot = lookRotSum / actualLooks;
 
                         endTime = i;
-                        float sleft = startPos.x;
-                        float sbottom = startPos.z;
-                        float sright = endPos.x;
-                        float stop = endPos.z;
-                        int session = report.sessionID;
-                        endRot = startRot = actualRotations = actualLooks = 0;
+                        lookRotSum = bikeRotSum = actualRotations = actualLooks = 0;
                         TrajectoryPart part = new TrajectoryPart
                         {
-                            bikeRot = meanStartRot,
+                            bikeRot = meanBikeRot,
                             camRot = meanLookRot,
                             endT = endTime,
-                            endX = sright,
-                            endZ = stop,
-                            sessionID = session,
+                            endX = endPos.x,
+                            endZ = endPos.z,
+                            sessionID = report.sessionID,
                             startT = startTime,
-                            startX = sleft,
-                            startZ = sbottom
+                            startX = startPos.x,
+                            startZ = startPos.z
                         };
                         parts.Add(part);
                     }
                     else
                     {
-                        endPos = backRotation.position;
+                        endPos = movement.position;
                     }
                 }
             }
@@ -2485,7 +2480,7 @@ public class SituationsExtractor : MonoBehaviour
                     f = File.Create(path);
                     addHeader = true;
                 }
-                s_w = new StreamWriter(f);
+                writer = new StreamWriter(f);
                 while (parts.Count > q)
                 {
                     // Remove smaller part
@@ -2553,31 +2548,31 @@ public class SituationsExtractor : MonoBehaviour
                             firstLine += ",BikeRot" + i;
                             firstLine += ",CamRot" + i;
                         }
-                        s_w.WriteLine(firstLine);
+                        writer.WriteLine(firstLine);
                     }
 
                     string txt = report.sessionID.ToString();
 
-                    foreach (TrajectoryPart part2 in parts)
+                    foreach (TrajectoryPart part in parts)
                     {
-                        txt += "," + part2.startX;
-                        txt += "," + part2.startZ;
-                        txt += "," + part2.endX;
-                        txt += "," + part2.endZ;
-                        txt += "," + part2.startT;
-                        txt += "," + part2.endT;
-                        txt += "," + part2.bikeRot;
-                        txt += "," + part2.camRot;
+                        txt += "," + part.startX;
+                        txt += "," + part.startZ;
+                        txt += "," + part.endX;
+                        txt += "," + part.endZ;
+                        txt += "," + part.startT;
+                        txt += "," + part.endT;
+                        txt += "," + part.bikeRot;
+                        txt += "," + part.camRot;
                     }
 
-                    s_w.WriteLine(txt);
+                    writer.WriteLine(txt);
                 }
                 else
                 {
                     print("WARNING: Session " + report.sessionID + " does not have enough parts!!");
                 }
-                s_w.Close();
-                s_w.Dispose();
+                writer.Close();
+                writer.Dispose();
             }
 
             EvaluateA1(report);
@@ -2615,12 +2610,12 @@ public class SituationsExtractor : MonoBehaviour
                 f = File.Create(path);
                 addHeader = true;
             }
-            s_w = new StreamWriter(f);
+            writer = new StreamWriter(f);
             string header = "SessionID,SessionTime,MapID,PlayerID,PlayerName,PlayGroup,SubSample,Gender,Age,SessionLength,TotalDistance,Completed,UnnecessaryStops,DidNotStop,OppositeDirection,CorrectHandSignal,SidewalkDrive,CarAccidents,PedestrianAccidents,BikeAccidents,TramAccidents,RightSignal,LeftSignal,TimeOut,ObjectiveReached,BrakesKey,ForwardKey,RightKey,LeftKey,BackKey,AverageFPS,A1,A2,B1,B2,B3,C1,C2,C3,D1,D2,E1,F1,F2,G1,H1,J1,K1,K2,L1,L2,L3,L4,M1,N1,N2,X000,Z000,X005,Z005,X010,Z010,X015,Z015,X020,Z020,X025,Z025,X030,Z030,X035,Z035,X040,Z040,X045,Z045,X050,Z050,X055,Z055,X060,Z060,X065,Z065,X070,Z070,X075,Z075,X080,Z080,X085,Z085,X090,Z090,X095,Z095,X100,Z100,TimeLookingFront,TimeLookingRight,TimeLookingLeft,TimeLookingBack";
             if (addHeader)
             {
                 text = header;
-                s_w.WriteLine(text);
+                writer.WriteLine(text);
             }
 
             text = header;
@@ -2758,9 +2753,9 @@ public class SituationsExtractor : MonoBehaviour
             text = text.Replace("TimeLookingLeft", (timeLookingLeft / 2).ToString());
             text = text.Replace("TimeLookingBack", (timeLookingBack / 2).ToString());
 
-            s_w.WriteLine(text);
-            s_w.Flush();
-            s_w.Close();
+            writer.WriteLine(text);
+            writer.Flush();
+            writer.Close();
             f.Close();
         }
 
