@@ -264,14 +264,14 @@ public class SituationsExtractor : MonoBehaviour
                                 {
                                     List<int> playerExits = graph.GetOutgoingEdges(graph.GetGoalNode(edgeCar));
                                     bool appliesToA1_3 = false;
-                                    int bestPaht = -1;
+                                    int leftExit = -1;
 
                                     foreach (int edgeExit in playerExits) // Check player exits to the left of the crossing
                                     {
                                         if (graph.GetEdgeDirection(edgeExit) == DirectionLabel.Left)
                                         {
                                             appliesToA1_3 = true;
-                                            bestPaht = edgeExit; // To later check that the player stops while relevant situation 
+                                            leftExit = edgeExit; // To later check that the player stops while relevant situation 
                                             break;
                                         }
                                     }
@@ -281,7 +281,7 @@ public class SituationsExtractor : MonoBehaviour
                                         bool appliesToA1_4 = true;
                                         foreach (int carExit in carExits)
                                         {
-                                            if (graph.GetPriority(carExit) <= graph.GetPriority(bestPaht))
+                                            if (graph.GetPriority(carExit) <= graph.GetPriority(leftExit))
                                             {
                                                 appliesToA1_4 = false;
                                                 break;
@@ -1841,13 +1841,13 @@ public class SituationsExtractor : MonoBehaviour
                                     int nodePlayer = graph.GetGoalNode(edgeCar1);
                                     List<int> playerExits = graph.GetOutgoingEdges(nodePlayer);
                                     bool appliesToL4_2 = false;
-                                    int bestPriority = 0;
+                                    int forwardExit = 0;
                                     foreach (int playerExit in playerExits)
                                     {
                                         if (graph.GetEdgeDirection(playerExit) == DirectionLabel.Forward)
                                         {
                                             appliesToL4_2 = true;
-                                            bestPriority = playerExit;
+                                            forwardExit = playerExit;
                                             break;
                                         }
                                     }
@@ -1862,7 +1862,7 @@ public class SituationsExtractor : MonoBehaviour
 
                                         foreach (int carExit in carExits)
                                         {
-                                            if (graph.GetPriority(carExit) <= graph.GetPriority(bestPriority))
+                                            if (graph.GetPriority(carExit) <= graph.GetPriority(forwardExit))
                                             {
                                                 appliesToL4_3 = false;
                                                 break;
@@ -1885,7 +1885,7 @@ public class SituationsExtractor : MonoBehaviour
                                                     sd.playersPaths.Add(new SituationPathEntry() { nodeID = nodeCar, pathEdges = GetPathToEnd(carExit) });
                                                 }
 
-                                                sd.relevantPaths.Add(new SituationPathEntry() { nodeID = nodePlayer, pathEdges = GetPathToEnd(bestPriority) });
+                                                sd.relevantPaths.Add(new SituationPathEntry() { nodeID = nodePlayer, pathEdges = GetPathToEnd(forwardExit) });
                                             }
                                         }
                                     }
