@@ -2942,8 +2942,7 @@ public class SituationsExtractor : MonoBehaviour
                         {
 
                             is_right_turn = false;
-                            float i = 0;
-                            Vector2 p = new Vector2(pEnter, i);
+                            Vector2 p = new Vector2(pEnter, 0f);
                             points.Add(p);
                         }
                     }
@@ -3673,16 +3672,16 @@ public class SituationsExtractor : MonoBehaviour
         int totaltime = report.GetTotalSessionTime();
         List<Vector2> points = new List<Vector2>();
 
-        foreach (SituationData map in allSituations)
+        foreach (SituationData situation in allSituations)
         {
             // Check if it is the situation we are looking for
-            if (!map.situationName.Equals("D1"))
+            if (!situation.situationName.Equals("D1"))
                 continue;
 
             // Check the teleports
             List<Vector4> playerLimits = new List<Vector4>();
-            Vector3 nodePos = graph.GetGoalNodePosition(map.playersPaths[0].pathEdges[0]);
-            foreach (SituationPathEntry path in map.playersPaths)
+            Vector3 nodePos = graph.GetGoalNodePosition(situation.playersPaths[0].pathEdges[0]);
+            foreach (SituationPathEntry path in situation.playersPaths)
             {
                 List<int> subset = new List<int>();
                 subset.AddRange(path.pathEdges);
@@ -4210,7 +4209,7 @@ public class SituationsExtractor : MonoBehaviour
                 int nodeID = path.nodeID;
 
                 int time = 0;
-                bool prob = false;
+                bool reachedExit = false;
 
                 // Check player passed the edge
                 bool appliesToK1_2_3 = false;
@@ -4232,13 +4231,13 @@ public class SituationsExtractor : MonoBehaviour
                         if (IsPositionOnEdge(bec.position, outgoingEdge))
                         {
                             time = bec.time;
-                            prob = true;
+                            reachedExit = true;
                             break;
                         }
                     }
                 }
 
-                if (!prob)
+                if (!reachedExit)
                     continue;
 
                 // Check if user braked before coming to the crossing
@@ -4739,7 +4738,7 @@ public class SituationsExtractor : MonoBehaviour
     private void EvaluateN1(SessionReport report)
     {
         int totalTime = report.GetTotalSessionTime();
-        List<Vector2> pointP1 = new List<Vector2>();
+        List<Vector2> pointsN1 = new List<Vector2>();
         List<Vector2> pointsE1 = new List<Vector2>();
 
         int initializer = 0, crosses = 0;
@@ -4759,7 +4758,7 @@ public class SituationsExtractor : MonoBehaviour
 
                 int edge = path.pathEdges[0];
                 int nodeID = path.nodeID;
-                int targetEdge = -1;
+                int exitTime = -1;
 
                 List<int> potentialPath;
 
@@ -4782,10 +4781,10 @@ public class SituationsExtractor : MonoBehaviour
 
                     if (IsPositionOnEdge(bec.position, edge))
                     {
-                        targetEdge = -1;
+                        exitTime = -1;
                         for (int j = i + 1; j <= totalTime; j++)
                         {
-                            if (targetEdge != -1)
+                            if (exitTime != -1)
                                 break;
 
                             BasicEventEntry bec2 = report.GetPlayerMovementAtTime(j);
@@ -4794,17 +4793,17 @@ public class SituationsExtractor : MonoBehaviour
 
                             if (IsPositionOnOneOf(bec2.position, potentialPath))
                             {
-                                targetEdge = j;
+                                exitTime = j;
                                 break;
                             }
                         }
 
 
-                        if (targetEdge != -1)
+                        if (exitTime != -1)
                         {
                             // The player has entered and exited the incoming lane
                             int red = -1;
-                            for (int j = i; j <= targetEdge; j++)
+                            for (int j = i; j <= exitTime; j++)
                             {
                                 if (report.GetTrafficLightStateAt(nodeID, j).Equals("r"))
                                 {
@@ -4816,7 +4815,7 @@ public class SituationsExtractor : MonoBehaviour
                             if (red != -1)
                             {
                                 int yellow = -1;
-                                for (int j = red + 1; j < targetEdge; j++)
+                                for (int j = red + 1; j < exitTime; j++)
                                 {
                                     if (report.GetTrafficLightStateAt(nodeID, j).Equals("y"))
                                     {
@@ -4828,7 +4827,7 @@ public class SituationsExtractor : MonoBehaviour
                                 if (yellow != -1)
                                 {
                                     int green = -1;
-                                    for (int j = yellow + 1; j < targetEdge; j++)
+                                    for (int j = yellow + 1; j < exitTime; j++)
                                     {
                                         if (report.GetTrafficLightStateAt(nodeID, j).Equals("g"))
                                         {
@@ -4852,7 +4851,7 @@ public class SituationsExtractor : MonoBehaviour
                                     {
                                         pointsE1.Add(point);
                                     }
-                                    pointP1.Add(point);
+                                    pointsN1.Add(point);
                                 }
                                 else
                                 {
@@ -4867,12 +4866,12 @@ public class SituationsExtractor : MonoBehaviour
             }
         }
 
-        if (pointP1.Count > 0)
+        if (pointsN1.Count > 0)
         {
             report.evaluations.Add(new SituationEvaluaton
             {
                 situationName = "N1",
-                evaluations = pointP1
+                evaluations = pointsN1
             });
         }
 
@@ -4908,7 +4907,7 @@ public class SituationsExtractor : MonoBehaviour
 
                 int edge = path.pathEdges[0];
                 int nodeID = path.nodeID;
-                int targetEdge = -1;
+                int exitTime = -1;
 
                 List<int> potentialPath;
 
@@ -4931,10 +4930,10 @@ public class SituationsExtractor : MonoBehaviour
 
                     if (IsPositionOnEdge(bec.position, edge))
                     {
-                        targetEdge = -1;
+                        exitTime = -1;
                         for (int j = i + 1; j < totalTime; j++)
                         {
-                            if (targetEdge != -1)
+                            if (exitTime != -1)
                                 break;
 
                             BasicEventEntry bec2 = report.GetPlayerMovementAtTime(j);
@@ -4943,16 +4942,16 @@ public class SituationsExtractor : MonoBehaviour
 
                             if (IsPositionOnOneOf(bec2.position, potentialPath))
                             {
-                                targetEdge = j;
+                                exitTime = j;
                                 break;
                             }
                         }
 
-                        if (targetEdge != -1)
+                        if (exitTime != -1)
                         {
                             // The player has entered and exited the incoming lane
                             int green = -1;
-                            for (int j = i; j <= targetEdge; j++)
+                            for (int j = i; j <= exitTime; j++)
                             {
                                 if (report.GetTrafficLightStateAt(nodeID, j).Equals("g"))
                                 {
@@ -4964,7 +4963,7 @@ public class SituationsExtractor : MonoBehaviour
                             if (green != -1)
                             {
                                 int yellow = -1;
-                                for (int j = green + 1; j <= targetEdge; j++)
+                                for (int j = green + 1; j <= exitTime; j++)
                                 {
                                     if (report.GetTrafficLightStateAt(nodeID, j).Equals("y"))
                                     {
@@ -4991,7 +4990,7 @@ public class SituationsExtractor : MonoBehaviour
                                     float v = 1f;
 
                                     //Check if it was during the yellow light
-                                    if (targetEdge > thirdSeconds && targetEdge <= red + 4)
+                                    if (exitTime > thirdSeconds && exitTime <= red + 4)
                                     {
                                         // Check if the user exited the node as movement was finished
                                         v = 0f;
@@ -5131,7 +5130,7 @@ public class SituationsExtractor : MonoBehaviour
                                 if (prevstop != -1)
                                 {
                                     //We assume that the speed over this distance was reasonable constant
-                                    prevstop = (int)Mathf.RoundToInt(Mathf.Lerp(prevstop, startTimer, 1f - (prevposdist / graph.GetEdgeLength(toedge))));
+                                    prevstop = Mathf.RoundToInt(Mathf.Lerp(prevstop, startTimer, 1f - (prevposdist / graph.GetEdgeLength(toedge))));
                                 }
                             }
                             limits.x = prevstop;
