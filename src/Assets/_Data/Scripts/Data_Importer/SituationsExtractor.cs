@@ -264,14 +264,14 @@ public class SituationsExtractor : MonoBehaviour
                                 {
                                     List<int> playerExits = graph.GetOutgoingEdges(graph.GetGoalNode(edgeCar));
                                     bool appliesToA1_3 = false;
-                                    int bestPaht = -1;
+                                    int leftExit = -1;
 
                                     foreach (int edgeExit in playerExits) // Check player exits to the left of the crossing
                                     {
                                         if (graph.GetEdgeDirection(edgeExit) == DirectionLabel.Left)
                                         {
                                             appliesToA1_3 = true;
-                                            bestPaht = edgeExit; // To later check that the player stops while relevant situation 
+                                            leftExit = edgeExit; // To later check that the player stops while relevant situation 
                                             break;
                                         }
                                     }
@@ -281,7 +281,7 @@ public class SituationsExtractor : MonoBehaviour
                                         bool appliesToA1_4 = true;
                                         foreach (int carExit in carExits)
                                         {
-                                            if (graph.GetPriority(carExit) <= graph.GetPriority(bestPaht))
+                                            if (graph.GetPriority(carExit) <= graph.GetPriority(leftExit))
                                             {
                                                 appliesToA1_4 = false;
                                                 break;
@@ -1841,13 +1841,13 @@ public class SituationsExtractor : MonoBehaviour
                                     int nodePlayer = graph.GetGoalNode(edgeCar1);
                                     List<int> playerExits = graph.GetOutgoingEdges(nodePlayer);
                                     bool appliesToL4_2 = false;
-                                    int bestPriority = 0;
+                                    int forwardExit = 0;
                                     foreach (int playerExit in playerExits)
                                     {
                                         if (graph.GetEdgeDirection(playerExit) == DirectionLabel.Forward)
                                         {
                                             appliesToL4_2 = true;
-                                            bestPriority = playerExit;
+                                            forwardExit = playerExit;
                                             break;
                                         }
                                     }
@@ -1862,7 +1862,7 @@ public class SituationsExtractor : MonoBehaviour
 
                                         foreach (int carExit in carExits)
                                         {
-                                            if (graph.GetPriority(carExit) <= graph.GetPriority(bestPriority))
+                                            if (graph.GetPriority(carExit) <= graph.GetPriority(forwardExit))
                                             {
                                                 appliesToL4_3 = false;
                                                 break;
@@ -1885,7 +1885,7 @@ public class SituationsExtractor : MonoBehaviour
                                                     sd.playersPaths.Add(new SituationPathEntry() { nodeID = nodeCar, pathEdges = GetPathToEnd(carExit) });
                                                 }
 
-                                                sd.relevantPaths.Add(new SituationPathEntry() { nodeID = nodePlayer, pathEdges = GetPathToEnd(bestPriority) });
+                                                sd.relevantPaths.Add(new SituationPathEntry() { nodeID = nodePlayer, pathEdges = GetPathToEnd(forwardExit) });
                                             }
                                         }
                                     }
@@ -1994,7 +1994,7 @@ public class SituationsExtractor : MonoBehaviour
         return situations;
     }
 
-    public void AnalyzeEventsRealtime(List<GameEvent> gameEvents, int sessionID, int blockID)
+    public void AnalyzeEventsRealtime(List<GameEvent> gameEvents, int sessionID, int mapID)
     {
         events = new List<AnalysisEvent>();
         foreach (GameEvent ev in gameEvents)
@@ -2010,23 +2010,23 @@ public class SituationsExtractor : MonoBehaviour
                 sessID = sessionID,
                 time = (int)ev.time,
                 userID = DataLogic.UserID,
-                mapID = blockID
+                mapID = mapID
             };
             events.Add(analysisEvent);
         }
 
-        foreach (AnalysisEvent analysisEvent1 in events)
+        foreach (AnalysisEvent analysisEvent in events)
         {
-            int closestNode1 = 0;
-            Vector3 analysisEventVec1 = new Vector3(analysisEvent1.posX, 0, analysisEvent1.posZ);
+            int closestNode = 0;
+            Vector3 analysisEventVec = new Vector3(analysisEvent.posX, 0, analysisEvent.posZ);
             for (int n = 1; n < graph.GetNodeCount(); n++)
             {
-                if (Vector3.Distance(graph.GetNodePosition(closestNode1), analysisEventVec1) > Vector3.Distance(graph.GetNodePosition(n), analysisEventVec1))
+                if (Vector3.Distance(graph.GetNodePosition(closestNode), analysisEventVec) > Vector3.Distance(graph.GetNodePosition(n), analysisEventVec))
                 {
-                    closestNode1 = n;
+                    closestNode = n;
                 }
             }
-            analysisEvent1.nodeID = closestNode1;
+            analysisEvent.nodeID = closestNode;
         }
 
         int sID = -1;
@@ -2369,12 +2369,12 @@ public class SituationsExtractor : MonoBehaviour
             f = File.Create(path);
             addHeader = true;
         }
-        StreamWriter s_w = new StreamWriter(f);
+        StreamWriter writer = new StreamWriter(f);
 
         if (addHeader)
         {
             string txt = "MapID,A1,A2,B1,B2,B3,C1,C2,C3,D1,D2,F2,G1,K1,K2,L1,L2,L3,L4,M1,N1";
-            s_w.WriteLine(txt);
+            writer.WriteLine(txt);
         }
 
         string text = DataLogic.SceneID + ",";
@@ -2399,17 +2399,17 @@ public class SituationsExtractor : MonoBehaviour
         text += CountSituations("M1") + ",";
         text += CountSituations("N1");
 
-        s_w.WriteLine(text);
-        s_w.Flush();
-        s_w.Close();
+        writer.WriteLine(text);
+        writer.Flush();
+        writer.Close();
         f.Close();
 
         foreach (SessionReport report in sessionReports)
         {
             Vector3 startPos, endPos;
             startPos = endPos = Vector3.zero;
-            float startRot = 0f;
-            float endRot = 0f;
+            float bikeRotSum = 0f;
+            float lookRotSum = 0f;
             int actualRotations = 0, actualLooks = 0;
             int startTime = 0, endTime = 0;
             bool found = false;
@@ -2418,56 +2418,51 @@ public class SituationsExtractor : MonoBehaviour
             // Export trajectories
             for (int i = 0; i < report.GetTotalSessionTime(); i++)
             {
-                BasicEventEntry backRotation = report.GetPlayerMovementAtTime(i);
+                BasicEventEntry movement = report.GetPlayerMovementAtTime(i);
 
                 BasicEventEntry look = report.GetPlayerLookAt(i);
                 if (look != null)
                 {
-                    endRot += look.rotation;
+                    lookRotSum += look.rotation;
                     actualLooks++;
                 }
 
-                if (backRotation != null)
+                if (movement != null)
                 {
-                    startRot += backRotation.rotation;
+                    bikeRotSum += movement.rotation;
                     actualRotations++;
 
                     if (actualRotations == 1 && i < report.GetTotalSessionTime() - 1)
                     {
-                        startPos = backRotation.position;
-                        endPos = backRotation.position;
+                        startPos = movement.position;
+                        endPos = movement.position;
                         startTime = i;
                     }
-                    else if (i == report.GetTotalSessionTime() - 1 || Vector3.Distance(backRotation.position, endPos) < .1f)
+                    else if (i == report.GetTotalSessionTime() - 1 || Vector3.Distance(movement.position, endPos) < .1f)
                     {
                         // We have reached a point where the player is not moving, end part
-                        float meanStartRot = startRot / actualRotations;
-                        float meanLookRot = endRot / actualLooks;
+                        float meanBikeRot = bikeRotSum / actualRotations;
+                        float meanLookRot = lookRotSum / actualLooks;
 
                         endTime = i;
-                        float sleft = startPos.x;
-                        float sbottom = startPos.z;
-                        float sright = endPos.x;
-                        float stop = endPos.z;
-                        int session = report.sessionID;
-                        endRot = startRot = actualRotations = actualLooks = 0;
+                        lookRotSum = bikeRotSum = actualRotations = actualLooks = 0;
                         TrajectoryPart part = new TrajectoryPart
                         {
-                            bikeRot = meanStartRot,
+                            bikeRot = meanBikeRot,
                             camRot = meanLookRot,
                             endT = endTime,
-                            endX = sright,
-                            endZ = stop,
-                            sessionID = session,
+                            endX = endPos.x,
+                            endZ = endPos.z,
+                            sessionID = report.sessionID,
                             startT = startTime,
-                            startX = sleft,
-                            startZ = sbottom
+                            startX = startPos.x,
+                            startZ = startPos.z
                         };
                         parts.Add(part);
                     }
                     else
                     {
-                        endPos = backRotation.position;
+                        endPos = movement.position;
                     }
                 }
             }
@@ -2485,7 +2480,7 @@ public class SituationsExtractor : MonoBehaviour
                     f = File.Create(path);
                     addHeader = true;
                 }
-                s_w = new StreamWriter(f);
+                writer = new StreamWriter(f);
                 while (parts.Count > q)
                 {
                     // Remove smaller part
@@ -2553,31 +2548,31 @@ public class SituationsExtractor : MonoBehaviour
                             firstLine += ",BikeRot" + i;
                             firstLine += ",CamRot" + i;
                         }
-                        s_w.WriteLine(firstLine);
+                        writer.WriteLine(firstLine);
                     }
 
                     string txt = report.sessionID.ToString();
 
-                    foreach (TrajectoryPart part2 in parts)
+                    foreach (TrajectoryPart part in parts)
                     {
-                        txt += "," + part2.startX;
-                        txt += "," + part2.startZ;
-                        txt += "," + part2.endX;
-                        txt += "," + part2.endZ;
-                        txt += "," + part2.startT;
-                        txt += "," + part2.endT;
-                        txt += "," + part2.bikeRot;
-                        txt += "," + part2.camRot;
+                        txt += "," + part.startX;
+                        txt += "," + part.startZ;
+                        txt += "," + part.endX;
+                        txt += "," + part.endZ;
+                        txt += "," + part.startT;
+                        txt += "," + part.endT;
+                        txt += "," + part.bikeRot;
+                        txt += "," + part.camRot;
                     }
 
-                    s_w.WriteLine(txt);
+                    writer.WriteLine(txt);
                 }
                 else
                 {
                     print("WARNING: Session " + report.sessionID + " does not have enough parts!!");
                 }
-                s_w.Close();
-                s_w.Dispose();
+                writer.Close();
+                writer.Dispose();
             }
 
             EvaluateA1(report);
@@ -2615,12 +2610,12 @@ public class SituationsExtractor : MonoBehaviour
                 f = File.Create(path);
                 addHeader = true;
             }
-            s_w = new StreamWriter(f);
+            writer = new StreamWriter(f);
             string header = "SessionID,SessionTime,MapID,PlayerID,PlayerName,PlayGroup,SubSample,Gender,Age,SessionLength,TotalDistance,Completed,UnnecessaryStops,DidNotStop,OppositeDirection,CorrectHandSignal,SidewalkDrive,CarAccidents,PedestrianAccidents,BikeAccidents,TramAccidents,RightSignal,LeftSignal,TimeOut,ObjectiveReached,BrakesKey,ForwardKey,RightKey,LeftKey,BackKey,AverageFPS,A1,A2,B1,B2,B3,C1,C2,C3,D1,D2,E1,F1,F2,G1,H1,J1,K1,K2,L1,L2,L3,L4,M1,N1,N2,X000,Z000,X005,Z005,X010,Z010,X015,Z015,X020,Z020,X025,Z025,X030,Z030,X035,Z035,X040,Z040,X045,Z045,X050,Z050,X055,Z055,X060,Z060,X065,Z065,X070,Z070,X075,Z075,X080,Z080,X085,Z085,X090,Z090,X095,Z095,X100,Z100,TimeLookingFront,TimeLookingRight,TimeLookingLeft,TimeLookingBack";
             if (addHeader)
             {
                 text = header;
-                s_w.WriteLine(text);
+                writer.WriteLine(text);
             }
 
             text = header;
@@ -2758,9 +2753,9 @@ public class SituationsExtractor : MonoBehaviour
             text = text.Replace("TimeLookingLeft", (timeLookingLeft / 2).ToString());
             text = text.Replace("TimeLookingBack", (timeLookingBack / 2).ToString());
 
-            s_w.WriteLine(text);
-            s_w.Flush();
-            s_w.Close();
+            writer.WriteLine(text);
+            writer.Flush();
+            writer.Close();
             f.Close();
         }
 
@@ -2947,8 +2942,7 @@ public class SituationsExtractor : MonoBehaviour
                         {
 
                             is_right_turn = false;
-                            float i = 0;
-                            Vector2 p = new Vector2(pEnter, i);
+                            Vector2 p = new Vector2(pEnter, 0f);
                             points.Add(p);
                         }
                     }
@@ -3678,16 +3672,16 @@ public class SituationsExtractor : MonoBehaviour
         int totaltime = report.GetTotalSessionTime();
         List<Vector2> points = new List<Vector2>();
 
-        foreach (SituationData map in allSituations)
+        foreach (SituationData situation in allSituations)
         {
             // Check if it is the situation we are looking for
-            if (!map.situationName.Equals("D1"))
+            if (!situation.situationName.Equals("D1"))
                 continue;
 
             // Check the teleports
             List<Vector4> playerLimits = new List<Vector4>();
-            Vector3 nodePos = graph.GetGoalNodePosition(map.playersPaths[0].pathEdges[0]);
-            foreach (SituationPathEntry path in map.playersPaths)
+            Vector3 nodePos = graph.GetGoalNodePosition(situation.playersPaths[0].pathEdges[0]);
+            foreach (SituationPathEntry path in situation.playersPaths)
             {
                 List<int> subset = new List<int>();
                 subset.AddRange(path.pathEdges);
@@ -4215,7 +4209,7 @@ public class SituationsExtractor : MonoBehaviour
                 int nodeID = path.nodeID;
 
                 int time = 0;
-                bool prob = false;
+                bool reachedExit = false;
 
                 // Check player passed the edge
                 bool appliesToK1_2_3 = false;
@@ -4237,13 +4231,13 @@ public class SituationsExtractor : MonoBehaviour
                         if (IsPositionOnEdge(bec.position, outgoingEdge))
                         {
                             time = bec.time;
-                            prob = true;
+                            reachedExit = true;
                             break;
                         }
                     }
                 }
 
-                if (!prob)
+                if (!reachedExit)
                     continue;
 
                 // Check if user braked before coming to the crossing
@@ -4744,7 +4738,7 @@ public class SituationsExtractor : MonoBehaviour
     private void EvaluateN1(SessionReport report)
     {
         int totalTime = report.GetTotalSessionTime();
-        List<Vector2> pointP1 = new List<Vector2>();
+        List<Vector2> pointsN1 = new List<Vector2>();
         List<Vector2> pointsE1 = new List<Vector2>();
 
         int initializer = 0, crosses = 0;
@@ -4764,7 +4758,7 @@ public class SituationsExtractor : MonoBehaviour
 
                 int edge = path.pathEdges[0];
                 int nodeID = path.nodeID;
-                int targetEdge = -1;
+                int exitTime = -1;
 
                 List<int> potentialPath;
 
@@ -4787,10 +4781,10 @@ public class SituationsExtractor : MonoBehaviour
 
                     if (IsPositionOnEdge(bec.position, edge))
                     {
-                        targetEdge = -1;
+                        exitTime = -1;
                         for (int j = i + 1; j <= totalTime; j++)
                         {
-                            if (targetEdge != -1)
+                            if (exitTime != -1)
                                 break;
 
                             BasicEventEntry bec2 = report.GetPlayerMovementAtTime(j);
@@ -4799,17 +4793,17 @@ public class SituationsExtractor : MonoBehaviour
 
                             if (IsPositionOnOneOf(bec2.position, potentialPath))
                             {
-                                targetEdge = j;
+                                exitTime = j;
                                 break;
                             }
                         }
 
 
-                        if (targetEdge != -1)
+                        if (exitTime != -1)
                         {
                             // The player has entered and exited the incoming lane
                             int red = -1;
-                            for (int j = i; j <= targetEdge; j++)
+                            for (int j = i; j <= exitTime; j++)
                             {
                                 if (report.GetTrafficLightStateAt(nodeID, j).Equals("r"))
                                 {
@@ -4821,7 +4815,7 @@ public class SituationsExtractor : MonoBehaviour
                             if (red != -1)
                             {
                                 int yellow = -1;
-                                for (int j = red + 1; j < targetEdge; j++)
+                                for (int j = red + 1; j < exitTime; j++)
                                 {
                                     if (report.GetTrafficLightStateAt(nodeID, j).Equals("y"))
                                     {
@@ -4833,7 +4827,7 @@ public class SituationsExtractor : MonoBehaviour
                                 if (yellow != -1)
                                 {
                                     int green = -1;
-                                    for (int j = yellow + 1; j < targetEdge; j++)
+                                    for (int j = yellow + 1; j < exitTime; j++)
                                     {
                                         if (report.GetTrafficLightStateAt(nodeID, j).Equals("g"))
                                         {
@@ -4857,7 +4851,7 @@ public class SituationsExtractor : MonoBehaviour
                                     {
                                         pointsE1.Add(point);
                                     }
-                                    pointP1.Add(point);
+                                    pointsN1.Add(point);
                                 }
                                 else
                                 {
@@ -4872,12 +4866,12 @@ public class SituationsExtractor : MonoBehaviour
             }
         }
 
-        if (pointP1.Count > 0)
+        if (pointsN1.Count > 0)
         {
             report.evaluations.Add(new SituationEvaluaton
             {
                 situationName = "N1",
-                evaluations = pointP1
+                evaluations = pointsN1
             });
         }
 
@@ -4913,7 +4907,7 @@ public class SituationsExtractor : MonoBehaviour
 
                 int edge = path.pathEdges[0];
                 int nodeID = path.nodeID;
-                int targetEdge = -1;
+                int exitTime = -1;
 
                 List<int> potentialPath;
 
@@ -4936,10 +4930,10 @@ public class SituationsExtractor : MonoBehaviour
 
                     if (IsPositionOnEdge(bec.position, edge))
                     {
-                        targetEdge = -1;
+                        exitTime = -1;
                         for (int j = i + 1; j < totalTime; j++)
                         {
-                            if (targetEdge != -1)
+                            if (exitTime != -1)
                                 break;
 
                             BasicEventEntry bec2 = report.GetPlayerMovementAtTime(j);
@@ -4948,16 +4942,16 @@ public class SituationsExtractor : MonoBehaviour
 
                             if (IsPositionOnOneOf(bec2.position, potentialPath))
                             {
-                                targetEdge = j;
+                                exitTime = j;
                                 break;
                             }
                         }
 
-                        if (targetEdge != -1)
+                        if (exitTime != -1)
                         {
                             // The player has entered and exited the incoming lane
                             int green = -1;
-                            for (int j = i; j <= targetEdge; j++)
+                            for (int j = i; j <= exitTime; j++)
                             {
                                 if (report.GetTrafficLightStateAt(nodeID, j).Equals("g"))
                                 {
@@ -4969,7 +4963,7 @@ public class SituationsExtractor : MonoBehaviour
                             if (green != -1)
                             {
                                 int yellow = -1;
-                                for (int j = green + 1; j <= targetEdge; j++)
+                                for (int j = green + 1; j <= exitTime; j++)
                                 {
                                     if (report.GetTrafficLightStateAt(nodeID, j).Equals("y"))
                                     {
@@ -4996,7 +4990,7 @@ public class SituationsExtractor : MonoBehaviour
                                     float v = 1f;
 
                                     //Check if it was during the yellow light
-                                    if (targetEdge > thirdSeconds && targetEdge <= red + 4)
+                                    if (exitTime > thirdSeconds && exitTime <= red + 4)
                                     {
                                         // Check if the user exited the node as movement was finished
                                         v = 0f;
@@ -5136,7 +5130,7 @@ public class SituationsExtractor : MonoBehaviour
                                 if (prevstop != -1)
                                 {
                                     //We assume that the speed over this distance was reasonable constant
-                                    prevstop = (int)Mathf.RoundToInt(Mathf.Lerp(prevstop, startTimer, 1f - (prevposdist / graph.GetEdgeLength(toedge))));
+                                    prevstop = Mathf.RoundToInt(Mathf.Lerp(prevstop, startTimer, 1f - (prevposdist / graph.GetEdgeLength(toedge))));
                                 }
                             }
                             limits.x = prevstop;
