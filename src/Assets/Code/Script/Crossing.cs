@@ -282,7 +282,7 @@ public class Crossing : RouteElement
     {
         if (counter >= sidewalkObjects.Count)
         {
-            GameObject o = (GameObject)Object.Instantiate(sidewalkPrefab);
+            GameObject o = Object.Instantiate(sidewalkPrefab);
             o.transform.parent = grid.transform;
             sidewalkObjects.Add(o);
         }

@@ -63,7 +63,7 @@ public class TrafficLightsBuilder : MonoBehaviour
             }
             if (!alreadyExists)
             {
-                GameObject go = (GameObject)Instantiate(trafficLightPrefab, startNode, Quaternion.identity * Quaternion.Euler(0, 180, 0));
+                GameObject go = Instantiate(trafficLightPrefab, startNode, Quaternion.identity * Quaternion.Euler(0, 180, 0));
                 go.transform.localPosition = startNode;
                 go.GetComponent<TrafficLightButton>().manager = GetComponent<TrafficLightEditorsManager>();
                 go.GetComponent<TrafficLightButton>().attachedEdges.Add(edge);
@@ -151,7 +151,7 @@ public class TrafficLightsBuilder : MonoBehaviour
                 Vector3 startNode = crossingEdge.properties.goal;
                 startNode.z = -1;
 
-                GameObject go = (GameObject)Instantiate(trafficLightPrefab, startNode, Quaternion.identity * Quaternion.Euler(0, 180, 0));
+                GameObject go = Instantiate(trafficLightPrefab, startNode, Quaternion.identity * Quaternion.Euler(0, 180, 0));
                 go.transform.localPosition = startNode;
                 go.GetComponent<TrafficLightButton>().manager = GetComponent<TrafficLightEditorsManager>();
                 go.GetComponent<TrafficLightButton>().attachedEditorEdges.Add(edge);

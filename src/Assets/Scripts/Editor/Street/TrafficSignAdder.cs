@@ -98,7 +98,7 @@ public class TrafficSignAdder : MonoBehaviour
 
     public void AddSignPlaceHolder(TrafficSignButton source, Vector3 position, Direction facingDirection)
     {
-        GameObject go = (GameObject)Instantiate(placeHolderPrefab);
+        GameObject go = Instantiate(placeHolderPrefab);
         TrafficSignPlaceHolder placeholder = go.GetComponent<TrafficSignPlaceHolder>();
         placeholder.manager = buttonManager;
 

@@ -42,7 +42,7 @@ public class TrafficSignButtonsManager : MonoBehaviour
                 addMat = bRenderer.materials[3];
             }
 
-            GameObject buttonGO = (GameObject)Instantiate(this.buttonPrefab);
+            GameObject buttonGO = Instantiate(this.buttonPrefab);
             buttonGO.name = builder.name;
             buttonGO.transform.FindChild("OriginalBox").GetComponent<Renderer>().material = mat;
 

@@ -164,7 +164,7 @@ public class TransitionEditor : MonoBehaviour
 
             for (int i = 0 ; i < missingMarks; i++)
             {
-                GameObject mark = (GameObject)Instantiate(trafficLightMarkPrefab);
+                GameObject mark = Instantiate(trafficLightMarkPrefab);
                 generatedMarkers.Add(mark);
             }
 
