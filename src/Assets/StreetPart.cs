@@ -157,8 +157,7 @@ public class StreetPart: RouteElement {
 
 	public string UniqueName {
 		get {
-			string result = "SP";
-			return result + Bounds [0] + "." + Bounds [1] + "." + Bounds [2] + "." + Bounds [3];
+			return "SP" + Bounds [0] + "." + Bounds [1] + "." + Bounds [2] + "." + Bounds [3];
 		}
 	}
 
@@ -364,7 +363,6 @@ public class StreetPart: RouteElement {
 
 	public override RouteElement copy () {
 		int[] bounds = {Bounds[0], Bounds[1],Bounds[2],Bounds[3]};
-		StreetPart copy = new StreetPart(bounds, direction, streetID, streetLength, streetWidth, gridHeight, gridWidth);
-		return copy;
+		return new StreetPart(bounds, direction, streetID, streetLength, streetWidth, gridHeight, gridWidth);
 	}
 }

@@ -167,7 +167,7 @@ public class StreetManager : MonoBehaviour {
 				// a road has been disturbed by the new crossing
 				else if (element is StreetPart) {
 					StreetPart part = element as StreetPart;
-					Crossing path = part.Upper;
+					Crossing upperCrossing = part.Upper;
 
 					// compute intersection bounds for update method (not exact, corrected within the update method)
 					int[][] newIntersB = computeIntersectionBounds (part, crossing.Bounds);
@@ -182,8 +182,8 @@ public class StreetManager : MonoBehaviour {
 					}
 
 					// old crossing is unmounted from existing street parts, the parts will be mounted together with their crossings afterwards
-					if (path != null) {
-						path.removeStreetPart (part);
+					if (upperCrossing != null) {
+						upperCrossing.removeStreetPart (part);
 					}
 
 					// second part is inserted (if it has size/width/height)
@@ -192,8 +192,8 @@ public class StreetManager : MonoBehaviour {
 							, part.StreetLength, part.StreetWidth, part.GridHeight, part.GridWidth);
 						crossing.addStreetPart (newPart, false);
 						parts.Add (newPart);
-						if (path != null) {
-							path.addStreetPart (newPart, true);
+						if (upperCrossing != null) {
+							upperCrossing.addStreetPart (newPart, true);
 						}
 					}
 					// there has to be something wrong in the development process if this case occurs
@@ -357,8 +357,7 @@ public class StreetManager : MonoBehaviour {
 			} else {
 				sB = new int[]{ e.Bounds [0], bounds [1], e.Bounds [2], bounds [3] };
 			}
-			sB = StreetManagerUtil.getTotalIntersection (bounds, sB);
-			return sB;
+			return StreetManagerUtil.getTotalIntersection (bounds, sB);
 		}
 		return null;
 	}

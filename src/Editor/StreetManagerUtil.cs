@@ -73,11 +73,11 @@ public class StreetManagerUtil {
 		for (int i = 0; i < gridTransform.childCount; i++) {
 			Transform child = gridTransform.GetChild (i);
 			string[] nameParts = child.name.Split ("_".ToCharArray ());
-			int test;
+			int tileNumber;
 			// check whether child belongs to this part
-			if (nameParts.Length == 2 && nameParts [0].Equals (parentPart.UniqueName) && int.TryParse (nameParts [1], out test)) {
+			if (nameParts.Length == 2 && nameParts [0].Equals (parentPart.UniqueName) && int.TryParse (nameParts [1], out tileNumber)) {
 				// insert child at correct position in parts list (before the first with a higher number in its name)
-				int index = parts.FindIndex (p => int.Parse (p.name.Split ("_".ToCharArray ()) [1]) > test);
+				int index = parts.FindIndex (p => int.Parse (p.name.Split ("_".ToCharArray ()) [1]) > tileNumber);
 				parts.Insert (index < 0 ? parts.Count : index, child.gameObject);
 			}
 		}

@@ -105,18 +105,18 @@ public class CrossingBuilder : MonoBehaviour
         CrossingEdge[] crossingEdges = FindObjectsOfType<CrossingEdge>();
         foreach (CrossingEdgeProperties targetCEP in gsr.getCurrentGridState().CrossingEdges)
         {
-            foreach (CrossingEdge id in crossingEdges)
+            foreach (CrossingEdge crossingEdge in crossingEdges)
             {
-                if (targetCEP.IsSameOf(id.properties))
+                if (targetCEP.IsSameOf(crossingEdge.properties))
                 {
-                    id.properties.CopyFrom(targetCEP);
-                    if (id.properties.priority == 10)
+                    crossingEdge.properties.CopyFrom(targetCEP);
+                    if (crossingEdge.properties.priority == 10)
                     {
-                        id.DisableEdge(true);
+                        crossingEdge.DisableEdge(true);
                     }
                     else
                     {
-                        id.EnableEdge(true);
+                        crossingEdge.EnableEdge(true);
                     }
                  }
 
@@ -227,28 +227,28 @@ public class CrossingBuilder : MonoBehaviour
                     }
                 }
 
-                bool noEntranceTaken = false;
-                bool noExitTaken = false;
+                bool entranceMarked = false;
+                bool exitMarked = false;
                 foreach (GameObject marker in dragMarkers)
                 {
                     Vector3 markerLocation = marker.transform.position;
                     if (markerLocation.x == entrance.x && markerLocation.y == entrance.y)
                     {
-                        noEntranceTaken = true;
+                        entranceMarked = true;
                     }
 
                     if (markerLocation.x == exit.x && markerLocation.y == exit.y)
                     {
-                        noExitTaken = true;
+                        exitMarked = true;
                     }
 
-                    if (noEntranceTaken && noExitTaken)
+                    if (entranceMarked && exitMarked)
                     {
                         break;
                     }
                 }
 
-                if (!noEntranceTaken)
+                if (!entranceMarked)
                 {
                     GameObject go = UnityEngine.Object.Instantiate(dragMarker);
                     go.transform.position = new Vector3(entrance.x, entrance.y, -1);
@@ -259,7 +259,7 @@ public class CrossingBuilder : MonoBehaviour
                     ced.entrance = true;
                 }
 
-                if (!noExitTaken)
+                if (!exitMarked)
                 {
                     GameObject go = UnityEngine.Object.Instantiate(dragMarker);
                     go.transform.position = new Vector3(exit.x, exit.y, -1);
@@ -609,12 +609,12 @@ public class CrossingBuilder : MonoBehaviour
         bool collisionStart = false;
         bool collisionGoal = false;
 
-        foreach (CrossingConnection zhis in alreadyTaken)
+        foreach (CrossingConnection taken in alreadyTaken)
         {
-            if (zhis.start == conn.start || zhis.goal == conn.goal)
+            if (taken.start == conn.start || taken.goal == conn.goal)
             {
-                collisionStart = (zhis.start == conn.start);
-                collisionGoal = (zhis.goal == conn.goal);
+                collisionStart = (taken.start == conn.start);
+                collisionGoal = (taken.goal == conn.goal);
                 noCollision = false;
                 break;
             }
@@ -629,11 +629,11 @@ public class CrossingBuilder : MonoBehaviour
 
         if (collisionStart)
         {
-            foreach (CrossingConnection zhis in alreadyTaken)
+            foreach (CrossingConnection taken in alreadyTaken)
             {
-                if (zhis.start == conn.start && zhis.goal != conn.goal)
+                if (taken.start == conn.start && taken.goal != conn.goal)
                 {
-                    allow = zhis.goal.properties.HasSameTrafficElements(conn.goal.properties);
+                    allow = taken.goal.properties.HasSameTrafficElements(conn.goal.properties);
                     if (allow)
                     {
                         break;
@@ -650,11 +650,11 @@ public class CrossingBuilder : MonoBehaviour
         if (collisionGoal)
         {
             allow = false;
-            foreach (CrossingConnection zhis in alreadyTaken)
+            foreach (CrossingConnection taken in alreadyTaken)
             {
-                if (zhis.goal == conn.goal && zhis.start != conn.start)
+                if (taken.goal == conn.goal && taken.start != conn.start)
                 {
-                    allow = zhis.start.properties.HasSameTrafficElements(conn.start.properties);
+                    allow = taken.start.properties.HasSameTrafficElements(conn.start.properties);
                     if (allow)
                     {
                         break;

@@ -354,12 +354,12 @@ public class Crossing : RouteElement
             MeshRenderer renderer = crossingDrawObject.AddComponent<MeshRenderer>();
             renderer.material = GameObject.Find(StreetRepository.STREET_REPOSITORY_NAME).GetComponent<StreetRepository>().crossingMaterial;
         }
-        MeshFilter mesh = crossingDrawObject.GetComponent<MeshFilter>();
-        if (mesh == null)
+        MeshFilter meshFilter = crossingDrawObject.GetComponent<MeshFilter>();
+        if (meshFilter == null)
         {
-            mesh = crossingDrawObject.AddComponent<MeshFilter>();
+            meshFilter = crossingDrawObject.AddComponent<MeshFilter>();
         }
-        return mesh.mesh;
+        return meshFilter.mesh;
     }
 
     /// <summary>
