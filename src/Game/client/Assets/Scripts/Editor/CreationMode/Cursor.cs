@@ -103,24 +103,24 @@ public class Cursor : MonoBehaviour {
         foreach (RouteElement routeElement in this.streetManager.RouteElements) {
             if (routeElement is StreetPart) {
                 StreetPart routedStreet = (StreetPart)routeElement;
-                int[] cursorBounds = routedStreet.Bounds;
+                int[] streetBounds = routedStreet.Bounds;
                 if (hasPreview && routedStreet != previewStreet) {
-                    bool isOnDifferentDirection = routedStreet.horizontal () == this.previewStreet.horizontal ();
-                    if (isOnDifferentDirection) {
+                    bool isParallel = routedStreet.horizontal () == this.previewStreet.horizontal ();
+                    if (isParallel) {
                         bool isOnSameColumn;
                         if (routedStreet.horizontal ()) {
-                            isOnSameColumn = (bounds [1] > cursorBounds [1] && bounds [1] < cursorBounds [1] + cursorBounds [3]) || (cursorBounds [1] > bounds [1] && cursorBounds [1] < bounds [1] + bounds [3]);
+                            isOnSameColumn = (bounds [1] > streetBounds [1] && bounds [1] < streetBounds [1] + streetBounds [3]) || (streetBounds [1] > bounds [1] && streetBounds [1] < bounds [1] + bounds [3]);
                         } else {
-                            isOnSameColumn = (bounds [0] > cursorBounds [0] && bounds[0] < cursorBounds [0] + cursorBounds [2]) || (cursorBounds[0] > bounds[0] && cursorBounds[0] < bounds[0] + bounds[2]);
+                            isOnSameColumn = (bounds [0] > streetBounds [0] && bounds[0] < streetBounds [0] + streetBounds [2]) || (streetBounds[0] > bounds[0] && streetBounds[0] < bounds[0] + bounds[2]);
                         }
                         if (isOnSameColumn) {
                             bool isUnreachable;
                             int horizontalUnreachableDistance = 1;
                             int verticalUnreachableDistance = 1;
                             if (routedStreet.horizontal ()) {
-                                isUnreachable = (bounds [0] > cursorBounds [0] && bounds[0] - horizontalUnreachableDistance <= cursorBounds[0] + cursorBounds[2]) || (bounds [0] < cursorBounds [0] && !(cursorBounds [0] - horizontalUnreachableDistance > bounds [0] + bounds [2]));
+                                isUnreachable = (bounds [0] > streetBounds [0] && bounds[0] - horizontalUnreachableDistance <= streetBounds[0] + streetBounds[2]) || (bounds [0] < streetBounds [0] && !(streetBounds [0] - horizontalUnreachableDistance > bounds [0] + bounds [2]));
                             } else {
-                                isUnreachable = (bounds [1] > cursorBounds [1] && bounds [1] - verticalUnreachableDistance <= cursorBounds [1] + cursorBounds [3]) || (bounds [1] < cursorBounds [1] && !(cursorBounds [1] - verticalUnreachableDistance > bounds [1] + bounds [3]));
+                                isUnreachable = (bounds [1] > streetBounds [1] && bounds [1] - verticalUnreachableDistance <= streetBounds [1] + streetBounds [3]) || (bounds [1] < streetBounds [1] && !(streetBounds [1] - verticalUnreachableDistance > bounds [1] + bounds [3]));
                             }
                             if (isUnreachable) {
                                 return false;
@@ -128,9 +128,9 @@ public class Cursor : MonoBehaviour {
                         }
                     }
                 } else {
-                    bool isOnSomeRow = (bounds[1] >= cursorBounds [1] && bounds [1] <= cursorBounds [1] + cursorBounds [3]) || (cursorBounds [1] >= bounds [1] && !( cursorBounds [1] > bounds [1] + bounds [3]));
-                    bool isOnSameColumn = (bounds[0] >= cursorBounds[0] && bounds[0] <= cursorBounds[0] + cursorBounds[2]) || (cursorBounds[0] >= bounds[0] && !(cursorBounds[0] > bounds[0] + bounds[2]));
-                    if (isOnSomeRow) {
+                    bool isOnSameRow = (bounds[1] >= streetBounds [1] && bounds [1] <= streetBounds [1] + streetBounds [3]) || (streetBounds [1] >= bounds [1] && !( streetBounds [1] > bounds [1] + bounds [3]));
+                    bool isOnSameColumn = (bounds[0] >= streetBounds[0] && bounds[0] <= streetBounds[0] + streetBounds[2]) || (streetBounds[0] >= bounds[0] && !(streetBounds[0] > bounds[0] + bounds[2]));
+                    if (isOnSameRow) {
                         if (isOnSameColumn) {
                             return false;
                         }
@@ -359,7 +359,7 @@ public class Cursor : MonoBehaviour {
         foreach (RouteElement routeElement in this.streetManager.RouteElements) {
             if (routeElement is StreetPart) {
                 StreetPart streetPart = routeElement as StreetPart;
-                StreetPart newStreetPart = streetPart as StreetPart;
+                StreetPart newStreetPart = streetPart;
                 newStreetPart.Lower = streetPart.Lower;
                 newStreetPart.Upper = streetPart.Upper;
                 if (newStreetPart.Lower != null) {
@@ -367,7 +367,7 @@ public class Cursor : MonoBehaviour {
                         Crossing existingCrossing = roadNetwork [roadNetwork.IndexOf (newStreetPart.Lower)] as Crossing;
                         existingCrossing.addStreetPart (newStreetPart, false);
                     } else {
-                        Crossing crossing = newStreetPart.Lower as Crossing;
+                        Crossing crossing = newStreetPart.Lower;
                         crossing.addStreetPart (newStreetPart, false);
                         roadNetwork.Add (crossing);
                     }
@@ -377,7 +377,7 @@ public class Cursor : MonoBehaviour {
                         Crossing existingCrossing = roadNetwork [roadNetwork.IndexOf (newStreetPart.Upper)] as Crossing;
                         existingCrossing.addStreetPart(newStreetPart, true);
                     } else {
-                        Crossing crossing = newStreetPart.Upper as Crossing;
+                        Crossing crossing = newStreetPart.Upper;
                         crossing.addStreetPart (newStreetPart, true);
                         roadNetwork.Add (crossing);
                     }
@@ -432,14 +432,14 @@ public class Cursor : MonoBehaviour {
 
                 Vector2 prevSize = this.cellSize;
                 if (this.currentCursorPosition.x - this.magneticPos[0] != 0) {
-                    float width = (this.currentCursorPosition.x - this.magneticPos [0]) / Mathf.Abs (this.currentCursorPosition.x - this.magneticPos [0]);
-                    prevSize = new Vector2 ((Mathf.Abs (this.currentCursorPosition.x - this.magneticPos [0]) + this.startingCellSize.x) * width, prevSize.y);
+                    float signX = (this.currentCursorPosition.x - this.magneticPos [0]) / Mathf.Abs (this.currentCursorPosition.x - this.magneticPos [0]);
+                    prevSize = new Vector2 ((Mathf.Abs (this.currentCursorPosition.x - this.magneticPos [0]) + this.startingCellSize.x) * signX, prevSize.y);
                 } else {
                     prevSize = new Vector2 (this.startingCellSize.x, prevSize.y);
                 }
                 if (this.currentCursorPosition.y - this.magneticPos[1] != 0) {
-                    float height = (this.currentCursorPosition.y - this.magneticPos [1]) / Mathf.Abs (this.currentCursorPosition.y - this.magneticPos [1]);
-                    prevSize = new Vector2(prevSize.x,(Mathf.Abs (this.currentCursorPosition.y - this.magneticPos [1]) + this.startingCellSize.y) * height);
+                    float signY = (this.currentCursorPosition.y - this.magneticPos [1]) / Mathf.Abs (this.currentCursorPosition.y - this.magneticPos [1]);
+                    prevSize = new Vector2(prevSize.x,(Mathf.Abs (this.currentCursorPosition.y - this.magneticPos [1]) + this.startingCellSize.y) * signY);
                 } else {
                     prevSize = new Vector2(prevSize.x,this.startingCellSize.y);
                 }
