@@ -205,10 +205,10 @@ public class EditorEdge : MonoBehaviour
 		}
 		if (texture.gameObject.activeInHierarchy)
 		{
-			TextMesh twinkleText = texture.GetComponentInChildren<TextMesh>();
-			if (twinkleText != null)
+			TextMesh speedText = texture.GetComponentInChildren<TextMesh>();
+			if (speedText != null)
 			{
-				twinkleText.text = properties.maxSpeed.ToString();
+				speedText.text = properties.maxSpeed.ToString();
 			}
 		}
 
@@ -248,9 +248,9 @@ public class EditorEdge : MonoBehaviour
 
 	private bool NodeExists(Transform node)
 	{
-		foreach (Transform transform in containedNodes)
+		foreach (Transform containedNode in containedNodes)
 		{
-			if (Vector3.Distance(transform.position, node.position) < 0.1f)
+			if (Vector3.Distance(containedNode.position, node.position) < 0.1f)
 			{
 				return true;
 			}

@@ -45,7 +45,6 @@ public class TrafficSignAdder : MonoBehaviour
                         return;
                     }
 
-                    long id = 0;
                     string uniqueIdName = hit.transform.name.Split("_".ToCharArray())[0];
                     foreach (RouteElement part in repo.getCurrentGridState().RouteElements)
                     {

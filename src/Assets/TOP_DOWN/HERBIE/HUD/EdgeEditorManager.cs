@@ -244,8 +244,8 @@ public class EdgeEditorManager : MonoBehaviour {
         if(!NoneSelected() && editorManager != null)
             editorManager.SaveUndoState();
         
-        EditorEdge[] trget = GetSelected();
-        foreach(EditorEdge e in trget)
+        EditorEdge[] target = GetSelected();
+        foreach(EditorEdge e in target)
         {
             e.SwitchDirection();
         }
@@ -348,30 +348,30 @@ public class EdgeEditorManager : MonoBehaviour {
 
     private EditorEdge[] ExpandSelectionThroughZebraCrossings(EditorEdge[] source)
     {
-        List<EditorEdge> evol = new List<EditorEdge>(source);
+        List<EditorEdge> expanded = new List<EditorEdge>(source);
         
         foreach(EditorEdge e in source)
         {
             EditorEdge curr = e;
             while((curr = FindNext(curr)) != null)
             {
-                if (!evol.Contains(curr))
-                    evol.Add(curr);
+                if (!expanded.Contains(curr))
+                    expanded.Add(curr);
                 else
                     break;
             }
             curr = e;
             while ((curr =FindPrev(curr)) != null)
             {
-                if (!evol.Contains(curr))
-                    evol.Add(curr);
+                if (!expanded.Contains(curr))
+                    expanded.Add(curr);
                 else
                     break;
             }
         }
-        selection = evol;
+        selection = expanded;
 
-        return evol.ToArray();
+        return expanded.ToArray();
     }
 
     private void ExpandDeselctionThroughZebraCrossings(EditorEdge target)
