@@ -282,7 +282,7 @@ public class Crossing : RouteElement
     {
         if (counter >= sidewalkObjects.Count)
         {
-            GameObject o = (GameObject)Object.Instantiate(sidewalkPrefab);
+            GameObject o = Object.Instantiate(sidewalkPrefab);
             o.transform.parent = grid.transform;
             sidewalkObjects.Add(o);
         }
@@ -354,12 +354,12 @@ public class Crossing : RouteElement
             MeshRenderer renderer = crossingDrawObject.AddComponent<MeshRenderer>();
             renderer.material = GameObject.Find(StreetRepository.STREET_REPOSITORY_NAME).GetComponent<StreetRepository>().crossingMaterial;
         }
-        MeshFilter mesh = crossingDrawObject.GetComponent<MeshFilter>();
-        if (mesh == null)
+        MeshFilter meshFilter = crossingDrawObject.GetComponent<MeshFilter>();
+        if (meshFilter == null)
         {
-            mesh = crossingDrawObject.AddComponent<MeshFilter>();
+            meshFilter = crossingDrawObject.AddComponent<MeshFilter>();
         }
-        return mesh.mesh;
+        return meshFilter.mesh;
     }
 
     /// <summary>

@@ -45,7 +45,6 @@ public class TrafficSignAdder : MonoBehaviour
                         return;
                     }
 
-                    long id = 0;
                     string uniqueIdName = hit.transform.name.Split("_".ToCharArray())[0];
                     foreach (RouteElement part in repo.getCurrentGridState().RouteElements)
                     {
@@ -98,7 +97,7 @@ public class TrafficSignAdder : MonoBehaviour
 
     public void AddSignPlaceHolder(TrafficSignButton source, Vector3 position, Direction facingDirection)
     {
-        GameObject go = (GameObject)Instantiate(placeHolderPrefab);
+        GameObject go = Instantiate(placeHolderPrefab);
         TrafficSignPlaceHolder placeholder = go.GetComponent<TrafficSignPlaceHolder>();
         placeholder.manager = buttonManager;
 
