@@ -10,7 +10,7 @@ namespace Host
 
         public static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0, float z = 0)
         {
-            GameObject go = parent != null && parent.gameObject.isAssetInternal() ? Engine.Prefab(name) : new GameObject(name);
+            GameObject go = parent != null && Engine.IsAsset(parent.gameObject) ? Engine.Prefab(name) : new GameObject(name);
             if (parent != null)
             {
                 go.transform.parent = parent;
@@ -104,10 +104,5 @@ namespace Host
             Text("Text", go.transform, text);
             return go.AddComponent<ToolTipBox>();
         }
-    }
-
-    static class AssetCheck
-    {
-        public static bool isAssetInternal(this GameObject go) { return Engine.IsAsset(go); }
     }
 }
