@@ -103,7 +103,7 @@ namespace Host
             PositionSwitcher slide = root.AddComponent<PositionSwitcher>();
             slide.switchOnTranslationDelta = new Vector2(0, -20);
             slide.listenToMouseEvents = false;
-            slide.isOn = PlayerPrefs.GetInt("ShowSummary", 0) != 0;
+            slide.isOn = PlayerPrefs.GetInt(EditorModeManager.SHOW_SUMMARY, 0) != 0;
             root.AddComponent<RemotePositionSwitcherControl>();
 
             GameObject managerObject = Make.Obj("MainMenuManager", root.transform);

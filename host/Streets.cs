@@ -60,7 +60,7 @@ namespace Host
         static GameObject StreetTile(string name, int width, int length, string paths)
         {
             GameObject tile = Make.Prefab(name);
-            tile.tag = "Street";
+            tile.tag = GlobalSceneManager.STREET_TAG;
             tile.AddComponent<MeshFilter>();
             tile.AddComponent<MeshRenderer>().sharedMaterial = Make.Material(name, Color.gray);
             tile.AddComponent<BoxCollider>().size = new Vector3(length, width, 0.1f);
