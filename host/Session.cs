@@ -37,22 +37,22 @@ namespace Host
             int space = line.IndexOf(' ');
             string cmd = space < 0 ? line : line.Substring(0, space);
             string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
-            string[] a = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] args = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             switch (cmd)
             {
-                case "frames": Engine.Frames(int.Parse(a[0])); break;
+                case "frames": Engine.Frames(int.Parse(args[0])); break;
                 case "key": Controls.Press(Key(rest)); Engine.Frames(2); break;
                 case "hold": Hold(rest, true); Engine.Frame(); break;
                 case "release": Hold(rest, false); Engine.Frame(); break;
-                case "mouse": Controls.SetMouse(F(a[0]), F(a[1])); Engine.Frame(); break;
-                case "scroll": Controls.Scroll(F(a[0])); Engine.Frame(); break;
-                case "drag": Drag(F(a[0]), F(a[1]), F(a[2]), F(a[3]), a.Length > 4 ? int.Parse(a[4]) : 0); break;
+                case "mouse": Controls.SetMouse(F(args[0]), F(args[1])); Engine.Frame(); break;
+                case "scroll": Controls.Scroll(F(args[0])); Engine.Frame(); break;
+                case "drag": Drag(F(args[0]), F(args[1]), F(args[2]), F(args[3]), args.Length > 4 ? int.Parse(args[4]) : 0); break;
                 case "click": Click(rest); break;
                 case "button": Button(rest); break;
                 case "type": Type(rest); break;
-                case "touch": Controls.QueueTouches(Touches(F(a[0]), F(a[1]), F(a[0]), F(a[1]), 0)); Engine.Frames(3); break;
-                case "swipe": Controls.QueueTouches(Touches(F(a[0]), F(a[1]), F(a[2]), F(a[3]), 5)); Engine.Frames(8); break;
-                case "tilt": Controls.Tilt(F(a[0])); Engine.Frame(); break;
+                case "touch": Controls.QueueTouches(Touches(F(args[0]), F(args[1]), F(args[0]), F(args[1]), 0)); Engine.Frames(3); break;
+                case "swipe": Controls.QueueTouches(Touches(F(args[0]), F(args[1]), F(args[2]), F(args[3]), 5)); Engine.Frames(8); break;
+                case "tilt": Controls.Tilt(F(args[0])); Engine.Frame(); break;
                 case "show": Output.Write(Show()); break;
                 case "tree": Output.Write(Tree(rest)); break;
                 case "quit": Application.Quit(); return false;
