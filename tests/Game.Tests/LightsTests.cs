@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Traffic-light programs on level 6 (J9), buildings and objectives on level 7 (J10).</summary>
+    /// <summary>Traffic-light programs on level 6, buildings and objectives on level 7.</summary>
     public class LightsTests
     {
         // a click of the mouse on the grid at this world point

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Lane paths on level 3 (J7) and crossing connections on level 4 (J8).</summary>
+    /// <summary>Lane paths on level 3 and crossing connections on level 4.</summary>
     public class PathsTests
     {
         static EditorEdge[] Edges(string part) { return Object.FindObjectsOfType<EditorEdge>().Where(e => e.name.StartsWith(part + "-E")).ToArray(); }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The player main menu on level 10 (J19): language, name, Play, the map by id and key, the next map.</summary>
+    /// <summary>The player main menu on level 10: language, name, Play, the map by id and key, the next map.</summary>
     public class PlayerMenuTests
     {
         [Fact]

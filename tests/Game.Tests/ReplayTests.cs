@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The replay of a recorded session on level 9 (J18).</summary>
+    /// <summary>The replay of a recorded session on level 9.</summary>
     public class ReplayTests
     {
         /// <summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The ride on level 8 (J12), its objectives (J13) and the player monitor (J14).</summary>
+    /// <summary>The ride on level 8, its objectives and the player monitor.</summary>
     public class RideTests
     {
         /// <summary>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The telemetry (J15), the session analysis (J16) and the theory questions (J17) on levels 8 and 11.</summary>
+    /// <summary>The telemetry, the session analysis and the theory questions on levels 8 and 11.</summary>
     public class TelemetryTests : System.IDisposable
     {
         /// <summary>The back end of a test, that outlives a run (as one server serves the editor and the players).</summary>

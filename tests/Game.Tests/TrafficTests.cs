@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The traffic simulation (J11): Play on level 5, the same traffic on level 11.</summary>
+    /// <summary>The traffic simulation: Play on level 5, the same traffic on level 11.</summary>
     public class TrafficTests
     {
         /// <summary>A cross of two streets, with a light at the entrance of the lower eastbound lane (its state string), opened in Play.</summary>
