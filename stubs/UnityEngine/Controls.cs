@@ -84,7 +84,7 @@ namespace UnityEngine.StandIn
                 // as Unity's SendMouseEvents: the depth between the clip planes, along the ray (unbounded across z)
                 Ray ray = cam.ScreenPointToRay(m);
                 float distance = Mathf.Approximately(0f, ray.direction.z) ? Mathf.Infinity : Mathf.Abs((cam.farClipPlane - cam.nearClipPlane) / ray.direction.z);
-                if (Physics.Raycast(ray, out hit, distance, cam.cullingMask & ~(1 << 2)))
+                if (Physics.Raycast(ray, out hit, distance, cam.cullingMask & Physics.DefaultRaycastLayers))
                     return hit.collider.gameObject;
             }
             return null;
