@@ -90,7 +90,7 @@ namespace Game.Tests
         [Fact]
         public void StandingStillWarnsAndReportsMMAndTheGoalCompletesTheLevel()
         {
-            TrafficVehicle bike = Ride(server: true);
+            Ride(server: true);
             Game.Run("frames 500");
             Assert.Contains("MustMoveWarning: WEITERFAHREN", Shown());
             Assert.Equal(new[] { "SMM", "PU" }, Events());
