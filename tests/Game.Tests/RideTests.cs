@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The ride on level 8 (J12), its objectives (J13) and the player monitor (J14).</summary>
+    /// <summary>The ride on level 8, its objectives and the player monitor.</summary>
     public class RideTests
     {
         /// <summary>
@@ -90,7 +90,7 @@ namespace Game.Tests
         [Fact]
         public void StandingStillWarnsAndReportsMMAndTheGoalCompletesTheLevel()
         {
-            TrafficVehicle bike = Ride(server: true);
+            Ride(server: true);
             Game.Run("frames 500");
             Assert.Contains("MustMoveWarning: WEITERFAHREN", Shown());
             Assert.Equal(new[] { "SMM", "PU" }, Events());
