@@ -94,7 +94,7 @@ public class PlayerScenario : MonoBehaviour
     {
         if (targetPath.Count > 0)
         {
-            GameObject marker = (GameObject)Instantiate(markerPrefab,
+            GameObject marker = Instantiate(markerPrefab,
                                                         graph.GetNodePosition(targetPath[0]), Quaternion.identity);
             PlayerObjective ob = marker.GetComponent<PlayerObjective>();
 

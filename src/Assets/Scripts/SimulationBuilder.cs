@@ -707,7 +707,7 @@ public class SimulationBuilder : MonoBehaviour {
 	//Método que constroi as placas de trânsito
 	private void BuildTrafficSigns() {
 		foreach (TrafficSign t in current.TrafficSigns) {
-			GameObject sign = (GameObject)Instantiate (trafficSignsParent.FindChild(t.SignName).gameObject);
+			GameObject sign = Instantiate (trafficSignsParent.FindChild(t.SignName).gameObject);
 			sign.transform.position = Convert2D (t.Position);
 			float angle = 0;
 			switch (t.FacingDirection)
@@ -766,7 +766,7 @@ public class SimulationBuilder : MonoBehaviour {
 			}
 
 
-			GameObject newTL = (GameObject)Instantiate (prefab);
+			GameObject newTL = Instantiate (prefab);
 			Vector3 posInstantiate = pos;
 			posInstantiate.y = 0;
 			newTL.transform.position = posInstantiate;

@@ -114,11 +114,11 @@ public class CameraFly : MonoBehaviour
             maxPos.z = minZ;
         if (GetComponent<Camera>().orthographic == false)
         {
-            transform.position = new Vector3((float)maxPos.x, transform.position.y, (float)maxPos.z);
+            transform.position = new Vector3(maxPos.x, transform.position.y, maxPos.z);
         }
         else
         {
-            transform.position = new Vector3((float)maxPos.x, 20f, (float)maxPos.z);
+            transform.position = new Vector3(maxPos.x, 20f, maxPos.z);
         }
     }
 }
