@@ -75,9 +75,9 @@ public class SimulationBuilder : MonoBehaviour {
 				FindObjectOfType<TrafficGenerator> ().maxNonPedestrians = 17;
 			}
 		} else if (DataLogic.SceneID == 138) {
-			var s = FindObjectsOfType<TrafficLightSystem> ();
-			foreach (var q in s) {
-				q.ticksPerSecond *= 0.65f;
+			var lights = FindObjectsOfType<TrafficLightSystem> ();
+			foreach (var trafficLight in lights) {
+				trafficLight.ticksPerSecond *= 0.65f;
 			}
 		}
 
@@ -143,15 +143,15 @@ public class SimulationBuilder : MonoBehaviour {
 		//Loop que localiza o objetivo de cada posição no estado carregado e o marca no grafo.
 
 		for (int i = 0; i < current.PlayerObjectives.Count; i++) {
-			int num = (int)(current.PlayerObjectives [i].z);
-			--num;
+			int objectiveIndex = (int)(current.PlayerObjectives [i].z);
+			--objectiveIndex;
 			//Converte o vetor que estava em coordenadas 2D (x, z, ordem desse nó)
 			//para coordenadas 3D
 			Vector3 pos = Convert (current.PlayerObjectives [i]);
 			pos.y = 0;
 
 			//acha o nó no grafo na posição correta e marca como objetivo
-			graph.SetObjectiveID (FindNodeAtPosition (pos), "PS" + num);
+			graph.SetObjectiveID (FindNodeAtPosition (pos), "PS" + objectiveIndex);
 		}
 
 		FindObjectOfType<ObjectiveListBuilder> ().BuildList ();
@@ -326,7 +326,7 @@ public class SimulationBuilder : MonoBehaviour {
 		}
 
 		//Acrescenta colliders temporários aos CRs com problema em seu collider
-		bool booly = false;
+		bool collidersAdded = false;
 		List<Collider> addedColliders = new List<Collider> ();
 		for(int i = 0; i < transform.childCount; i++) {
 			var child = transform.GetChild(i);
@@ -336,7 +336,7 @@ public class SimulationBuilder : MonoBehaviour {
 				newSize.z = 1f;
 				coll.size = newSize;
 				addedColliders.Add (coll);
-				booly = true;
+				collidersAdded = true;
 			}
 		}
 
@@ -362,7 +362,7 @@ public class SimulationBuilder : MonoBehaviour {
 		}
 
 		//Remove os colliders acrescentados acima
-		if (booly) {
+		if (collidersAdded) {
 			for (int i = 0; i < transform.childCount; i++) {
 				var child = transform.GetChild (i);
 				if (child.name.StartsWith ("CR") && addedColliders.Contains (child.GetComponent<Collider> ())) {
@@ -389,10 +389,10 @@ public class SimulationBuilder : MonoBehaviour {
 					for (int b = 0; b < crossingEdge2.InBetweenPositions.Count; b++) {
 						Vector3 p2 = new Vector3 (crossingEdge2.InBetweenPositions [b].x, 0, crossingEdge2.InBetweenPositions [b].y);
 						if (AreInSamePosition (p1, p2)) {
-							var get = crossingEdge2.InBetweenPositions [b];
-							get.x += 0.05f;
-							get.y += 0.05f;
-							crossingEdge2.InBetweenPositions [b] = get;
+							var shifted = crossingEdge2.InBetweenPositions [b];
+							shifted.x += 0.05f;
+							shifted.y += 0.05f;
+							crossingEdge2.InBetweenPositions [b] = shifted;
 						}
 					}
 				}
@@ -404,8 +404,8 @@ public class SimulationBuilder : MonoBehaviour {
 	//Usados somente na geração dos giftGame para compô-los no jogo.
 	private void RotateTrafficLightsUpwards() {
 		var tls = FindObjectsOfType<TrafficLightSystem> ();
-		foreach(var x in tls){
-			x.transform.RotateAround (x.transform.up, 45);
+		foreach(var trafficLight in tls){
+			trafficLight.transform.RotateAround (trafficLight.transform.up, 45);
 		}
 	}
 
@@ -638,54 +638,54 @@ public class SimulationBuilder : MonoBehaviour {
 	private void BuildNodes() {
 		//Começa pelas arestas
 		foreach (EdgeProperties p in edges) {
-			bool hasStart = true, hasGoal = true;
+			bool startMissing = true, goalMissing = true;
 
 			//Procura, antes, se já existe a posição de início e fim dela no grafo
 			for (int i = 0; i < graph.GetNodeCount (); i++) {
 				if (AreInSamePosition (graph.GetNodePosition (i), p.start)) {
-					hasStart = false;
+					startMissing = false;
 				}
 
 				if (AreInSamePosition (graph.GetNodePosition (i), p.goal)) {
-					hasGoal = false;
+					goalMissing = false;
 				}
 
 				//Se já determinou que os nós existem, não precisa mais iterar por eles
-				if (!hasStart && !hasGoal)
+				if (!startMissing && !goalMissing)
 					break;
 			}
 
 			//Caso faltou algum, acrescenta ao grafo e seta sua posição no espaço
-			if (hasStart) {
+			if (startMissing) {
 				AddNodeToPosition (p.start);
 			}
 
-			if (hasGoal) {
+			if (goalMissing) {
 				AddNodeToPosition (p.goal);
 			}
 		}
 
 		//Igual ao acima, porém agora, com as arestas de cruzamento
 		foreach (CrossingEdgeProperties p in crossingEdges) {
-			bool hasStart = true, hasGoal = true;
+			bool startMissing = true, goalMissing = true;
 
 			for (int i = 0; i < graph.GetNodeCount (); i++) {
 				if (AreInSamePosition (graph.GetNodePosition (i), p.startNode)) {
-					hasStart = false;
+					startMissing = false;
 				}
 				if (AreInSamePosition (graph.GetNodePosition (i), p.goalNode)) {
-					hasGoal = false;
+					goalMissing = false;
 				}
 
-				if (!hasStart && !hasGoal)
+				if (!startMissing && !goalMissing)
 					break;
 			}
 
-			if (hasStart) {
+			if (startMissing) {
 				AddNodeToPosition (p.startNode);
 			}
 
-			if (hasGoal) {
+			if (goalMissing) {
 				AddNodeToPosition (p.goalNode);
 			}
 
@@ -732,9 +732,9 @@ public class SimulationBuilder : MonoBehaviour {
 
 	//Método que adiciona os semáforos
 	private void BuildTrafficLights() {
-		int abc = 0;
+		int lightIndex = 0;
 		foreach (TrafficLightProperties p in current.TrafficLights) {
-			string nodeGroup = "TLG" + abc;
+			string nodeGroup = "TLG" + lightIndex;
 			Vector3 pos = Convert (p.position);
 			int node = FindNodeAtPosition (pos);
 			if (node == -1 || graph.GetOutgoingEdges (node).Count == 0) { continue; }
@@ -785,7 +785,7 @@ public class SimulationBuilder : MonoBehaviour {
 			script.stateString = p.stateString;
 			script.nodeGroup = nodeGroup;
 		
-			abc++;
+			lightIndex++;
 		}
 	}
 
@@ -957,9 +957,9 @@ public class SimulationBuilder : MonoBehaviour {
 
 	//Rotaciona um vetor 90 graus no eixo y equivalendo a uma rotação em z;
 	private Vector3 Convert(Vector3 original){
-		float newY = original.y;
+		float originalY = original.y;
 		original.y = -original.z;
-		original.z = -newY;
+		original.z = -originalY;
 		original.z -= 1;
 		return original;
 	}
