@@ -727,14 +727,14 @@ public class CompiledGraph : MonoBehaviour {
 	}
 	
 	public List<int> GetOutgoingOfType(VehicleType vType, int nodeIndex){
-		List<int> ranking = new List<int>();
+		List<int> edgesOfType = new List<int>();
 		foreach(int possibleEdge in GetOutgoingEdges(nodeIndex)){
 			if(!e_blocked[possibleEdge]
 			   && AllowsVehicleType(vType, possibleEdge)){
-				ranking.Add(possibleEdge);
+				edgesOfType.Add(possibleEdge);
 			}
 		}
-		return ranking;
+		return edgesOfType;
 	}
 
 	public List<int> GetGroupNodes(string groupName){

@@ -82,35 +82,35 @@ public class TrafficGenerator : MonoBehaviour {
 			if (accepted && graph.GetOutgoingEdges(i).Count > 0) {
 				//cluster ahead
 				float clusterAhead = 0f;
-				int aheadCounter = graph.GetOutgoingEdges(i)[0];
-				int aheadOrigin = aheadCounter;
-				clusterAhead = graph.GetEdgeLength(aheadCounter);
+				int clusterEdge = graph.GetOutgoingEdges(i)[0];
+				int aheadOrigin = clusterEdge;
+				clusterAhead = graph.GetEdgeLength(clusterEdge);
 				int counter = 256;
-				while (counter-->0 && graph.GetOutgoingEdges(graph.GetGoalNode(aheadCounter)).Count > 0 && string.IsNullOrEmpty(graph.GetIntersectionGroup(graph.GetOutgoingEdges(graph.GetGoalNode(aheadCounter))[0]))) {
-					aheadCounter = graph.GetOutgoingEdges(graph.GetGoalNode(aheadCounter))[0];
-					if (aheadCounter == aheadOrigin) {
+				while (counter-->0 && graph.GetOutgoingEdges(graph.GetGoalNode(clusterEdge)).Count > 0 && string.IsNullOrEmpty(graph.GetIntersectionGroup(graph.GetOutgoingEdges(graph.GetGoalNode(clusterEdge))[0]))) {
+					clusterEdge = graph.GetOutgoingEdges(graph.GetGoalNode(clusterEdge))[0];
+					if (clusterEdge == aheadOrigin) {
 						break;
 					}
-					clusterAhead += graph.GetEdgeLength(aheadCounter);
+					clusterAhead += graph.GetEdgeLength(clusterEdge);
 				}
 				//check behind
-				aheadCounter = graph.GetOutgoingEdges(i)[0];
+				clusterEdge = graph.GetOutgoingEdges(i)[0];
 				counter = 256;
-				while (counter-->0 && graph.GetIncomingEdges(graph.GetStartNode(aheadCounter)).Count > 0 && string.IsNullOrEmpty(graph.GetIntersectionGroup(graph.GetIncomingEdges(graph.GetStartNode(aheadCounter))[0]))) {
-					aheadCounter = graph.GetIncomingEdges(graph.GetStartNode(aheadCounter))[0];
-					if (aheadCounter == aheadOrigin) {
+				while (counter-->0 && graph.GetIncomingEdges(graph.GetStartNode(clusterEdge)).Count > 0 && string.IsNullOrEmpty(graph.GetIntersectionGroup(graph.GetIncomingEdges(graph.GetStartNode(clusterEdge))[0]))) {
+					clusterEdge = graph.GetIncomingEdges(graph.GetStartNode(clusterEdge))[0];
+					if (clusterEdge == aheadOrigin) {
 						break;
 					}
-					clusterAhead += graph.GetEdgeLength(aheadCounter);
+					clusterAhead += graph.GetEdgeLength(clusterEdge);
 				}
-				aheadCounter = graph.GetOutgoingEdges(i)[0];
+				clusterEdge = graph.GetOutgoingEdges(i)[0];
 				//either enough for a pedestrian or a car
 				bool isAccepted = false;
-				if (graph.OnlyPedestrians(aheadCounter)) {
+				if (graph.OnlyPedestrians(clusterEdge)) {
 					isAccepted = clusterAhead>= distanceBetweenPedestrians;
 				}
 				else {
-					isAccepted = clusterAhead >= (graph.AllowsVehicleType(VehicleType.Tram, aheadCounter) ? distanceBetweenTrams : distanceBetweenCars);
+					isAccepted = clusterAhead >= (graph.AllowsVehicleType(VehicleType.Tram, clusterEdge) ? distanceBetweenTrams : distanceBetweenCars);
 				}
 				if (isAccepted) { //at least one pedestrian possible but we might just not be able to make this node visible
 					entrances.Add(i);
@@ -135,8 +135,7 @@ public class TrafficGenerator : MonoBehaviour {
 	
 	private bool IsBehindPlayer(int node) {
 		Vector3 pos = graph.GetNodePosition(node);
-		bool res = Vector3.Angle(transform.forward, transform.position - pos) < 105f;
-		return res;
+		return Vector3.Angle(transform.forward, transform.position - pos) < 105f;
 	}
 	
 	void Update () {
@@ -343,11 +342,11 @@ public class TrafficGenerator : MonoBehaviour {
 	
 	private void ActivateNextVehicle() {
 		float next = -1;
-		float index;
+		float activationTime;
 		foreach (var key in activationQueue.Keys) {
-			index = (float)key;
-			if (next==-1 || index<next) {
-				next = index;
+			activationTime = key;
+			if (next==-1 || activationTime<next) {
+				next = activationTime;
 			}
 		}
 		if (next != -1 && next <= Time.time) {

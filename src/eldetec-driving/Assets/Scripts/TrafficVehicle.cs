@@ -717,8 +717,8 @@ public class TrafficVehicle : MonoBehaviour
         if (this.nextEdge == -1)
             return;
 
-        string nextIG = this.graph.GetIntersectionGroup(this.currentEdge);
-        if (!string.IsNullOrEmpty(nextIG))
+        string currentIG = this.graph.GetIntersectionGroup(this.currentEdge);
+        if (!string.IsNullOrEmpty(currentIG))
         {
             if (typeOfVehicle != VehicleType.Car)
             {

@@ -122,9 +122,9 @@ public class TrafficLightSystem : MonoBehaviour
             return;
         }
 
-        foreach (int edge in affectedNodes)
+        foreach (int node in affectedNodes)
         {
-            graph.SetNodeOpen(edge, true);
+            graph.SetNodeOpen(node, true);
         }
 
         nodesOpen = true;
@@ -137,9 +137,9 @@ public class TrafficLightSystem : MonoBehaviour
             return;
         }
 
-        foreach (int edge in affectedNodes)
+        foreach (int node in affectedNodes)
         {
-            graph.SetNodeOpen(edge, false);
+            graph.SetNodeOpen(node, false);
         }
         nodesOpen = false;
     }
