@@ -78,12 +78,12 @@ public class BikingController : MonoBehaviour {
 
   void ReadTouchInput() {
     hInput = 0.0F;
-    bool turned = true;
+    bool readSwipes = true;
     foreach (TouchHandSignal t in signals) {
       if (t.IsTouchHandled())
-        turned = false;
+        readSwipes = false;
     }
-    if (turned ) {
+    if (readSwipes ) {
       foreach (Touch t in Input.touches) {
         if (t.phase == TouchPhase.Began) {
           touchStart = t.position;
@@ -128,7 +128,7 @@ public class BikingController : MonoBehaviour {
   void FixedUpdate() {
     rb.velocity = Vector3.zero;
     rb.angularVelocity = Vector3.zero;
-    rb.MovePosition (transform.position + transform.forward*Time.fixedDeltaTime*bike.currentSpeed*0.2778F);
+    rb.MovePosition (transform.position + transform.forward*Time.fixedDeltaTime*bike.currentSpeed*TrafficVehicle.KMPH_TO_MPS);
     transform.Rotate (0,Time.fixedDeltaTime * GetHInput()  * rotationSpeed,0);
   }
 
