@@ -97,15 +97,15 @@ public class PlayerMonitor : MonoBehaviour
 
     void OnPlayerStart()
     {
-        int num;
-        for (num = 0; num < graph.GetNodeCount(); num++)
+        int node;
+        for (node = 0; node < graph.GetNodeCount(); node++)
         {
-            if (!String.IsNullOrEmpty(graph.GetObjectiveID(num)))
+            if (!String.IsNullOrEmpty(graph.GetObjectiveID(node)))
             {
-                objectives.Add(num);
+                objectives.Add(node);
             }
         }
-        int[] tempList = new int[objectives.Count];
+        int[] objectivesInOrder = new int[objectives.Count];
         for (int i = 0; i < graph.GetNodeCount(); i++)
         {
             string objID = graph.GetObjectiveID(i);
@@ -114,11 +114,11 @@ public class PlayerMonitor : MonoBehaviour
                 int number = Int32.Parse(objID.Substring(objID.Length - 1));
                 if (number != -1)
                 {
-                    tempList[number - 1] = i;
+                    objectivesInOrder[number - 1] = i;
                 }
             }
         }
-        objectives = new List<int>(tempList);
+        objectives = new List<int>(objectivesInOrder);
     }
 
     void DisableAllMessages()

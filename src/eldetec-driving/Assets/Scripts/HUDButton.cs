@@ -51,10 +51,10 @@ public class HUDButton : HUDElement
     /// </summary>
     private void UpdateButtonText()
     {
-        TextMesh txtMeh = this.GetComponentInChildren<TextMesh>();
-        if (txtMeh != null)
+        TextMesh textMesh = this.GetComponentInChildren<TextMesh>();
+        if (textMesh != null)
         {
-            txtMeh.text = label;
+            textMesh.text = label;
         }
         
     }

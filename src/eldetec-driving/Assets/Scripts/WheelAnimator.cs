@@ -7,7 +7,7 @@ public class WheelAnimator : MonoBehaviour {
     public float animationSpeed = 0.006f;
     Vector3 lastPos;
 
-    TrafficVehicle v;
+    TrafficVehicle vehicle;
     CompiledGraph graph;
 
     void Start () {
@@ -20,7 +20,7 @@ public class WheelAnimator : MonoBehaviour {
         this.axles = new Transform[] {
             this.transform.FindChild("frontAxleL"),
             this.transform.FindChild("frontAxleR") };
-        this.v = this.GetComponent<TrafficVehicle>();
+        this.vehicle = this.GetComponent<TrafficVehicle>();
         this.lastPos = transform.position;
     }
 	
@@ -32,13 +32,13 @@ public class WheelAnimator : MonoBehaviour {
         }
         this.lastPos = this.transform.position;
 
-        if (v.currentEdge != -1)
+        if (vehicle.currentEdge != -1)
         {
             // Steering
             float steerAngle;
 
             Vector3 forward = this.transform.forward;
-            Vector3 toGoal = this.graph.GetGoalNodePosition(v.currentEdge) - this.transform.position;
+            Vector3 toGoal = this.graph.GetGoalNodePosition(vehicle.currentEdge) - this.transform.position;
 
             forward.y = toGoal.y = 0;
             steerAngle = Vector3.Angle(forward, toGoal);
