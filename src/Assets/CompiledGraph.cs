@@ -344,30 +344,30 @@ public class CompiledGraph : MonoBehaviour {
 		Edge e = GameObject.Instantiate(edgePrefab).GetComponent<Edge>();
 		e.index = newEdgeIndex;
 		e.graph = this;
-		int defaultSourceIsEdge = -1;
+		int sourceIndex = -1;
 
 		if(source != null){
-			defaultSourceIsEdge = source.index;
+			sourceIndex = source.index;
 		} else if(GetOutgoingEdges(goalNode).Count > 0 && !string.IsNullOrEmpty(GetIntersectionGroup(GetOutgoingEdges(goalNode)[0]))){
-			defaultSourceIsEdge = GetOutgoingEdges(goalNode)[0];
+			sourceIndex = GetOutgoingEdges(goalNode)[0];
 		} else if(GetIncomingEdges(startNode).Count > 0){
-			defaultSourceIsEdge = GetIncomingEdges(startNode)[0];
+			sourceIndex = GetIncomingEdges(startNode)[0];
 		}
 
-		if(defaultSourceIsEdge != -1){
-			e.bicycles = e_bicycles[defaultSourceIsEdge];
-			e.blocked = e_blocked[defaultSourceIsEdge];
-			e.rightParking = e_rightParking[defaultSourceIsEdge];
-			e.cars = e_cars[defaultSourceIsEdge];
-			e.closed = e_closed[defaultSourceIsEdge];
-			e.intersectionGroup = e_intersectionGroup[defaultSourceIsEdge];
-			e.largeVehicles = e_largeVehicles[defaultSourceIsEdge];
-			e.maxSpeed = e_maxSpeed[defaultSourceIsEdge];
-			e.pedestrians = e_pedestrians[defaultSourceIsEdge];
-			e.priority = e_priority[defaultSourceIsEdge];
-			e.trams = e_trams[defaultSourceIsEdge];
-			e.direction = e_direction[defaultSourceIsEdge];
-			e.width = e_width[defaultSourceIsEdge];
+		if(sourceIndex != -1){
+			e.bicycles = e_bicycles[sourceIndex];
+			e.blocked = e_blocked[sourceIndex];
+			e.rightParking = e_rightParking[sourceIndex];
+			e.cars = e_cars[sourceIndex];
+			e.closed = e_closed[sourceIndex];
+			e.intersectionGroup = e_intersectionGroup[sourceIndex];
+			e.largeVehicles = e_largeVehicles[sourceIndex];
+			e.maxSpeed = e_maxSpeed[sourceIndex];
+			e.pedestrians = e_pedestrians[sourceIndex];
+			e.priority = e_priority[sourceIndex];
+			e.trams = e_trams[sourceIndex];
+			e.direction = e_direction[sourceIndex];
+			e.width = e_width[sourceIndex];
 
 			e_bicycles[newEdgeIndex] = e.bicycles;
 			e_blocked[newEdgeIndex] = e.blocked;
